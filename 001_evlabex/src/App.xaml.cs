@@ -99,8 +99,8 @@ namespace evlabex
 
         public static void CreatePublicClientApplication()
         {
-            PublicClientApplication = PublicClientApplicationBuilder.Create("YOUR_MSAL_CLIENT_ID")
-            .WithRedirectUri("msalYOUR_MSAL_CLIENT_ID://auth")
+            PublicClientApplication = PublicClientApplicationBuilder.Create("00000000-0000-0000-0000-000000000000")
+            .WithRedirectUri("msal00000000-0000-0000-0000-000000000000://auth")
             .WithIosKeychainSecurityGroup("com.microsoft.adalcache")
             .WithTenantId("YOUR_TENANT_ID")
             .Build();

@@ -15,5 +15,6 @@ namespace evlabex._CustomViewElements
         public static String Address_Book = "\uf2b9";
         public static String Address_Card = "\uf2bb";
         public static String Exclaim = "\uf06a";
+        public static String ArrowLeft = "\uf060";
     }
 }

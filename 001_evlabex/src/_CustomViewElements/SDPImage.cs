@@ -20,7 +20,7 @@ namespace evlabex._CustomViewElements
         /// </summary>
         public async Task FlashImage(Action completion=null)
         {
-            var one = FadeTo(0, 150);
+            var one = this.FadeTo(0, 150);
             var two = Task.Delay(150);
 
             await Task.WhenAll(one, two);
@@ -28,7 +28,7 @@ namespace evlabex._CustomViewElements
             if (completion != null)
                 completion();
 
-            await FadeTo(1, 250, Easing.CubicInOut);
+            await this.FadeTo(1, 250, Easing.CubicInOut);
         }
     } // SDPImage
 

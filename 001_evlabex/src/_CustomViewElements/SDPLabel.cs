@@ -30,7 +30,7 @@ namespace evlabex._CustomViewElements
         /// </summary>
         public async Task FlashText(Action completion = null)
         {
-            var one = FadeTo(0, 150);
+            var one = this.FadeTo(0, 150);
             var two = Task.Delay(150);
 
             await Task.WhenAll(one, two);
@@ -38,7 +38,7 @@ namespace evlabex._CustomViewElements
             if (completion != null)
                 completion();
 
-            await FadeTo(1, 150, Easing.CubicInOut);
+            await this.FadeTo(1, 150, Easing.CubicInOut);
         }
 
         public enum FontAwesome {Regular = 1, Solid = 2, Brands = 3 };
@@ -46,7 +46,7 @@ namespace evlabex._CustomViewElements
         /// On iOS the family is the font's registered name. Elsewhere it is the bundled file, then
         /// the family name after '#'. Any value other than Regular or Solid selects Brands.
         /// </summary>
-        public void SetFontAwesomeFont(FontAwesome type)
+        public SDPLabel SetFontAwesomeFont(FontAwesome type)
         {
             if (Device.RuntimePlatform == Device.iOS)
             {
@@ -84,6 +84,7 @@ namespace evlabex._CustomViewElements
                         break;
                 }
             }
+            return this;
         }
 
         #region Stock Measurements

@@ -3,27 +3,13 @@ using System.Linq;
 using System.Text.RegularExpressions;
 namespace evlabex._Helpers
 {
-    public sealed class SDPStringSugar
+    public static class SDPStringSugar
     {
-        /// <summary>
-        ///  singleton instance
-        /// </summary>
-        private static readonly SDPStringSugar Instance = new SDPStringSugar();
-
-        private SDPStringSugar()
-        {
-        }
-
-        public static SDPStringSugar SharedInstance()
-        {
-            return Instance;
-        }
-
         /// <summary>
         /// Only runs of plain spaces collapse: "a   b" becomes "a b", while tabs and newlines stay.
         /// Null gives "".
         /// </summary>
-        public static string CombineExcessiveSpaces(string toProcess)
+        public static string CombineExcessiveSpaces(this string toProcess)
         {
             if (toProcess == null)
             {
@@ -39,7 +25,7 @@ namespace evlabex._Helpers
         /// Builds a partial US-style mask as digits arrive: "55" gives "(55)", "55512" gives "(555)
         /// 12", "5551234" gives "(555) 123-4".
         /// </summary>
-        public static string PhoneNumberFormatter(string value)
+        public static string PhoneNumberFormatter(this string value)
         {
             if (value == null)
             {
@@ -87,7 +73,7 @@ namespace evlabex._Helpers
                 .ToArray());
         }
 
-        public static bool IsStringWhitespaceOrEmpty(string value)
+        public static bool IsStringWhitespaceOrEmpty(this string value)
         {
             return value == null || SDPStringSugar.RemoveAllWhitespaceFromString(value) == "";
         }
@@ -95,7 +81,7 @@ namespace evlabex._Helpers
         /// <summary>
         /// Accepts ASCII 0-9 only; an empty string returns true because the loop never runs.
         /// </summary>
-        public static bool IsDigitsOnly(string str)
+        public static bool IsDigitsOnly(this string str)
         {
             if (str == null)
             {
@@ -111,7 +97,7 @@ namespace evlabex._Helpers
             return true;
         }
 
-        public static bool IsValidEmail(string email)
+        public static bool IsValidEmail(this string email)
         {
             if (email == null)
             {
@@ -127,7 +113,7 @@ namespace evlabex._Helpers
             return true;
         }
 
-        public static string ReturnEmptyStringIfNull(string str)
+        public static string ReturnEmptyStringIfNull(this string str)
         {
             if (str == null)
             {

@@ -19,5 +19,7 @@ namespace evlabex._Logic
         BillToDashShipTo = 2,
         DriverArtifactTypes = 3,
         RouteId = 4,
+        Artifact = 5,
+        DriverArtifact = 6,
     }
 }

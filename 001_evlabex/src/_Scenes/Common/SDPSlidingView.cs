@@ -99,7 +99,7 @@ namespace evlabex._Scenes.Common
             // both sit above other content and can take taps.
             _parentLayout.RaiseChild(this);
             RaiseChild(_dismissBar);
-            await TranslateTo(0, 0, 500, Easing.CubicIn);
+            await this.TranslateTo(0, 0, 500, Easing.CubicIn);
             await _dismissBar.FadeTo(0.1, 50, Easing.CubicIn);
         }
 
@@ -108,7 +108,7 @@ namespace evlabex._Scenes.Common
             IsShown = false;
 
             // Hiding moves the view one full screen width to the right, off screen.
-            await TranslateTo(App.PageManager.ScreenWidth, 0, 200, Easing.CubicOut);
+            await this.TranslateTo(App.PageManager.ScreenWidth, 0, 200, Easing.CubicOut);
             await _dismissBar.FadeTo(0, 50, Easing.CubicOut);
         }
 
@@ -123,7 +123,7 @@ namespace evlabex._Scenes.Common
                 IsShown = true;
 
                 RaiseChild(_dismissBar);
-                await TranslateTo(0, 0, 1, Easing.CubicIn);
+                await this.TranslateTo(0, 0, 1, Easing.CubicIn);
                 await _dismissBar.FadeTo(0.1, 1, Easing.CubicIn);
             }
         }
@@ -131,7 +131,7 @@ namespace evlabex._Scenes.Common
         public async Task HideViewInstant()
         {
             IsShown = false;
-            await TranslateTo(App.PageManager.ScreenWidth, 0, 1, Easing.CubicOut);
+            await this.TranslateTo(App.PageManager.ScreenWidth, 0, 1, Easing.CubicOut);
             await _dismissBar.FadeTo(0, 1, Easing.CubicOut);
         }
     }

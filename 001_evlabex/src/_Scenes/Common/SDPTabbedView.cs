@@ -4,7 +4,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Models;
 using evlabex._Logic;
-using evlabex._Scenes.Driver;
 using evlabex._Scenes.Common;
 using Xamarin.Essentials;
 

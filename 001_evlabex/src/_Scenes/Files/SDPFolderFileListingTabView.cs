@@ -11,7 +11,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex._Scenes.Common;
 using evlabex._Scenes.Training;
 using Xamarin.Essentials;
@@ -44,7 +43,7 @@ namespace evlabex._Scenes.Files
         public SDPFolderFileListingTabView(SDPTabbedView ParentTabbedView, int tabIndex)
         {
             NavigationPage.SetHasNavigationBar(this, false);
-            SetParentTabbedView(parentTabbedView: ParentTabbedView, tabIndex: tabIndex);
+            SetParentTabbedView(parentView: ParentTabbedView, tabIndex: tabIndex);
 
             // Training tip 13 is raised from the item tap handler, which checks flag 12.
             // PushModalThirteen sets flag 12 before pushing, so later taps no longer raise this
@@ -376,7 +375,7 @@ namespace evlabex._Scenes.Files
             // Marked before the popup is pushed, so a repeated tap while the popup is opening
             // cannot push a second copy.
             SDPTrainingVM.TrainingProgressArray[12] = true;
-            _filesTrainingModalThirteen = new SDPTrainingPopUpPage(fileIndex: 12, text: 1, arrowFlipped: true);
+            _filesTrainingModalThirteen = new SDPTrainingPopUpPage(ToolTipNumber: 12, TextFieldsNumber: 1, HasImage: true);
             await PopupNavigation.Instance.PushAsync(_filesTrainingModalThirteen, true);
 
             // The close handler is attached after PushAsync completes. Progress is recorded 600 ms

@@ -11,7 +11,6 @@ using evlabex._Scenes.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static evlabex._CustomViewElements.SDPLabel;
-using static evlabex._Logic.TalmemexPageManager;
 using Command = Xamarin.Forms.Command;
 using Image = Xamarin.Forms.Image;
 using Size = Xamarin.Forms.Size;
@@ -163,7 +162,7 @@ namespace evlabex._Scenes.Locations
 				FontSize = Normal(),
 				TextColor = SDPColorMaker.GetBlackColor(),
 				FontAttributes = FontAttributes.None,
-				Text = "Assigned Driver: " + _nextRouteStopToCurrentLocation.AssignedDriverName,
+				Text = "Assigned Driver: " + _nextRouteToCurrentLocation.AssignedDriverName,
 				HorizontalTextAlignment = TextAlignment.Start,
 				VerticalTextAlignment = TextAlignment.Center
 			};
@@ -178,7 +177,7 @@ namespace evlabex._Scenes.Locations
 				FontSize = Normal(),
 				TextColor = SDPColorMaker.GetBlackColor(),
 				FontAttributes = FontAttributes.None,
-				Text = _nextRouteStopToCurrentLocation.AssignedHelperOrSecondaryDriver(),
+				Text = _nextRouteToCurrentLocation.AssignedHelperOrSecondaryDriver(),
 				HorizontalTextAlignment = TextAlignment.Start,
 				VerticalTextAlignment = TextAlignment.Center
 			};

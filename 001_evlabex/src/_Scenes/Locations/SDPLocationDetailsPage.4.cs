@@ -14,7 +14,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex._Scenes.Common;
 using evlabex._Scenes.Training;
 

@@ -3,11 +3,9 @@ using Plugin.Media;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using evlabex._CustomViewElements;
-using evlabex._EventHandlerModels;
 using evlabex._Models;
 using evlabex._Scenes.Common;
 using evlabex._Scenes.Training;
-using evlabex._Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,10 +17,7 @@ using evlabex._Helpers;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Analytics;
-using static evlabex._Logic.Enums;
 using evlabex._Logic;
-using evlabex._Models.Shared;
-using evlabex._Models.EventArgModels;
 
 namespace evlabex._Scenes.Locations
 {

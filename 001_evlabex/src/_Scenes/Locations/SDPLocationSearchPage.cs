@@ -3,7 +3,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex._Scenes.Common;
 using evlabex._Scenes.Training;
 using Microsoft.AppCenter.Analytics;
@@ -1893,7 +1892,7 @@ namespace evlabex._Scenes.Locations
 			// The step is marked as shown before the popup is pushed, so repeated Push7 events do
 			// not stack duplicate popups.
 			SDPTrainingVM.TrainingProgressArray[6] = true;
-			_locationSearchTrainingModalSeven = new SDPTrainingPopUpPage(6, 1);
+			_locationSearchTrainingModalSeven = new SDPTrainingPopUpPage(6, 1, true);
 			await PopupNavigation.Instance.PushAsync(_locationSearchTrainingModalSeven);
 			// The close handler is attached after the push completes. Closing pops the popup,
 			// waits 300 ms, records the step as complete and then chains to tip eight.
@@ -1915,7 +1914,7 @@ namespace evlabex._Scenes.Locations
 			// Tip eight follows the same order as tip seven: it is marked first, pushed, and
 			// completed 300 ms after it closes. It chains to nothing further.
 			SDPTrainingVM.TrainingProgressArray[7] = true;
-			_locationSearchTrainingModalEight = new SDPTrainingPopUpPage(7, 1);
+			_locationSearchTrainingModalEight = new SDPTrainingPopUpPage(7, 1, true);
 			await PopupNavigation.Instance.PushAsync(_locationSearchTrainingModalEight);
 			_locationSearchTrainingModalEight.CloseToolTipEventHandler += async (sender, obj) =>
 			{
@@ -1930,7 +1929,7 @@ namespace evlabex._Scenes.Locations
 			// Tip nine is pushed through the Navigation popup extensions rather than
 			// PopupNavigation.Instance. It is popped the same way in its close handler.
 			SDPTrainingVM.TrainingProgressArray[8] = true;
-			_locationSearchTrainingModalNine = new SDPTrainingPopUpPage(8, 1);
+			_locationSearchTrainingModalNine = new SDPTrainingPopUpPage(8, 1, true);
 			await Navigation.PushPopupAsync(_locationSearchTrainingModalNine);
 			_locationSearchTrainingModalNine.CloseToolTipEventHandler += async (sender, obj) =>
 			{

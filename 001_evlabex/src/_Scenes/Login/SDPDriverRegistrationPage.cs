@@ -6,7 +6,6 @@ using evlabex._Logic;
 using evlabex._Helpers;
 using Microsoft.AppCenter.Analytics;
 using evlabex._Scenes.Common;
-using evlabex._API.Data;
 using evlabex._API.Exceptions;
 
 namespace evlabex._Scenes.Login

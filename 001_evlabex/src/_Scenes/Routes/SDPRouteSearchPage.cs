@@ -6,7 +6,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex._Scenes.Common;
 using evlabex._Scenes.Training;
 using System;
@@ -1630,7 +1629,7 @@ namespace evlabex._Scenes.Routes
             }
             catch (NotSupportedException ex)
             {
-                await MakeAlert(errorTitle: $"Error Creating RefreshView: {ex.Message}", errorText: $"Pulling down to refresh disabled");
+                await MakeAlert(title: $"Error Creating RefreshView: {ex.Message}", description: $"Pulling down to refresh disabled");
             }
         }
 

@@ -131,7 +131,7 @@ namespace evlabex._Scenes.Routes
             //Back Button Label
             var backButton = new SDPLabel(0, ObjectIdentifierTypes.None)
             {
-                Text = Icons.ArrowLeft,
+                Text = FontAwesomeIcons.ArrowLeft,
                 HeightRequest = 25,
                 WidthRequest = 25,
                 TextColor = SDPColorMaker.GetWhiteColor(),

@@ -11,21 +11,15 @@ using Microsoft.AppCenter.Analytics;
 
 using evlabex._Models;
 using evlabex._Scenes.Common;
-using evlabex._API.Routing;
 using evlabex._Helpers;
 using evlabex._Logic;
-using evlabex._API.CredentialService.Models;
 using evlabex._CustomViewElements;
 using evlabex._API.Exceptions;
-using evlabex._Models.Shared;
 using evlabex._Scenes.Training;
 using Rg.Plugins.Popup.Services;
-using evlabex._Manager.App;
 using System.Net.Http;
 using System.Net;
 using System.ComponentModel;
-using evlabex._Manager.RouteManager;
-using evlabex._Manager.CredentialManager;
 
 namespace evlabex._Scenes.Routes
 {

@@ -44,9 +44,9 @@ namespace evlabex._Scenes.Routes
             topBar.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(50, GridUnitType.Absolute) });
             #region == Back Button ==
             //󰛧 => BackButton
-            SDPLabel backButton = new(resizingCode: 0,
-                                      objectType: ObjectIdentifierTypes.None,
-                                      objectId: "")
+            SDPLabel backButton = new(index: 0,
+                                      type: ObjectIdentifierTypes.None,
+                                      identifier: "")
             {
                 Text = "\uF060",
                 HeightRequest = 25,
@@ -76,9 +76,9 @@ namespace evlabex._Scenes.Routes
             #endregion
             #region == Details Header Label ==
             //󰛧 => Details Header Label
-            SDPLabel label = new(resizingCode: 0,
-                                 objectType: ObjectIdentifierTypes.None,
-                                 objectId: "")
+            SDPLabel label = new(index: 0,
+                                 type: ObjectIdentifierTypes.None,
+                                 identifier: "")
             {
                 Text = "Stop Details",
                 CharacterSpacing = 1.5,
@@ -92,9 +92,9 @@ namespace evlabex._Scenes.Routes
             #endregion
             #region == Done Button ==
             //󰛧 => DoneButton
-            SDPLabel doneButton = new(resizingCode: 0,
-                                      objectType: ObjectIdentifierTypes.None,
-                                      objectId: "")
+            SDPLabel doneButton = new(index: 0,
+                                      type: ObjectIdentifierTypes.None,
+                                      identifier: "")
             {
                 Text = "\uF54E",
                 TextColor = SDPColorMaker.GetWhiteColor(),

@@ -8,7 +8,6 @@ using FFImageLoading.Forms;
 using Microsoft.AppCenter.Analytics;
 
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex._Logic;
 using evlabex._Helpers;
 using evlabex._CustomViewElements;

@@ -5,7 +5,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex._Scenes.Common;
 using evlabex._Scenes.Login;
 using evlabex._Scenes.Training;
@@ -290,6 +289,9 @@ namespace evlabex._Scenes.Settings
             };
             bodyScrollView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
+            var defaultCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
+            var savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
+
             #region SECTION ONE
 
             {
@@ -376,8 +378,6 @@ namespace evlabex._Scenes.Settings
                 sectionOneGrid.AddRowAndView(nameLabel, 1, GridUnitType.Auto);
 
                 //CenterPicker with Phone number
-                var defaultCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
-                var savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
 
                 // Non-drivers can change their default center through a picker; drivers only see
                 // the name of it.

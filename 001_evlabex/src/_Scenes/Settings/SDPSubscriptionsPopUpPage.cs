@@ -9,7 +9,6 @@ using evlabex._CustomViewElements;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
-using evlabex._Models.Shared;
 using evlabex.Animations;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
