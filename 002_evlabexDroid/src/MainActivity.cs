@@ -27,6 +27,8 @@ using Environment = Android.OS.Environment;
 
 using Newtonsoft.Json;
 
+[assembly: ExportRenderer(typeof(Button), typeof(evlabex.Droid.ResetFontSizeButtonRenderer))]
+[assembly: ExportRenderer(typeof(Entry), typeof(evlabex.Droid.ResetFontSizeEntryRenderer))]
 
 namespace evlabex.Droid
 {
@@ -202,6 +204,8 @@ namespace evlabex.Droid
 
             CreateNotificationChannel();
 
+            var app = new App();
+
             // Extras are present when the app is opened from a tapped push message.
             if (Intent.Extras != null)
             {
@@ -225,14 +229,14 @@ namespace evlabex.Droid
                     //this converts any ints in gcm that are stored as a string into an int
                     if (routeId != null && stopNumber != null && Int32.TryParse(routeId, out int tag_routeId) && Int32.TryParse(stopNumber, out int tag_stopNumber))
                     {
-                        // This runs before LoadApplication, so the push response must be stored
-                        // before App is constructed.
+                        // App (and its push manager) exists by now; the push response is stored
+                        // before LoadApplication, so it is waiting when sign-in completes.
                         App.PushNotificationManager.SetupPushResponse(true, tag_routeId, tag_stopNumber);
                     }
                 }
                 catch { }
             }
-            LoadApplication(new App());
+            LoadApplication(app);
             Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.UseWindowSoftInputModeAdjust(Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>(), Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Resize);
             App.ParentWindow = this;
             App.PageManager.SetScreenSize(dpWidth, dpHeight);
