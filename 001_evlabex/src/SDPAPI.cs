@@ -569,8 +569,8 @@ Action<AppException, Action> handleException)
             try
             {
                 // A new token is requested only when the stored one is missing or past its local
-                // expiry. Otherwise SuccessRefreshToken runs at once, so a retry after a 401 goes
-                // out with the same token it just used.
+                // expiry. Otherwise the header takes the stored token (another service may have
+                // refreshed it) and SuccessRefreshToken runs at once.
                 if (!CheckTokenNotExpiredAndIsNotNull())
                 {
                     var uri = new Uri(App.APIGatewayAuthentication["token_url"]);
@@ -619,6 +619,7 @@ Action<AppException, Action> handleException)
                 }
                 else
                 {
+                    Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.CredentialManager.CurrentToken);
                     SuccessRefreshToken();
                 }
             }
