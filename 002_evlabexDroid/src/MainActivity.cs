@@ -255,9 +255,10 @@ namespace evlabex.Droid
             // NoBackButton swallows the back press entirely.
             if (App.PageManager.CurrentBackButtonBehavior == BackButtonBehavior.NoBackButton)
                 return;
-            // Popup pages get the back press first; the callback falls back to the normal back
-            // press when no popup takes it.
-            Rg.Plugins.Popup.Popup.SendBackPressed(() => base.OnBackPressed());
+            // Popup pages get the back press first; when no popup takes it, the behaviour below
+            // decides.
+            if (Rg.Plugins.Popup.Popup.SendBackPressed())
+                return;
             if (App.PageManager.CurrentBackButtonBehavior == BackButtonBehavior.CustomAlert)
             {
                 // CustomAlert asks for confirmation and closes the activity only on "Yes".
