@@ -328,7 +328,8 @@ namespace DroidHost
             if (App.PageManager.CurrentBackButtonBehavior == BackButtonBehavior.NoBackButton)
                 return;
             _navigationInProgress = false;
-            Rg.Plugins.Popup.Popup.SendBackPressed(BaseOnBackPressed);
+            if (Rg.Plugins.Popup.Popup.SendBackPressed())
+                return;
             if (App.PageManager.CurrentBackButtonBehavior == BackButtonBehavior.CustomAlert)
             {
                 _screen.ShowDialog(new Dialog

@@ -39,6 +39,7 @@ namespace DroidHost
         readonly List<Page> _shownPages = new List<Page>();
         readonly ConditionalWeakTable<Element, Dictionary<(string, object), Element>> _itemViews = new ConditionalWeakTable<Element, Dictionary<(string, object), Element>>();
         readonly HashSet<(string, object)> _seenItems = new HashSet<(string, object)>();
+        readonly ConditionalWeakTable<Picker, object> _focusablePickers = new ConditionalWeakTable<Picker, object>();
         volatile bool _hasDialog;
 
         public bool HasDialog => _hasDialog;
@@ -183,6 +184,12 @@ namespace DroidHost
         {
             if (element == null)
                 return;
+            // A picker can be opened by code (Focus()) even while it cannot be seen.
+            if (element is Picker focusable && !_focusablePickers.TryGetValue(focusable, out _))
+            {
+                _focusablePickers.Add(focusable, null);
+                focusable.FocusChangeRequested += (sender, request) => OpenPicker(focusable, request);
+            }
             if (element is VisualElement visual)
             {
                 // Hidden, fully transparent, or moved off the screen (a panel slid out of view).
@@ -258,6 +265,32 @@ namespace DroidHost
                 foreach (var child in Children(element))
                     Walk(child, depth + 1);
             });
+        }
+
+        /// <summary>
+        /// As the Android picker renderer on Focus(): the picker's list as a dialog (back cancels); a choice selects
+        /// the item, then the picker loses focus. Unfocus() just takes the focus.
+        /// </summary>
+        void OpenPicker(Picker picker, VisualElement.FocusRequestArgs request)
+        {
+            request.Result = true;
+            if (!request.Focus)
+            {
+                picker.SetValue(VisualElement.IsFocusedPropertyKey, false);
+                return;
+            }
+            picker.SetValue(VisualElement.IsFocusedPropertyKey, true);
+            var dialog = new Dialog { Title = picker.Title };
+            dialog.Buttons.AddRange(picker.Items);
+            dialog.Buttons.Add("Cancel");
+            dialog.Answer = answer =>
+            {
+                var index = picker.Items.IndexOf(answer);
+                if (index >= 0)
+                    picker.SelectedIndex = index;
+                picker.SetValue(VisualElement.IsFocusedPropertyKey, false);
+            };
+            ShowDialog(dialog);
         }
 
         void WalkRefreshable(View view, bool enabled, View content, int depth)

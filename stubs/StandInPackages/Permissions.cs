@@ -70,6 +70,12 @@ namespace Plugin.Permissions
             return Task.FromResult(false);
         }
 
+        /// <summary>The status the user left in the device settings (e.g. Denied: not allowed, asked again on request).</summary>
+        public void SetStatus(Permission permission, PermissionStatus status)
+        {
+            _statuses[permission] = status;
+        }
+
         PermissionStatus StatusOf(Permission permission)
         {
             return _statuses.TryGetValue(permission, out var status) ? status : PermissionStatus.Unknown;

@@ -74,8 +74,8 @@ namespace evlabex._Scenes.Files
 
 		void AddBodyGrid()
 		{
-			// Removing the old body before adding the new one means each rebuild replaces row 1
-			// instead of stacking a second body on top of it.
+			// A rebuild removes the old body before creating the new one, so row 1 is replaced
+			// instead of stacking a second body; removing here keeps one body from going in twice.
 			mainGrid.Children.Remove(bodyGrid);
 			mainGrid.Children.Add(bodyGrid, 0, 1);
 		}
@@ -349,6 +349,7 @@ namespace evlabex._Scenes.Files
 				{
 					successAction();
 				}
+				mainGrid.Children.Remove(bodyGrid);
 				CreateFolderFileBody();
 				AddBodyGrid();
 				HideHUD();

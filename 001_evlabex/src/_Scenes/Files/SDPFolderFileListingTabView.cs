@@ -54,7 +54,7 @@ namespace evlabex._Scenes.Files
                  {
                      if (SDPTrainingVM.TrainingProgressArray != null)
                      {
-                         if (!SDPTrainingVM.TrainingProgressArray[13])
+                         if (!SDPTrainingVM.TrainingProgressArray[12])
                          {
                              await PushModalThirteen();
                          }
@@ -414,6 +414,7 @@ namespace evlabex._Scenes.Files
             Action totalSuccessAction = () =>
             {
                 successAction?.Invoke();
+                _mainGrid.Children.Remove(_bodyGrid);
                 CreateFolderFileBody();
                 AddBodyGrid();
                 HideHUD();

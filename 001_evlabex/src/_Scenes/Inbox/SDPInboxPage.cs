@@ -563,6 +563,7 @@ namespace evlabex._Scenes.Inbox
                 }
                 // The body is rebuilt from the new list before the badge count is recomputed from
                 // that same list.
+                _mainGrid.Children.Remove(_bodyGrid);
                 CreateInboxBody();
                 AddBodyGrid();
                 SetBadgeCount();

@@ -116,12 +116,12 @@ namespace evlabex._Scenes.Locations
 			{
 				ShowHUD(false);
 
-				// The UI is rebuilt before the artifacts are fetched, so the sections are
-				// recreated empty and then refilled by AddThumbnailsToPage.
-				CreateUI();
-
 				// int.Parse throws if the center number, bill-to or ship-to is not numeric.
-				_artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo));
+				_artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo)) ?? _artifactList;
+
+				// The UI is rebuilt with the fetched notes (the ones shown stay when that fails); its
+				// photo strips start empty and are refilled by AddThumbnailsToPage.
+				CreateUI();
 
 				App.PageManager.ReloadImages = true;
 				// Setting All makes the thumbnail reload cover every section rather than only the

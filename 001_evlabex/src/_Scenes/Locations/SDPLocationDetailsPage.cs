@@ -467,24 +467,28 @@ namespace evlabex._Scenes.Locations
                 case DriverArtifactTypes.LotEntryParking:
                     aLastUpdatedLabel.IsVisible = true;
                     aEditor.IsReadOnly = true;
+                    aEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.LotEntryParking)?.Note ?? "");
                     await aButtonStack.FadeTo(0, 250);
                     aButtonStack.IsVisible = false;
                     break;
                 case DriverArtifactTypes.DriverDeliverySuggestion:
                     bLastUpdatedLabel.IsVisible = true;
                     bEditor.IsReadOnly = true;
+                    bEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.DriverDeliverySuggestion)?.Note ?? "");
                     await bButtonStack.FadeTo(0, 250);
                     bButtonStack.IsVisible = false;
                     break;
                 case DriverArtifactTypes.Safety:
                     cLastUpdatedLabel.IsVisible = true;
                     cEditor.IsReadOnly = true;
+                    cEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Safety)?.Note ?? "");
                     await cButtonStack.FadeTo(0, 250);
                     cButtonStack.IsVisible = false;
                     break;
                 case DriverArtifactTypes.Other:
                     dLastUpdatedLabel.IsVisible = true;
                     dEditor.IsReadOnly = true;
+                    dEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Other)?.Note ?? "");
                     await dButtonStack.FadeTo(0, 250);
                     dButtonStack.IsVisible = false;
                     break;

@@ -758,9 +758,8 @@ namespace evlabex._Scenes.Locations
         }
 
         /// <summary>
-        /// The popup opens only when permission is already granted. When permission has to be
-        /// requested first, the request runs and the method returns without opening the popup, so
-        /// the driver must tap again.
+        /// The popup opens when permission is granted, already or on request. When the request is
+        /// refused, the method returns without opening the popup.
         /// </summary>
         private async void FixLocation_Tapped(object sender, EventArgs e)
         {
@@ -775,9 +774,9 @@ namespace evlabex._Scenes.Locations
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
                     }
 
-                    var results = await CrossPermissions.Current.RequestPermissionAsync<LocationPermission>();
+                    status = await CrossPermissions.Current.RequestPermissionAsync<LocationPermission>();
 
-                    if (results != PermissionStatus.Granted)
+                    if (status != PermissionStatus.Granted)
                     {
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
 
@@ -785,7 +784,7 @@ namespace evlabex._Scenes.Locations
                     }
 
                 }
-                else if (status == PermissionStatus.Granted)
+                if (status == PermissionStatus.Granted)
                 {
                     var didPageSucceedToOpen = true;
 

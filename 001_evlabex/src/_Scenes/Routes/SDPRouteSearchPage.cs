@@ -1145,9 +1145,9 @@ namespace evlabex._Scenes.Routes
         }
 
         /// <summary>
-        /// Builds one summary card. index is stored on the tappable elements, and the bell handler
-        /// reads it to find the route in _routeList. The route id is stored as the object
-        /// identifier on the details button and the modified icon.
+        /// Builds one summary card. index is stored on the tappable elements; the bell handler
+        /// finds the card's route in _routeList by the route itself. The route id is stored as
+        /// the object identifier on the details button and the modified icon.
         /// </summary>
         private SDPFrame CreateRouteCard(SDPRoute currentRoute, int index)
         {
@@ -1474,9 +1474,9 @@ namespace evlabex._Scenes.Routes
             else
             {
                 var bellButtonTap = new TapGestureRecognizer();
-                // The bell reads its own Index at tap time, which is the position this card was
-                // built with.
-                bellButtonTap.Tapped += (sender, eventargs) => SubscribeToRouteAtIndex(bellButton, bellButton.Index);
+                // The card's place in the shown (filtered, sorted) list is not its place in
+                // _routeList, so the bell looks its route up there.
+                bellButtonTap.Tapped += (sender, eventargs) => SubscribeToRouteAtIndex(bellButton, _routeList.IndexOf(currentRoute));
                 bellButton.GestureRecognizers.Add(bellButtonTap);
             }
 
@@ -1677,7 +1677,8 @@ namespace evlabex._Scenes.Routes
         #region Exposed Methods
         /// <summary>
         /// When the app was opened from a push notification, this opens the route and stop named in
-        /// it, then clears the pending push so the next activation does not open it again.
+        /// it. The pending push is taken at once, so the other activations of this tab while the
+        /// route loads (building the tabs, appearing, ReactToPushResponse) do not open it again.
         /// </summary>
         protected internal override async void PrepareToBeActiveTab()
         {
@@ -1685,6 +1686,7 @@ namespace evlabex._Scenes.Routes
 
             if (App.PushNotificationManager.ShouldRespondToPush)
             {
+                App.PushNotificationManager.SetupPushResponse(false, App.PushNotificationManager.RouteId, App.PushNotificationManager.StopNumber);
                 // Center 0 is passed because the push supplies only a route id and stop number.
                 var route = await GetRouteDetails(App.PushNotificationManager.RouteId, 0);
 
@@ -2034,10 +2036,9 @@ namespace evlabex._Scenes.Routes
 
                 var indexToChange = _routeList.FindIndex(a => a.RouteId == route.RouteId);
 
-                // The flag is flipped on the list entry found by route id, and also on the route
-                // captured at tap time.
+                // The flag is flipped once, on the list entry found by route id (the same object
+                // as the route captured at tap time).
                 _routeList[indexToChange].IsSubscribed = !_routeList[indexToChange].IsSubscribed;
-                route.IsSubscribed = !route.IsSubscribed;
 
                 // The glyph and colour flip from their current values instead of being read from
                 // the route, so the icon always changes on success.
@@ -2057,7 +2058,7 @@ namespace evlabex._Scenes.Routes
             var isTurningOn = !route.IsSubscribed;
             if (!isTurningOn && _showBellButtonOFFDescription)
             {
-                _showBellButtonOFFDescription = PreferencesHelper.Get(PreferenceKeys.ShowBellOFFDescription.ToString(), false);
+                _showBellButtonOFFDescription = PreferencesHelper.Get(PreferenceKeys.ShowBellOFFDescription.ToString(), true);
 
                 if (_showBellButtonOFFDescription)
                 {
@@ -2072,7 +2073,7 @@ namespace evlabex._Scenes.Routes
             }
             else if (isTurningOn && _showBellButtonONDescription)
             {
-                _showBellButtonONDescription = PreferencesHelper.Get(PreferenceKeys.ShowBellONDescription.ToString(), false);
+                _showBellButtonONDescription = PreferencesHelper.Get(PreferenceKeys.ShowBellONDescription.ToString(), true);
 
                 if (_showBellButtonONDescription)
                 {

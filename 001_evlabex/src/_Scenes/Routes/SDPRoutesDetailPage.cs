@@ -896,6 +896,8 @@ namespace evlabex._Scenes.Routes
                 {
                     await MakeAlert(result.ErrorTitle, result.ErrorText);
                 }
+                // Ends the spinner on every outcome, so a failed refresh can be pulled again.
+                ((PullToRefreshLayout)sender).IsRefreshing = false;
             }
         }
 
@@ -964,6 +966,8 @@ namespace evlabex._Scenes.Routes
         /// </summary>
         private void CreateDirectionsOptionsList()
         {
+            // Each rebuild (pull-to-refresh) makes the list again from the reloaded route.
+            _directionsList.Clear();
             int i = 0;
             while (i < _route.NonRemovedRouteStops.Count)
             {

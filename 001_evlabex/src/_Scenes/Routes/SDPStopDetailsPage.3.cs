@@ -267,8 +267,10 @@ namespace evlabex._Scenes.Routes
             {
                 ShowHUD(false);
 
-                // The UI is rebuilt before the comments are fetched. The fetched list is not used
-                // here.
+                // The notes are fetched again so the rebuilt sections show the saved ones (the
+                // ones shown stay when that fails). The UI is rebuilt before the comments are
+                // fetched. The fetched list is not used here.
+                _artifactList = await GetDriverArtifactsForCurrentLocation(_centerNumber, _billTo, _shipTo) ?? _artifactList;
                 CreateUI();
 
                 await GetCustomerDriverCommentsByBillToShipTo(_billTo, _shipTo);

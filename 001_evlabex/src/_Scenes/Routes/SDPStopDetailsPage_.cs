@@ -420,9 +420,8 @@ namespace evlabex._Scenes.Routes
                         aEditor.IsReadOnly = true;
                         await aButtonStack.FadeTo(0, 250);
                         aButtonStack.IsVisible = false;
-                        // The editor text is cleared here. The thumbnail reload below does not
-                        // refill it.
-                        aEditor.Text = "";
+                        // The saved note is put back in place of the unsaved edit.
+                        aEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.LotEntryParking)?.Note ?? "");
                         break;
                     case DriverArtifactTypes.DriverDeliverySuggestion:
 
@@ -430,7 +429,7 @@ namespace evlabex._Scenes.Routes
                         bEditor.IsReadOnly = true;
                         await bButtonStack.FadeTo(0, 250);
                         bButtonStack.IsVisible = false;
-                        bEditor.Text = "";
+                        bEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.DriverDeliverySuggestion)?.Note ?? "");
                         break;
 
                     case DriverArtifactTypes.Safety:
@@ -439,7 +438,7 @@ namespace evlabex._Scenes.Routes
                         cEditor.IsReadOnly = true;
                         await cButtonStack.FadeTo(0, 250);
                         cButtonStack.IsVisible = false;
-                        cEditor.Text = "";
+                        cEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Safety)?.Note ?? "");
                         break;
 
                     case DriverArtifactTypes.Other:
@@ -447,7 +446,7 @@ namespace evlabex._Scenes.Routes
                         dEditor.IsReadOnly = true;
                         await dButtonStack.FadeTo(0, 250);
                         dButtonStack.IsVisible = false;
-                        dEditor.Text = "";
+                        dEditor.Text = Uri.UnescapeDataString(_artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Other)?.Note ?? "");
                         break;
                 }
 
@@ -511,9 +510,9 @@ namespace evlabex._Scenes.Routes
             {
                 var ecmArtifactImagesList = await GetDriverArtifactThumbnails(billTo, shipTo, driverArtifactTypeId);
         
-                // Only the first returned entry is used. An empty result, or a first entry with no
-                // images, leaves the section empty without an error.
-                if (ecmArtifactImagesList.Any() && ecmArtifactImagesList[0].Images.Any())
+                // Only the first returned entry is used. A failed fetch (null), an empty result, or a
+                // first entry with no images, leaves the section empty.
+                if (ecmArtifactImagesList != null && ecmArtifactImagesList.Any() && ecmArtifactImagesList[0].Images.Any())
                 {
                     // Images are sorted by ArtifactImageId before the loop. That makes Index i
                     // match the on-screen order, for example the third thumbnail gets Index 2.

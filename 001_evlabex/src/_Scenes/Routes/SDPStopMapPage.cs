@@ -124,11 +124,8 @@ namespace evlabex._Scenes.Routes {
                     if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Location)) {
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
                     }
-                    var results = await CrossPermissions.Current.RequestPermissionAsync<LocationPermission>();
-                    if (results != PermissionStatus.Granted) {
-                        // The helper's result replaces status only when the request was refused.
-                        // When the request is granted, status keeps its earlier non-Granted value,
-                        // so no position is read on this pass.
+                    status = await CrossPermissions.Current.RequestPermissionAsync<LocationPermission>();
+                    if (status != PermissionStatus.Granted) {
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
                     }
                 }
@@ -798,13 +795,13 @@ namespace evlabex._Scenes.Routes {
                     if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Location)) {
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
                     }
-                    var results = await CrossPermissions.Current.RequestPermissionAsync<LocationPermission>();
-                    if (results != PermissionStatus.Granted) {
+                    status = await CrossPermissions.Current.RequestPermissionAsync<LocationPermission>();
+                    if (status != PermissionStatus.Granted) {
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
                         return;
                     }
                 }
-                else if (status == PermissionStatus.Granted) {
+                if (status == PermissionStatus.Granted) {
                     int goToDefaultBehavior = 0;
                     try {
                         SDPFixLocationPopUpPage fixLocationModalPage = new SDPFixLocationPopUpPage(_stop, _parentTabbedView);

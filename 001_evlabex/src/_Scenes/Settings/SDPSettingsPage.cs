@@ -289,8 +289,8 @@ namespace evlabex._Scenes.Settings
             };
             bodyScrollView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            var defaultCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
-            var savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
+            var defaultCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
+            var savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
 
             #region SECTION ONE
 
@@ -630,6 +630,9 @@ namespace evlabex._Scenes.Settings
                     }
                 };
                 routesTouchGrid.AddRowAndView(headerStackLayout, 1, GridUnitType.Auto);
+                var routeSubscriptionsTouch = new TapGestureRecognizer();
+                routeSubscriptionsTouch.Tapped += (sender, e) => OpenRouteSubscriptionsModal();
+                headerStackLayout.GestureRecognizers.Add(routeSubscriptionsTouch);
 
                 var myRoutesGrid = new SDPGrid(0)
                 {
@@ -854,8 +857,6 @@ namespace evlabex._Scenes.Settings
                 phoneNumberStackLayout.GestureRecognizers.Add(callTouch);
                 phoneNumberStackLayout.Children.Add(nameLabels);
                 phoneNumberStackLayout.Children.Add(_phoneNumberLabel);
-
-                phoneNumberStackLayout.GestureRecognizers.Add(callTouch);
 
                 centerRoadSideAssitanceTouchGrid.AddRowAndView(phoneNumberStackLayout, 1, GridUnitType.Auto);
 
@@ -1383,11 +1384,11 @@ namespace evlabex._Scenes.Settings
 
             _SettingsTrainingModalFourteen = new SDPTrainingPopUpPage(13, 1, true);
             await PopupNavigation.Instance.PushAsync(_SettingsTrainingModalFourteen, true);
-            _SettingsTrainingModalFourteen.CloseToolTipEventHandler += (sender, obj) =>
+            _SettingsTrainingModalFourteen.CloseToolTipEventHandler += async (sender, obj) =>
             {
-                // PopAsync is not awaited, so the next step is pushed while this popup is still
-                // closing.
-                PopupNavigation.Instance.PopAsync(true);
+                // PopAsync is awaited, so the next step is pushed after the popup's own pop, which
+                // would otherwise take the next step off the stack.
+                await PopupNavigation.Instance.PopAsync(true);
                 PushModalFifteen();
             };
         }
@@ -1398,9 +1399,9 @@ namespace evlabex._Scenes.Settings
 
             _SettingsTrainingModalFifteen = new SDPTrainingPopUpPage(14, 1, true);
             await PopupNavigation.Instance.PushAsync(_SettingsTrainingModalFifteen, true);
-            _SettingsTrainingModalFifteen.CloseToolTipEventHandler += (sender, obj) =>
+            _SettingsTrainingModalFifteen.CloseToolTipEventHandler += async (sender, obj) =>
             {
-                PopupNavigation.Instance.PopAsync(true);
+                await PopupNavigation.Instance.PopAsync(true);
                 PushModalSixteen();
             };
         }

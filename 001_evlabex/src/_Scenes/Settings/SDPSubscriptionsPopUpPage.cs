@@ -180,13 +180,13 @@ namespace evlabex._Scenes.Settings
 	        
 	        if (App.CredentialManager.CurrentUserCenterList.Any(c=>c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter))
 	        {
-		        // Sets the picker's starting center. FindIndex returns -1 when no center number
-		        // matches, which leaves the picker with no selection.
-		        centerPicker.SelectedIndex = App.CredentialManager.CurrentUserCenterList.FindIndex(0, c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
+		        // Sets the picker's starting center: the saved center when the list has it, else
+		        // the default center (FindIndex gives -1, no selection, when that is absent too).
+		        centerPicker.SelectedIndex = App.CredentialManager.CurrentUserCenterList.FindIndex(0, c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
 	        }
 	        else
 	        {
-		        centerPicker.SelectedIndex = App.CredentialManager.CurrentUserCenterList.FindIndex(0, c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
+		        centerPicker.SelectedIndex = App.CredentialManager.CurrentUserCenterList.FindIndex(0, c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
 	        }
 	        
 	        centerPicker.SelectedIndexChanged += (sender, e) => CenterPicker_SelectedIndexChanged(sender, e);
@@ -481,6 +481,7 @@ namespace evlabex._Scenes.Settings
 	        var doneButtonTapGesture = new TapGestureRecognizer();
 	        doneButtonTapGesture.Tapped += (sender, e) => DoneButton_Clicked(sender, e); ;
 	        doneButton.GestureRecognizers.Add(doneButtonTapGesture);
+	        doneButton.Clicked += (sender, e) => DoneButton_Clicked(sender, e);
 	        doneButtonSDPGrid.Children.Add(doneButton, 0, 0);
 	        
 	        var bottomSDPStack = new StackLayout
@@ -749,8 +750,6 @@ namespace evlabex._Scenes.Settings
 					
 					previousCenterNo = sdpUserSubscription.TalmemexCenterNo;
 					
-					_userRouteSubscriptions.Add(sdpUserSubscription);
-					
 					if (previousCenterNo != currentCenterNo)
 					{
 						_subscriptionGroups.Add(new SDPSubscriptionGroup(GetCenterNameByTalmemexCenterNo(currentCenterNo), _userRouteSubscriptions));
@@ -759,6 +758,8 @@ namespace evlabex._Scenes.Settings
 						
 						currentCenterNo = previousCenterNo;
 					}
+					
+					_userRouteSubscriptions.Add(sdpUserSubscription);
 				}
 				
 				// Adds the last group after the loop. This happens even when the service returns

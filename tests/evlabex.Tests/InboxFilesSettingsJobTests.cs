@@ -1,0 +1,324 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using evlabex._API.Authentication;
+using evlabex._Scenes.Login;
+using Microsoft.Identity.Client;
+using Xamarin.Forms;
+using Xunit;
+
+namespace evlabex.Tests
+{
+    /// <summary>
+    /// The Inbox, Files and Settings tabs' jobs as a user does them on the phone (through the Android host stand-in,
+    /// against the gateway stand-in's seed: Maria Lopez (1001, center 22 Riverside) has two unread messages of the last
+    /// week; James Carter (1002) has one about stop 1 of route 102; Aisha Khan (1003, center 23 Lakeview) drove route
+    /// 301 to completion today; the staff user Dana Reed (default center 22) gets alerts for 301 at Lakeview and 101
+    /// and 102 at Riverside).
+    /// </summary>
+    public class InboxFilesSettingsJobTests
+    {
+        static async Task<AppSession> LoggedInAsync(string driverNumber = "1001", string pin = "1234")
+        {
+            var app = await AppSession.StartAsync();
+            app.LogIn(driverNumber, pin);
+            return app;
+        }
+
+        /// <summary>
+        /// The staff sign-in after the Microsoft account is known (the identity provider is not reachable here), then
+        /// the tabs as the login page opens them.
+        /// </summary>
+        static async Task<(AppSession, SDPLoginPage)> StaffSignedInAsync()
+        {
+            var app = await AppSession.StartAsync();
+            app.Tap("I Accept");
+            var signedIn = new AuthenticationResult("access", false, "unique-id", DateTimeOffset.Now.AddHours(1), DateTimeOffset.Now.AddHours(1),
+                "tenant", new TestAccount { Username = "dana.reed@example.com" }, "id-token", new[] { "User.Read" }, Guid.NewGuid());
+            var wrapper = new AuthenticationResultWrapper(signedIn);
+            wrapper.UserInfo.GivenName = "Dana";
+            wrapper.UserInfo.FamilyName = "Reed";
+            Assert.True(app.Host.Invoke(() => App.CredentialManager.AzureLogin(wrapper)).Successful);
+            var login = app.Host.Invoke(() => Task.FromResult((SDPLoginPage)((NavigationPage)Application.Current.MainPage).CurrentPage));
+            OpenTabs(app, login);
+            return (app, login);
+        }
+
+        static string OpenTabs(AppSession app, SDPLoginPage login)
+        {
+            app.Host.Invoke(async () => typeof(SDPLoginPage).GetMethod("RedirectToRouteSearch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(login, null));
+            return app.Run("show");
+        }
+
+        /// <summary>Taps a tab of the bottom bar ("[icon] | name", with its badge if any).</summary>
+        static string TapTab(AppSession app, string name)
+        {
+            var line = app.Screen.Split('\n').Last(l => Regex.IsMatch(l, @"\[\d+\] \[icon \w+\] \| " + name + @"( \| \d+)?\s*$"));
+            return app.Run("tap " + Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        /// <summary>The line of the first element whose line holds text, below the line that holds label.</summary>
+        static string LineAfter(AppSession app, string label, string text) =>
+            app.Screen.Split('\n').SkipWhile(l => !l.Contains(label)).First(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
+
+        static int After(AppSession app, string label, string text) =>
+            int.Parse(Regex.Match(LineAfter(app, label, text), @"\[(\d+)\]").Groups[1].Value);
+
+        static string Pick(AppSession app, string picker, string item) => app.Run("pick " + app.Number("picker \"" + picker + "\"") + " " + item);
+
+        static void InOrder(string screen, params string[] texts)
+        {
+            var at = 0;
+            foreach (var text in texts)
+            {
+                var next = screen.IndexOf(text, at, StringComparison.Ordinal);
+                Assert.True(next >= 0, "\"" + text + "\" is missing, or out of order, in:\n" + screen);
+                at = next + text.Length;
+            }
+        }
+
+        #region J25-J27 inbox
+
+        [Fact]
+        public async Task J25_Inbox_ShowsTheLastWeeksMessagesNewestFirst_WithTheUnreadCountOnTheTab()
+        {
+            await using var app = await LoggedInAsync();
+            Assert.Contains("| Inbox | 2", app.Screen);
+
+            var screen = TapTab(app, "Inbox");
+            InOrder(screen, "Route 101 changed", "Acknowledge", "Route 101 dispatched", "Helper assigned", "Acknowledge", "Last refreshed");
+            Assert.Equal(2, Regex.Matches(screen, @"\] Acknowledge").Count);
+            Assert.DoesNotContain("Old notice", screen);
+            Assert.DoesNotContain("No Notifications Found", screen);
+        }
+
+        [Fact]
+        public async Task J26_AcknowledgeAMessage_TheCountDropsAndStaysSoAfterARefresh()
+        {
+            await using var app = await LoggedInAsync();
+            TapTab(app, "Inbox");
+
+            var screen = app.Tap("Acknowledge");
+            Assert.Contains("| Inbox | 1", screen);
+
+            screen = app.Run("refresh " + app.Number("pull-to-refresh"));
+            Assert.Contains("| Inbox | 1", screen);
+            Assert.Single(Regex.Matches(screen, @"\] Acknowledge"));
+            InOrder(screen, "Route 101 changed", "Helper assigned", "Acknowledge");
+        }
+
+        [Fact]
+        public async Task J27_TapAMessage_OpensItsRouteAtItsStop()
+        {
+            await using var app = await LoggedInAsync("1002", "2345");
+            TapTab(app, "Inbox");
+
+            var screen = app.Tap("Route 102 changed");
+            Assert.Contains("== SDPStopDetailsPage", screen);
+            InOrder(screen, "Stop 1", "Family Diner #415", "Customer: 4501-002");
+
+            screen = app.Tap("[icon f060]");
+            Assert.Contains("== SDPRoutesDetailPage", screen);
+            Assert.Contains("102 - Riverside South", screen);
+        }
+
+        #endregion
+
+        #region J28-J29 files
+
+        [Fact]
+        public async Task J28_Files_BrowseTheCentersFilesAndFolders()
+        {
+            await using var app = await LoggedInAsync();
+
+            var screen = TapTab(app, "Files");
+            InOrder(screen, "Riverside", "Dispatch Board", "Forms", "Holiday Schedule", "Yard Map", "Last refreshed");
+            Assert.DoesNotContain("No Files Found", screen);
+
+            screen = app.Tap("Forms");
+            Assert.Contains("== SDPFolderFileListingPage", screen);
+            InOrder(screen, "Forms", "Fuel Log", "Last refreshed");
+            Assert.DoesNotContain("No Files Found", screen);
+
+            Assert.Contains("Holiday Schedule", app.Tap("[icon f060]"));
+        }
+
+        [Fact]
+        public async Task J29_OpenAFile_HandsItToTheViewer_AndALinkToTheBrowser()
+        {
+            await using var app = await LoggedInAsync();
+            TapTab(app, "Files");
+
+            // Downloaded, permission answered (granted on this device), then written out for the external viewer.
+            var screen = app.Tap("Holiday Schedule");
+            Assert.DoesNotContain("**", screen);
+            var saved = Directory.GetFiles(Path.Combine(app.DataFolder, "downloads")).Single();
+            Assert.EndsWith(".txt", saved);
+            Assert.StartsWith("Riverside center holiday schedule", File.ReadAllText(saved));
+
+            // The .url file's address goes to the device's browser, which this host does not have: no error alert.
+            screen = app.Tap("Dispatch Board");
+            Assert.DoesNotContain("**", screen);
+            Assert.Contains("Yard Map", screen);
+        }
+
+        #endregion
+
+        #region J30-J32, J36 settings
+
+        [Fact]
+        public async Task J30_NonDriver_SeesTheProfile_AndChangesTheDefaultCenter()
+        {
+            var (app, login) = await StaffSignedInAsync();
+            await using var _ = app;
+
+            var screen = TapTab(app, "Settings");
+            Assert.Contains("Dana Reed", screen);
+            Assert.Contains("picker \"Default Center\": Riverside", screen);
+            Assert.DoesNotContain("Automatically get alerts for routes assigned to me", screen);
+
+            Assert.Contains("Hillcrest will now be your default Center.", Pick(app, "Default Center", "Hillcrest"));
+            Assert.Contains("picker \"Default Center\": Riverside", app.Answer("Cancel"));
+
+            Pick(app, "Default Center", "Lakeview");
+            screen = app.Answer("Confirm");
+            Assert.Contains("picker \"Center\": Lakeview", screen);
+            Assert.Contains("(804) 555-0188", screen);
+
+            // The next sign-in shows the chosen center in both pickers, with its number.
+            OpenTabs(app, login);
+            screen = TapTab(app, "Settings");
+            Assert.Contains("picker \"Default Center\": Lakeview", screen);
+            Assert.Contains("picker \"Center\": Lakeview", screen);
+            Assert.Contains("(804) 555-0188", screen);
+        }
+
+        [Fact]
+        public async Task J31_NotificationPreference_SavedAndReadBack_ShowCompletedRoutesShowsThem()
+        {
+            await using var app = await LoggedInAsync("1003", "3456");
+            Assert.DoesNotContain("| Completed", app.Screen);
+            TapTab(app, "Settings");
+
+            app.Run("toggle " + After(app, "personnel change", "switch off"));
+            app.Run("toggle " + After(app, "Show Completed Routes", "switch off"));
+            Assert.DoesNotContain("**", app.Screen);
+
+            TapTab(app, "Routes");
+            var screen = app.Run("refresh " + app.Number("pull-to-refresh"));
+            Assert.Contains("301 - Lakeview Shore | Completed", screen);
+
+            // Read back on the next start: the preference from the gateway, the switch from the phone.
+            app.StartApp();
+            app.LogIn("1003", "3456");
+            TapTab(app, "Settings");
+            Assert.Contains("switch on", LineAfter(app, "personnel change", "switch"));
+            Assert.Contains("switch off", LineAfter(app, "stops are added", "switch"));
+            Assert.Contains("switch on", LineAfter(app, "Show Completed Routes", "switch"));
+        }
+
+        [Fact]
+        public async Task J32_RoadsideNumber_OfEachCenter_OnlyTheRoadsideType()
+        {
+            await using var app = await LoggedInAsync();
+
+            var screen = TapTab(app, "Settings");
+            Assert.Contains("picker \"Center\": Riverside", screen);
+            Assert.Contains("(704) 555-0199", screen);
+
+            Assert.Contains("(804) 555-0188", Pick(app, "Center", "Lakeview"));
+            // Hillcrest has three numbers, one of them roadside.
+            screen = Pick(app, "Center", "Hillcrest");
+            Assert.Contains("Phone: | (404) 555-0177", screen);
+
+            Assert.Contains("Call (404) 555-0177?", app.Tap("Phone:"));
+            // Yes hands tel:(404) 555-0177 to the device's dialer.
+            screen = app.Answer("Yes");
+            Assert.DoesNotContain("**", screen);
+        }
+
+        [Fact]
+        public async Task J36_TermsAndPrivacy_GoToTheBrowser()
+        {
+            await using var app = await LoggedInAsync();
+            TapTab(app, "Settings");
+
+            // The device's browser is not part of this host: the app's own alert for a browser that did not open.
+            Assert.Contains("Something went wrong when trying to open a browser", app.Tap("Terms and Conditions"));
+            app.Answer("OK");
+            Assert.Contains("Something went wrong when trying to open a browser", app.Tap("Privacy Policy"));
+        }
+
+        #endregion
+
+        #region J34 route subscriptions
+
+        [Fact]
+        public async Task J34_RouteSubscriptions_OpenFromRoutesSettings_AddUnderItsCenter_Remove()
+        {
+            var (app, _) = await StaffSignedInAsync();
+            await using var __ = app;
+            TapTab(app, "Settings");
+            Pick(app, "Default Center", "Lakeview");
+            app.Answer("Confirm");
+
+            var screen = app.Tap("Routes Settings");
+            Assert.Contains("== SDPSubscriptionsPopUpPage", screen);
+            Assert.Contains("picker \"Center\": Lakeview", screen);
+            InOrder(screen, "Example: 101T", "Lakeview", "301", "Riverside", "101", "102", "Done");
+
+            Pick(app, "Center", "Hillcrest");
+            app.Type("Enter Route Number", "401");
+            Assert.Contains("Route Subscription Successfully Sent!", app.Tap("Subscribe"));
+            screen = app.Answer("OK");
+            InOrder(screen, "Example: 101T", "Hillcrest", "401", "Lakeview", "301", "Riverside", "101", "102", "Done");
+
+            app.Run("tap " + After(app, "401", "button \"X\""));
+            Assert.Contains("Success!", app.Answer("Remove It"));
+            screen = app.Answer("OK");
+            Assert.DoesNotContain("401", screen);
+            Assert.DoesNotMatch(@"(?m)^\s*Hillcrest\s*$", screen);
+
+            screen = app.Tap("Done");
+            Assert.DoesNotContain("SDPSubscriptionsPopUpPage", screen);
+            Assert.Contains("Routes Settings", screen);
+        }
+
+        #endregion
+
+        #region J35 tooltips
+
+        [Fact]
+        public async Task J35_Tooltips_InTrainingMode_TheFilesTipAndTheSettingsChainShowOnce()
+        {
+            await using var app = await LoggedInAsync();
+            TapTab(app, "Settings");
+            app.Run("toggle " + After(app, "Hide Tooltips", "switch on"));
+
+            var screen = TapTab(app, "Files");
+            Assert.Contains("== SDPTrainingPopUpPage", screen);
+            Assert.Contains("You can see all the Distribution Center's files here", screen);
+            app.Tap("Close");
+            Assert.DoesNotContain("SDPTrainingPopUpPage", TapTab(app, "Files"));
+
+            screen = TapTab(app, "Settings");
+            Assert.Contains("image gear60.png", screen);
+            Assert.Contains("Manage your preferences for specific notifications", app.Tap("Close"));
+            Assert.Contains("Tap here to view roadside assistance number by the center", app.Tap("Close"));
+            Assert.DoesNotContain("SDPTrainingPopUpPage", app.Tap("Close"));
+            Assert.DoesNotContain("SDPTrainingPopUpPage", TapTab(app, "Settings"));
+        }
+
+        #endregion
+
+        sealed class TestAccount : IAccount
+        {
+            public string Username { get; set; }
+            public string Environment => "login.microsoftonline.com";
+            public AccountId HomeAccountId => new AccountId("uid.utid", "uid", "utid");
+        }
+    }
+}
