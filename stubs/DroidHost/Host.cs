@@ -78,6 +78,9 @@ namespace DroidHost
             {
                 if (s_loop != null)
                     return;
+                // This device reaches nothing but this machine: requests to other hosts (MSAL's identity provider)
+                // go to a closed local port and fail there, as sign-in does with no network.
+                System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy("http://127.0.0.1:9", true);
                 s_loop = new UiLoop();
                 s_services = new PlatformServices(s_loop);
                 s_loop.Invoke(() =>

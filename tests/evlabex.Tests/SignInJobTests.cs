@@ -57,8 +57,6 @@ namespace evlabex.Tests
         [Fact]
         public async Task J3_NonDriverLogIn_EndsInTheAlertWithoutTheProvider_AndTheGatewayHalfSignsInTheStaffUser()
         {
-            // MSAL's requests go to a closed local port, so no run leaves this machine (the gateway is local).
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9", true);
             await using var app = await AppSession.StartAsync();
             app.Tap("I Accept");
 
