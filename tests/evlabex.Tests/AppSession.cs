@@ -4,8 +4,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DroidHost;
+using evlabex._API.Authentication;
 using GatewayServer;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Identity.Client;
 
 namespace evlabex.Tests
 {
@@ -28,6 +30,25 @@ namespace evlabex.Tests
             await session.Gateway.StartAsync();
             session.StartApp();
             return session;
+        }
+
+        /// <summary>A started app with a driver logged in (the agreement accepted).</summary>
+        public static async Task<AppSession> LoggedInAsync(string driverNumber = "1001", string pin = "1234")
+        {
+            var session = await StartAsync();
+            session.LogIn(driverNumber, pin);
+            return session;
+        }
+
+        /// <summary>The staff user's Microsoft sign-in as MSAL gives it (the identity provider is not reachable here).</summary>
+        public static AuthenticationResultWrapper StaffSignIn()
+        {
+            var signedIn = new AuthenticationResult("access", false, "unique-id", DateTimeOffset.Now.AddHours(1), DateTimeOffset.Now.AddHours(1),
+                "tenant", new TestAccount { Username = "dana.reed@example.com" }, "id-token", new[] { "User.Read" }, Guid.NewGuid());
+            var wrapper = new AuthenticationResultWrapper(signedIn);
+            wrapper.UserInfo.GivenName = "Dana";
+            wrapper.UserInfo.FamilyName = "Reed";
+            return wrapper;
         }
 
         /// <summary>Starts the app (again: a second start keeps the data folder, as the phone keeps preferences).</summary>
@@ -58,12 +79,33 @@ namespace evlabex.Tests
             return Tap("Login");
         }
 
+        /// <summary>Taps a tab of the bottom bar ("[icon] | name", with its badge if any).</summary>
+        public string TapTab(string name)
+        {
+            var line = Screen.Split('\n').Last(l => Regex.IsMatch(l, @"\[\d+\] \[icon \w+\] \| " + name + @"( \| \d+)?\s*$"));
+            return Run("tap " + Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        /// <summary>The line of the first actionable element whose line holds text, below the line that holds label.</summary>
+        public string LineAfter(string label, string text) =>
+            Screen.Split('\n').SkipWhile(l => !l.Contains(label)).First(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
+
+        public int After(string label, string text) =>
+            int.Parse(Regex.Match(LineAfter(label, text), @"\[(\d+)\]").Groups[1].Value);
+
         /// <summary>The number the screen gives the actionable element whose line holds text.</summary>
         public int Number(string text)
         {
             var line = Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"))
                 ?? throw new InvalidOperationException("No element \"" + text + "\" on the screen:\n" + Screen);
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        sealed class TestAccount : IAccount
+        {
+            public string Username { get; set; }
+            public string Environment => "login.microsoftonline.com";
+            public AccountId HomeAccountId => new AccountId("uid.utid", "uid", "utid");
         }
 
         public async ValueTask DisposeAsync()

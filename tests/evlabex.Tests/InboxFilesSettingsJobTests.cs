@@ -21,12 +21,6 @@ namespace evlabex.Tests
     /// </summary>
     public class InboxFilesSettingsJobTests
     {
-        static async Task<AppSession> LoggedInAsync(string driverNumber = "1001", string pin = "1234")
-        {
-            var app = await AppSession.StartAsync();
-            app.LogIn(driverNumber, pin);
-            return app;
-        }
 
         /// <summary>
         /// The staff sign-in after the Microsoft account is known (the identity provider is not reachable here), then
@@ -36,11 +30,7 @@ namespace evlabex.Tests
         {
             var app = await AppSession.StartAsync();
             app.Tap("I Accept");
-            var signedIn = new AuthenticationResult("access", false, "unique-id", DateTimeOffset.Now.AddHours(1), DateTimeOffset.Now.AddHours(1),
-                "tenant", new TestAccount { Username = "dana.reed@example.com" }, "id-token", new[] { "User.Read" }, Guid.NewGuid());
-            var wrapper = new AuthenticationResultWrapper(signedIn);
-            wrapper.UserInfo.GivenName = "Dana";
-            wrapper.UserInfo.FamilyName = "Reed";
+            var wrapper = AppSession.StaffSignIn();
             Assert.True(app.Host.Invoke(() => App.CredentialManager.AzureLogin(wrapper)).Successful);
             var login = app.Host.Invoke(() => Task.FromResult((SDPLoginPage)((NavigationPage)Application.Current.MainPage).CurrentPage));
             OpenTabs(app, login);
@@ -52,20 +42,6 @@ namespace evlabex.Tests
             app.Host.Invoke(async () => typeof(SDPLoginPage).GetMethod("RedirectToRouteSearch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(login, null));
             return app.Run("show");
         }
-
-        /// <summary>Taps a tab of the bottom bar ("[icon] | name", with its badge if any).</summary>
-        static string TapTab(AppSession app, string name)
-        {
-            var line = app.Screen.Split('\n').Last(l => Regex.IsMatch(l, @"\[\d+\] \[icon \w+\] \| " + name + @"( \| \d+)?\s*$"));
-            return app.Run("tap " + Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
-        }
-
-        /// <summary>The line of the first element whose line holds text, below the line that holds label.</summary>
-        static string LineAfter(AppSession app, string label, string text) =>
-            app.Screen.Split('\n').SkipWhile(l => !l.Contains(label)).First(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
-
-        static int After(AppSession app, string label, string text) =>
-            int.Parse(Regex.Match(LineAfter(app, label, text), @"\[(\d+)\]").Groups[1].Value);
 
         static string Pick(AppSession app, string picker, string item) => app.Run("pick " + app.Number("picker \"" + picker + "\"") + " " + item);
 
@@ -85,10 +61,10 @@ namespace evlabex.Tests
         [Fact]
         public async Task J25_Inbox_ShowsTheLastWeeksMessagesNewestFirst_WithTheUnreadCountOnTheTab()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             Assert.Contains("| Inbox | 2", app.Screen);
 
-            var screen = TapTab(app, "Inbox");
+            var screen = app.TapTab("Inbox");
             InOrder(screen, "Route 101 changed", "Acknowledge", "Route 101 dispatched", "Helper assigned", "Acknowledge", "Last refreshed");
             Assert.Equal(2, Regex.Matches(screen, @"\] Acknowledge").Count);
             Assert.DoesNotContain("Old notice", screen);
@@ -98,8 +74,8 @@ namespace evlabex.Tests
         [Fact]
         public async Task J26_AcknowledgeAMessage_TheCountDropsAndStaysSoAfterARefresh()
         {
-            await using var app = await LoggedInAsync();
-            TapTab(app, "Inbox");
+            await using var app = await AppSession.LoggedInAsync();
+            app.TapTab("Inbox");
 
             var screen = app.Tap("Acknowledge");
             Assert.Contains("| Inbox | 1", screen);
@@ -113,8 +89,8 @@ namespace evlabex.Tests
         [Fact]
         public async Task J27_TapAMessage_OpensItsRouteAtItsStop()
         {
-            await using var app = await LoggedInAsync("1002", "2345");
-            TapTab(app, "Inbox");
+            await using var app = await AppSession.LoggedInAsync("1002", "2345");
+            app.TapTab("Inbox");
 
             var screen = app.Tap("Route 102 changed");
             Assert.Contains("== SDPStopDetailsPage", screen);
@@ -132,9 +108,9 @@ namespace evlabex.Tests
         [Fact]
         public async Task J28_Files_BrowseTheCentersFilesAndFolders()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
 
-            var screen = TapTab(app, "Files");
+            var screen = app.TapTab("Files");
             InOrder(screen, "Riverside", "Dispatch Board", "Forms", "Holiday Schedule", "Yard Map", "Last refreshed");
             Assert.DoesNotContain("No Files Found", screen);
 
@@ -149,8 +125,8 @@ namespace evlabex.Tests
         [Fact]
         public async Task J29_OpenAFile_HandsItToTheViewer_AndALinkToTheBrowser()
         {
-            await using var app = await LoggedInAsync();
-            TapTab(app, "Files");
+            await using var app = await AppSession.LoggedInAsync();
+            app.TapTab("Files");
 
             // Downloaded, permission answered (granted on this device), then written out for the external viewer.
             var screen = app.Tap("Holiday Schedule");
@@ -175,7 +151,7 @@ namespace evlabex.Tests
             var (app, login) = await StaffSignedInAsync();
             await using var _ = app;
 
-            var screen = TapTab(app, "Settings");
+            var screen = app.TapTab("Settings");
             Assert.Contains("Dana Reed", screen);
             Assert.Contains("picker \"Default Center\": Riverside", screen);
             Assert.DoesNotContain("Automatically get alerts for routes assigned to me", screen);
@@ -190,7 +166,7 @@ namespace evlabex.Tests
 
             // The next sign-in shows the chosen center in both pickers, with its number.
             OpenTabs(app, login);
-            screen = TapTab(app, "Settings");
+            screen = app.TapTab("Settings");
             Assert.Contains("picker \"Default Center\": Lakeview", screen);
             Assert.Contains("picker \"Center\": Lakeview", screen);
             Assert.Contains("(804) 555-0188", screen);
@@ -199,33 +175,33 @@ namespace evlabex.Tests
         [Fact]
         public async Task J31_NotificationPreference_SavedAndReadBack_ShowCompletedRoutesShowsThem()
         {
-            await using var app = await LoggedInAsync("1003", "3456");
+            await using var app = await AppSession.LoggedInAsync("1003", "3456");
             Assert.DoesNotContain("| Completed", app.Screen);
-            TapTab(app, "Settings");
+            app.TapTab("Settings");
 
-            app.Run("toggle " + After(app, "personnel change", "switch off"));
-            app.Run("toggle " + After(app, "Show Completed Routes", "switch off"));
+            app.Run("toggle " + app.After("personnel change", "switch off"));
+            app.Run("toggle " + app.After("Show Completed Routes", "switch off"));
             Assert.DoesNotContain("**", app.Screen);
 
-            TapTab(app, "Routes");
+            app.TapTab("Routes");
             var screen = app.Run("refresh " + app.Number("pull-to-refresh"));
             Assert.Contains("301 - Lakeview Shore | Completed", screen);
 
             // Read back on the next start: the preference from the gateway, the switch from the phone.
             app.StartApp();
             app.LogIn("1003", "3456");
-            TapTab(app, "Settings");
-            Assert.Contains("switch on", LineAfter(app, "personnel change", "switch"));
-            Assert.Contains("switch off", LineAfter(app, "stops are added", "switch"));
-            Assert.Contains("switch on", LineAfter(app, "Show Completed Routes", "switch"));
+            app.TapTab("Settings");
+            Assert.Contains("switch on", app.LineAfter("personnel change", "switch"));
+            Assert.Contains("switch off", app.LineAfter("stops are added", "switch"));
+            Assert.Contains("switch on", app.LineAfter("Show Completed Routes", "switch"));
         }
 
         [Fact]
         public async Task J32_RoadsideNumber_OfEachCenter_OnlyTheRoadsideType()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
 
-            var screen = TapTab(app, "Settings");
+            var screen = app.TapTab("Settings");
             Assert.Contains("picker \"Center\": Riverside", screen);
             Assert.Contains("(704) 555-0199", screen);
 
@@ -243,8 +219,8 @@ namespace evlabex.Tests
         [Fact]
         public async Task J36_TermsAndPrivacy_GoToTheBrowser()
         {
-            await using var app = await LoggedInAsync();
-            TapTab(app, "Settings");
+            await using var app = await AppSession.LoggedInAsync();
+            app.TapTab("Settings");
 
             // The device's browser is not part of this host: the app's own alert for a browser that did not open.
             Assert.Contains("Something went wrong when trying to open a browser", app.Tap("Terms and Conditions"));
@@ -261,7 +237,7 @@ namespace evlabex.Tests
         {
             var (app, _) = await StaffSignedInAsync();
             await using var __ = app;
-            TapTab(app, "Settings");
+            app.TapTab("Settings");
             Pick(app, "Default Center", "Lakeview");
             app.Answer("Confirm");
 
@@ -276,7 +252,7 @@ namespace evlabex.Tests
             screen = app.Answer("OK");
             InOrder(screen, "Example: 101T", "Hillcrest", "401", "Lakeview", "301", "Riverside", "101", "102", "Done");
 
-            app.Run("tap " + After(app, "401", "button \"X\""));
+            app.Run("tap " + app.After("401", "button \"X\""));
             Assert.Contains("Success!", app.Answer("Remove It"));
             screen = app.Answer("OK");
             Assert.DoesNotContain("401", screen);
@@ -294,31 +270,24 @@ namespace evlabex.Tests
         [Fact]
         public async Task J35_Tooltips_InTrainingMode_TheFilesTipAndTheSettingsChainShowOnce()
         {
-            await using var app = await LoggedInAsync();
-            TapTab(app, "Settings");
-            app.Run("toggle " + After(app, "Hide Tooltips", "switch on"));
+            await using var app = await AppSession.LoggedInAsync();
+            app.TapTab("Settings");
+            app.Run("toggle " + app.After("Hide Tooltips", "switch on"));
 
-            var screen = TapTab(app, "Files");
+            var screen = app.TapTab("Files");
             Assert.Contains("== SDPTrainingPopUpPage", screen);
             Assert.Contains("You can see all the Distribution Center's files here", screen);
             app.Tap("Close");
-            Assert.DoesNotContain("SDPTrainingPopUpPage", TapTab(app, "Files"));
+            Assert.DoesNotContain("SDPTrainingPopUpPage", app.TapTab("Files"));
 
-            screen = TapTab(app, "Settings");
+            screen = app.TapTab("Settings");
             Assert.Contains("image gear60.png", screen);
             Assert.Contains("Manage your preferences for specific notifications", app.Tap("Close"));
             Assert.Contains("Tap here to view roadside assistance number by the center", app.Tap("Close"));
             Assert.DoesNotContain("SDPTrainingPopUpPage", app.Tap("Close"));
-            Assert.DoesNotContain("SDPTrainingPopUpPage", TapTab(app, "Settings"));
+            Assert.DoesNotContain("SDPTrainingPopUpPage", app.TapTab("Settings"));
         }
 
         #endregion
-
-        sealed class TestAccount : IAccount
-        {
-            public string Username { get; set; }
-            public string Environment => "login.microsoftonline.com";
-            public AccountId HomeAccountId => new AccountId("uid.utid", "uid", "utid");
-        }
     }
 }

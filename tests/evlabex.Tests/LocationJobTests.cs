@@ -22,12 +22,6 @@ namespace evlabex.Tests
     /// </summary>
     public class LocationJobTests
     {
-        static async Task<AppSession> LoggedInAsync()
-        {
-            var app = await AppSession.StartAsync();
-            app.LogIn("1001", "1234");
-            return app;
-        }
 
         /// <summary>Locations tab, a search by customer name, then the location's details.</summary>
         static string OpenLocation(AppSession app, string name)
@@ -63,7 +57,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task SearchLocations_ByCenterConceptAndFields_ChecksTheFiltersAndCachesConcepts()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             var screen = app.Tap("| Locations");
             Assert.Contains("picker \"Center\": Riverside", screen);
 
@@ -109,7 +103,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task FilterFoundLocations_ByText_ShowsMatchingCardsUntilCleared()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("| Locations");
             app.Type("Enter Customer Name", "diner");
             app.Tap("] Search");
@@ -131,7 +125,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task LocationDetails_ShowNextDeliveryAddressNotesAndPhotos_AndRefresh()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             var screen = OpenLocation(app, "#412");
             Assert.Contains("== SDPLocationDetailsPage", screen);
             foreach (var text in new[] { "Family Diner #412", "Customer Number: 4501-001", "Next Delivery Planned for:", "Assigned Driver: Maria Lopez",
@@ -156,7 +150,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task DriverNote_OnStopAndLocation_SavedAndReadBack_CancelKeepsTheSavedNote()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("Details");
             app.Tap("Family Diner #412");
 
@@ -192,7 +186,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task DriverNote_CancelOnStopWhileOffline_AlertsAndGivesTheSectionsBack()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("Details");
             app.Tap("Family Diner #412");
             app.Tap("[icon f303]");
@@ -215,7 +209,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task AddPhoto_OnStopAndLocationSections_ShowsItAndOpensFullSize_BrowseAndDelete()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             var png = Path.Combine(app.DataFolder, "photo.png");
             Directory.CreateDirectory(app.DataFolder);
             File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
@@ -259,7 +253,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task LocationMap_AllowedOnRequest_CentresBetweenGpsAndPin_ShowsInfo()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             ((PermissionsImplementation)CrossPermissions.Current).SetStatus(Permission.Location, PermissionStatus.Denied);
             app.Run("gps 35.3112 -80.985");
             OpenLocation(app, "#412");
@@ -279,7 +273,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task FixGeofence_FromStopMapAndLocationMap_UsesCurrentPositionAndSubmitsOnce()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Run("gps 35.3 -80.7");
             app.Tap("Details");
             app.Tap("Family Diner #412");
@@ -312,7 +306,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task Tooltips_InTrainingMode_RunTheLocationsAndDetailsChainsOnce()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("| Settings");
             app.Run("toggle " + app.Number("switch on"));
 

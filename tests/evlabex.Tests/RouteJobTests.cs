@@ -17,33 +17,13 @@ namespace evlabex.Tests
     /// </summary>
     public class RouteJobTests
     {
-        static async Task<AppSession> LoggedInAsync()
-        {
-            var app = await AppSession.StartAsync();
-            app.LogIn("1001", "1234");
-            return app;
-        }
-
-        /// <summary>Taps a tab of the bottom bar ("[icon] | name", the last such line).</summary>
-        static string TapTab(AppSession app, string name)
-        {
-            var line = app.Screen.Split('\n').Last(l => l.TrimEnd().EndsWith("| " + name) && Regex.IsMatch(l, @"\[\d+\]"));
-            return app.Run("tap " + Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
-        }
-
-        /// <summary>The number of the first element whose line holds text, below the line that holds label.</summary>
-        static int After(AppSession app, string label, string text)
-        {
-            var line = app.Screen.Split('\n').SkipWhile(l => !l.Contains(label)).First(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
-            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
-        }
 
         #region J8 search routes
 
         [Fact]
         public async Task SearchRoutes_FilterPanel_SearchesByNameBillToAndAlertsInRouteNumberOrder()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("[icon f0b0]");
             app.Tap("My Routes");
             app.Run("pick " + app.Number("picker \"Sort By\"") + " Route Number");
@@ -84,7 +64,7 @@ namespace evlabex.Tests
             app.Tap("[icon f0b0]");
             app.Run("pick " + app.Number("picker \"Center\"") + " Riverside");
             var start = app.Screen.Split('\n').First(l => l.Contains("] date "));
-            screen = app.Run("date " + After(app, "And:", "] date ") + " " + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"));
+            screen = app.Run("date " + app.After("And:", "] date ") + " " + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd"));
             Assert.Contains("Incompatible Date Entered", screen);
             screen = app.Answer("OK");
             Assert.Contains("] date " + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"), screen);
@@ -100,7 +80,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task FilterShownRoutes_ByText_ShowsMatchingCardsUntilCleared()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
 
             app.Type("Search within results", "carter");
             var screen = app.Tap("[icon f002]");
@@ -120,7 +100,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task Bell_OnAFilteredCard_SubscribesThatRouteAndExplainsOnce()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Type("Search within results", "Mill");
             app.Tap("[icon f002]");
 
@@ -148,7 +128,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task RouteDetails_OpenAndRefresh_ShowsTheStopsAndRetriesAFailedRefresh()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
 
             var screen = app.Tap("Details");
             Assert.Contains("== SDPRoutesDetailPage", screen);
@@ -192,7 +172,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task Directions_AfterRefresh_OffersEachBlockOnceAndAsksTwice()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("Details");
             app.Run("refresh " + app.Number("pull-to-refresh"));
 
@@ -216,7 +196,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task StopDetails_OpenAndRefresh_ShowsTheStopAndTheSavedNotes()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("Details");
 
             var screen = app.Tap("Family Diner #412");
@@ -239,7 +219,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task CallCustomer_FromStopDetails_AsksBeforeDialling()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             app.Tap("Details");
             app.Tap("Family Diner #412");
 
@@ -258,7 +238,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task StopMap_LocationAllowedOnRequest_ShowsThePinInfoFixAndDirections()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             var permissions = (PermissionsImplementation)CrossPermissions.Current;
             app.Run("gps 35.20 -80.90");
             app.Tap("Details");
@@ -294,7 +274,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task PendingPush_OnResume_OpensTheRouteAtTheStopOnce()
         {
-            await using var app = await LoggedInAsync();
+            await using var app = await AppSession.LoggedInAsync();
             try
             {
                 app.Host.Invoke(() =>
@@ -324,11 +304,11 @@ namespace evlabex.Tests
         [Fact]
         public async Task Tooltips_InTrainingMode_RunTheRoutesChainOnce()
         {
-            await using var app = await LoggedInAsync();
-            TapTab(app, "Settings");
-            app.Run("toggle " + After(app, "Hide Tooltips", "] switch on"));
+            await using var app = await AppSession.LoggedInAsync();
+            app.TapTab("Settings");
+            app.Run("toggle " + app.After("Hide Tooltips", "] switch on"));
 
-            var screen = TapTab(app, "Routes");
+            var screen = app.TapTab("Routes");
             Assert.Contains("Welcome to TALMEMEX Driver!", screen);
             for (int tip = 1; tip <= 5; tip++)
             {
@@ -339,7 +319,7 @@ namespace evlabex.Tests
             Assert.Contains("Click on the TALMEMEX Logo", screen);
 
             Assert.Contains("== SDPTabbedView", app.Tap("Close"));
-            Assert.DoesNotContain("SDPTrainingPopUpPage", TapTab(app, "Routes"));
+            Assert.DoesNotContain("SDPTrainingPopUpPage", app.TapTab("Routes"));
         }
 
         #endregion

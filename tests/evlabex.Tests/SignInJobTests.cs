@@ -64,12 +64,7 @@ namespace evlabex.Tests
             Assert.True(app.Host.WaitFor("Unable to Sign In", MsalTimeout));
             Assert.Contains("== SDPLoginPage", app.Answer("OK"));
 
-            var account = new TestAccount { Username = "dana.reed@example.com" };
-            var signedIn = new AuthenticationResult("access", false, "unique-id", DateTimeOffset.Now.AddHours(1), DateTimeOffset.Now.AddHours(1),
-                "tenant", account, "id-token", new[] { "User.Read" }, Guid.NewGuid());
-            var wrapper = new AuthenticationResultWrapper(signedIn);
-            wrapper.UserInfo.GivenName = "Dana";
-            wrapper.UserInfo.FamilyName = "Reed";
+            var wrapper = AppSession.StaffSignIn();
             var result = app.Host.Invoke(() => App.CredentialManager.AzureLogin(wrapper));
 
             Assert.True(result.Successful);
@@ -185,11 +180,5 @@ namespace evlabex.Tests
         }
 
         /// <summary>The signed-in Microsoft account as MSAL hands it back.</summary>
-        sealed class TestAccount : IAccount
-        {
-            public string Username { get; set; }
-            public string Environment => "login.microsoftonline.com";
-            public AccountId HomeAccountId => new AccountId("uid.utid", "uid", "utid");
-        }
     }
 }
