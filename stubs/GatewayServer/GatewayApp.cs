@@ -172,7 +172,8 @@ namespace GatewayServer
                     // The app sends the customer-name entry here too: it matches the number ("4501-001") or the name.
                     && (number == null || Has($"{c.BillTo}-{c.ShipTo:000}", number) || Has(c.CustomerName, number))
                     && (store == null || Has(c.StoreNumber, store))
-                    && (name == null || Has(c.CustomerName, name))
+                    // The app sends the address entry as customerName: it matches the address line ("55 Canal St").
+                    && (name == null || Has(c.Address1, name))
                     && (city == null || Has(c.City, city))
                     && (state == null || Has(c.State, state))
                     && (zip == null || Has(c.Zip, zip)));

@@ -98,6 +98,14 @@ namespace evlabex.Tests
             app.Run("online");
             Assert.DoesNotContain("**", screen);
             Assert.Contains("{None | Burger Barn | Family Diner | Independent | Pizza Place}", screen);
+
+            // The address is searched as the address line (Lakeview's 55 Canal St), not as the whole center.
+            app.Type("Enter State Abbreviation", "");
+            app.Run("pick " + app.Number("picker \"Concept\"") + " None");
+            app.Type("Enter Address", "Canal St");
+            screen = app.Tap("] Search");
+            Assert.Contains("Pizza Place #12", screen);
+            Assert.DoesNotContain("#501", screen);
         }
 
         [Fact]

@@ -1760,7 +1760,7 @@ namespace evlabex._Scenes.Locations
 			// An index of 0 or below means the blank entry or no selection, so no concept is sent
 			// to the search.
 			string concept_selected = (_conceptPicker.SelectedIndex <= 0) ? null : (_chosenConcept);
-			string customerName_selected = (SDPStringSugar.IsStringWhitespaceOrEmpty(_customerNameEntry.Text)) ? null : (_customerNameEntry.Text);
+			string customerName_selected = (SDPStringSugar.IsStringWhitespaceOrEmpty(_addressEntry.Text)) ? null : (_addressEntry.Text);
 			string city_selected = (SDPStringSugar.IsStringWhitespaceOrEmpty(_cityEntry.Text)) ? null : (_cityEntry.Text);
 			string state_selected = (SDPStringSugar.IsStringWhitespaceOrEmpty(_stateEntry.Text)) ? null : (_stateEntry.Text);
 			string zip_selected = (SDPStringSugar.IsStringWhitespaceOrEmpty(_zipEntry.Text)) ? null : (_zipEntry.Text);
