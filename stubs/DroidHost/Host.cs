@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using evlabex;
 using evlabex._Models;
+using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
@@ -45,6 +46,9 @@ namespace DroidHost
 
         /// <summary>True once the app has been closed (back key and "Yes" to close, or the last page backed out of).</summary>
         public bool Closed => _closed;
+
+        /// <summary>The tapped push message the app is started from: the intent's "gcm" extra, as Android hands it.</summary>
+        public string Gcm { get; set; }
 
         /// <summary>How long Run and Start wait for the app to settle.</summary>
         public TimeSpan IdleTimeout { get; set; } = TimeSpan.FromSeconds(30);
@@ -135,6 +139,20 @@ namespace DroidHost
             });
 
             var app = new App();
+            // As MainActivity.OnCreate: {"tag": {"RouteId": "12", "StopNumber": "3"}} is kept for after sign-in; bad JSON is ignored.
+            if (Gcm != null)
+            {
+                try
+                {
+                    var gcm = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(Gcm);
+                    gcm.TryGetValue("tag", out var tag);
+                    tag.TryGetValue("RouteId", out string routeId);
+                    tag.TryGetValue("StopNumber", out string stopNumber);
+                    if (routeId != null && stopNumber != null && int.TryParse(routeId, out int tagRouteId) && int.TryParse(stopNumber, out int tagStopNumber))
+                        App.PushNotificationManager.SetupPushResponse(true, tagRouteId, tagStopNumber);
+                }
+                catch { }
+            }
             App.APIGatewayAuthentication["gateway_url"] = _gatewayUrl + "channel/driver-management-v1/";
             App.APIGatewayAuthentication["token_url"] = _gatewayUrl + "token";
             App.ParentWindow = this;

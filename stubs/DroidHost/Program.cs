@@ -7,6 +7,7 @@ namespace DroidHost
         public static int Main(string[] args)
         {
             var gateway = "http://127.0.0.1:5080/";
+            string gcm = null;
             var data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "evlabex-droidhost");
             for (int i = 0; i < args.Length; i++)
             {
@@ -14,14 +15,16 @@ namespace DroidHost
                     gateway = args[++i];
                 else if (args[i] == "--data" && i + 1 < args.Length)
                     data = args[++i];
+                else if (args[i] == "--gcm" && i + 1 < args.Length)
+                    gcm = args[++i];
                 else
                 {
-                    Console.Error.WriteLine("Usage: DroidHost [--gateway URL] [--data DIR]");
+                    Console.Error.WriteLine("Usage: DroidHost [--gateway URL] [--data DIR] [--gcm JSON]");
                     return 2;
                 }
             }
 
-            using (var host = new Host(gateway, data, Console.Out))
+            using (var host = new Host(gateway, data, Console.Out) { Gcm = gcm })
             {
                 Console.WriteLine("(data folder " + Path.GetFullPath(data) + ", gateway " + gateway + ")");
                 host.Start();

@@ -23,12 +23,13 @@ namespace evlabex.Tests
         public Host Host { get; private set; }
         public string Screen { get; private set; }
 
-        public static async Task<AppSession> StartAsync()
+        /// <summary>Starts the gateway, then the app (from a tapped push message when gcm is given).</summary>
+        public static async Task<AppSession> StartAsync(string gcm = null)
         {
             var session = new AppSession();
             session.Gateway = GatewayApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
             await session.Gateway.StartAsync();
-            session.StartApp();
+            session.StartApp(gcm);
             return session;
         }
 
@@ -52,10 +53,10 @@ namespace evlabex.Tests
         }
 
         /// <summary>Starts the app (again: a second start keeps the data folder, as the phone keeps preferences).</summary>
-        public string StartApp()
+        public string StartApp(string gcm = null)
         {
             Host?.Dispose();
-            Host = new Host(GatewayUrl, DataFolder, TextWriter.Null);
+            Host = new Host(GatewayUrl, DataFolder, TextWriter.Null) { Gcm = gcm };
             Host.Start();
             return Screen = Host.Screen();
         }

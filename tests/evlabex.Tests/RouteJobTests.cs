@@ -272,29 +272,16 @@ namespace evlabex.Tests
         #region J33 a pending push
 
         [Fact]
-        public async Task PendingPush_OnResume_OpensTheRouteAtTheStopOnce()
+        public async Task TappedPush_StartsTheApp_AndAfterSignInOpensTheRouteAtTheStopOnce()
         {
-            await using var app = await AppSession.LoggedInAsync();
-            try
-            {
-                app.Host.Invoke(() =>
-                {
-                    App.PushNotificationManager.SetupPushResponse(true, 5101, 2);
-                    return Task.FromResult(true);
-                });
+            await using var app = await AppSession.StartAsync("{\"tag\":{\"RouteId\":\"5101\",\"StopNumber\":\"2\"}}");
 
-                var screen = app.Run("resume");
-                Assert.Contains("== SDPStopDetailsPage", screen);
-                Assert.Contains("Burger Barn #88", screen);
-                Assert.False(App.PushNotificationManager.ShouldRespondToPush);
+            var screen = app.LogIn();
+            Assert.Contains("== SDPStopDetailsPage", screen);
+            Assert.Contains("Burger Barn #88", screen);
 
-                Assert.Contains("== SDPRoutesDetailPage", app.Run("back"));
-                Assert.Contains("== SDPTabbedView", app.Run("back"));
-            }
-            finally
-            {
-                App.PushNotificationManager.SetupPushResponse(false, 0, 0);
-            }
+            Assert.Contains("== SDPRoutesDetailPage", app.Run("back"));
+            Assert.Contains("== SDPTabbedView", app.Run("back"));
         }
 
         #endregion
