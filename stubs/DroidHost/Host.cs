@@ -157,6 +157,7 @@ namespace DroidHost
             App.APIGatewayAuthentication["token_url"] = _gatewayUrl + "token";
             App.ParentWindow = this;
             App.PageManager.SetScreenSize(ScreenWidth, ScreenHeight);
+            PhoneAccount.PutInto(App.PublicClientApplication, _dataFolder);
 
             app.SendStart();
         }
@@ -277,7 +278,7 @@ namespace DroidHost
         #region commands
 
         const string Help = "Commands: show, tap N, type N TEXT, pick N ITEM, toggle N, date N yyyy-MM-dd (or HH:mm), refresh N, pin N, back, " +
-                            "answer TEXT, offline, online, gps LAT LON, photo PATH, sleep, resume, quit";
+                            "answer TEXT, offline, online, gps LAT LON, photo PATH, account EMAIL GIVEN FAMILY, sleep, resume, quit";
 
         string Dispatch(string command)
         {
@@ -322,6 +323,12 @@ namespace DroidHost
                     if (!File.Exists(path))
                         return "No such file: " + path;
                     ((MediaImplementation)CrossMedia.Current).PhotoPath = path;
+                    return null;
+                case "account":
+                    if (args.Length != 3)
+                        return "Usage: account EMAIL GIVEN FAMILY (the Microsoft account signed in on the phone)";
+                    PhoneAccount.Save(_dataFolder, args[0], args[1], args[2]);
+                    PhoneAccount.PutInto(App.PublicClientApplication, _dataFolder);
                     return null;
                 case "tap":
                 case "type":

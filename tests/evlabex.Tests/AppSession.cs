@@ -4,10 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DroidHost;
-using evlabex._API.Authentication;
 using GatewayServer;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Identity.Client;
 
 namespace evlabex.Tests
 {
@@ -41,17 +39,6 @@ namespace evlabex.Tests
             return session;
         }
 
-        /// <summary>The staff user's Microsoft sign-in as MSAL gives it (the identity provider is not reachable here).</summary>
-        public static AuthenticationResultWrapper StaffSignIn()
-        {
-            var signedIn = new AuthenticationResult("access", false, "unique-id", DateTimeOffset.Now.AddHours(1), DateTimeOffset.Now.AddHours(1),
-                "tenant", new TestAccount { Username = "dana.reed@example.com" }, "id-token", new[] { "User.Read" }, Guid.NewGuid());
-            var wrapper = new AuthenticationResultWrapper(signedIn);
-            wrapper.UserInfo.GivenName = "Dana";
-            wrapper.UserInfo.FamilyName = "Reed";
-            return wrapper;
-        }
-
         /// <summary>Starts the app (again: a second start keeps the data folder, as the phone keeps preferences).</summary>
         public string StartApp(string gcm = null)
         {
@@ -69,6 +56,13 @@ namespace evlabex.Tests
         public string Type(string label, string text) => Run("type " + Number(label) + " " + text);
 
         public string Answer(string button) => Run("answer " + button);
+
+        /// <summary>The staff user's Microsoft account signed in on the phone, then "Not a Driver/Helper?".</summary>
+        public string StaffSignIn()
+        {
+            Run("account dana.reed@example.com Dana Reed");
+            return Tap("Not a Driver/Helper?");
+        }
 
         /// <summary>Accepts the agreement on a first start, then logs in with number and PIN.</summary>
         public string LogIn(string driverNumber = "1001", string pin = "1234")
@@ -100,13 +94,6 @@ namespace evlabex.Tests
             var line = Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"))
                 ?? throw new InvalidOperationException("No element \"" + text + "\" on the screen:\n" + Screen);
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
-        }
-
-        sealed class TestAccount : IAccount
-        {
-            public string Username { get; set; }
-            public string Environment => "login.microsoftonline.com";
-            public AccountId HomeAccountId => new AccountId("uid.utid", "uid", "utid");
         }
 
         public async ValueTask DisposeAsync()

@@ -1,12 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using evlabex._API.Authentication;
-using evlabex._Scenes.Login;
-using Microsoft.Identity.Client;
 using Xamarin.Forms;
 using Xunit;
 
@@ -22,25 +18,13 @@ namespace evlabex.Tests
     public class InboxFilesSettingsJobTests
     {
 
-        /// <summary>
-        /// The staff sign-in after the Microsoft account is known (the identity provider is not reachable here), then
-        /// the tabs as the login page opens them.
-        /// </summary>
-        static async Task<(AppSession, SDPLoginPage)> StaffSignedInAsync()
+        /// <summary>The staff user signed in with the phone's Microsoft account, on the tabs.</summary>
+        static async Task<AppSession> StaffSignedInAsync()
         {
             var app = await AppSession.StartAsync();
             app.Tap("I Accept");
-            var wrapper = AppSession.StaffSignIn();
-            Assert.True(app.Host.Invoke(() => App.CredentialManager.AzureLogin(wrapper)).Successful);
-            var login = app.Host.Invoke(() => Task.FromResult((SDPLoginPage)((NavigationPage)Application.Current.MainPage).CurrentPage));
-            OpenTabs(app, login);
-            return (app, login);
-        }
-
-        static string OpenTabs(AppSession app, SDPLoginPage login)
-        {
-            app.Host.Invoke(async () => typeof(SDPLoginPage).GetMethod("RedirectToRouteSearch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(login, null));
-            return app.Run("show");
+            Assert.Contains("== SDPTabbedView", app.StaffSignIn());
+            return app;
         }
 
         static string Pick(AppSession app, string picker, string item) => app.Run("pick " + app.Number("picker \"" + picker + "\"") + " " + item);
@@ -148,8 +132,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task J30_NonDriver_SeesTheProfile_AndChangesTheDefaultCenter()
         {
-            var (app, login) = await StaffSignedInAsync();
-            await using var _ = app;
+            await using var app = await StaffSignedInAsync();
 
             var screen = app.TapTab("Settings");
             Assert.Contains("Dana Reed", screen);
@@ -164,8 +147,8 @@ namespace evlabex.Tests
             Assert.Contains("picker \"Center\": Lakeview", screen);
             Assert.Contains("(804) 555-0188", screen);
 
-            // The next sign-in shows the chosen center in both pickers, with its number.
-            OpenTabs(app, login);
+            // The next start's sign-in shows the chosen center in both pickers, with its number.
+            app.StartApp();
             screen = app.TapTab("Settings");
             Assert.Contains("picker \"Default Center\": Lakeview", screen);
             Assert.Contains("picker \"Center\": Lakeview", screen);
@@ -235,8 +218,7 @@ namespace evlabex.Tests
         [Fact]
         public async Task J34_RouteSubscriptions_OpenFromRoutesSettings_AddUnderItsCenter_Remove()
         {
-            var (app, _) = await StaffSignedInAsync();
-            await using var __ = app;
+            await using var app = await StaffSignedInAsync();
             app.TapTab("Settings");
             Pick(app, "Default Center", "Lakeview");
             app.Answer("Confirm");

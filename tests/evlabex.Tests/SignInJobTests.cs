@@ -2,10 +2,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using evlabex._API.Authentication;
-using evlabex._Helpers;
 using evlabex._Logic;
-using Microsoft.Identity.Client;
 using Xunit;
 
 namespace evlabex.Tests
@@ -55,32 +52,33 @@ namespace evlabex.Tests
         }
 
         [Fact]
-        public async Task J3_NonDriverLogIn_EndsInTheAlertWithoutTheProvider_AndTheGatewayHalfSignsInTheStaffUser()
+        public async Task J3_NonDriverLogIn_WithThePhonesMicrosoftAccount_AgainOnTheNextStart_UntilLogout()
         {
             await using var app = await AppSession.StartAsync();
             app.Tap("I Accept");
 
+            // No Microsoft account on the phone: the sign-in cannot finish.
             app.Tap("Not a Driver/Helper?");
             Assert.True(app.Host.WaitFor("Unable to Sign In", MsalTimeout));
             Assert.Contains("== SDPLoginPage", app.Answer("OK"));
 
-            var wrapper = AppSession.StaffSignIn();
-            var result = app.Host.Invoke(() => App.CredentialManager.AzureLogin(wrapper));
-
-            Assert.True(result.Successful);
+            Assert.Contains("== SDPTabbedView", app.StaffSignIn());
             var user = App.CredentialManager.CurrentUser;
             Assert.False(user.IsDriver);
             Assert.Equal("Dana Reed", user.FullName);
             Assert.Equal("30001", user.ID);
             Assert.Equal("40001", user.NotificationID);
             Assert.Equal("22", user.DefaultCenter);
-            Assert.False(app.Host.Invoke(async () => PreferencesHelper.Get(PreferenceKeys.UserIsDriver.ToString(), true)));
-            Assert.True(app.Host.Invoke(async () => PreferencesHelper.Get(PreferenceKeys.UserHasLoggedInBefore.ToString(), false)));
 
-            // The returning non-driver skips the form and goes straight to the Microsoft sign-in.
-            app.StartApp();
-            Assert.True(app.Host.WaitFor("Unable to Sign In", MsalTimeout));
-            Assert.DoesNotContain("Driver/Helper Number", app.Host.Screen());
+            // The returning non-driver skips the form and is signed in with the phone's account.
+            Assert.Contains("== SDPTabbedView", app.StartApp());
+            Assert.Equal("Dana Reed", App.CredentialManager.CurrentUser.FullName);
+
+            // After logging out, the next start shows the form.
+            app.TapTab("Settings");
+            app.Tap("Logout");
+            Assert.Contains("Driver/Helper Number", app.Answer("OK"));
+            Assert.Contains("Driver/Helper Number", app.StartApp());
         }
 
         [Fact]
@@ -178,7 +176,5 @@ namespace evlabex.Tests
             app.Answer("Yes");
             Assert.True(app.Host.Closed);
         }
-
-        /// <summary>The signed-in Microsoft account as MSAL hands it back.</summary>
     }
 }
