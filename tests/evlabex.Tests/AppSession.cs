@@ -22,6 +22,10 @@ namespace evlabex.Tests
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "evlabex-test-" + Guid.NewGuid().ToString("N"));
         public Host Host { get; private set; }
         public string Screen { get; private set; }
+        readonly StringWriter _output = new StringWriter();
+
+        /// <summary>What the host has written besides the screen: "(the phone opens …)", exceptions on the UI thread.</summary>
+        public string Output => _output.ToString();
 
         public static async Task<AppSession> StartAsync()
         {
@@ -55,7 +59,7 @@ namespace evlabex.Tests
         public string StartApp()
         {
             Host?.Dispose();
-            Host = new Host(GatewayUrl, DataFolder, TextWriter.Null);
+            Host = new Host(GatewayUrl, DataFolder, _output);
             Host.Start();
             return Screen = Host.Screen();
         }

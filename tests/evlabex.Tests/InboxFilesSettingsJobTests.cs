@@ -135,10 +135,11 @@ namespace evlabex.Tests
             Assert.EndsWith(".txt", saved);
             Assert.StartsWith("Riverside center holiday schedule", File.ReadAllText(saved));
 
-            // The .url file's address goes to the device's browser, which this host does not have: no error alert.
+            // The .url file's address goes to the phone's browser: no error alert.
             screen = app.Tap("Dispatch Board");
             Assert.DoesNotContain("**", screen);
             Assert.Contains("Yard Map", screen);
+            Assert.Contains("(the phone opens https://www.carrier.example/dispatch/086)", app.Output);
         }
 
         #endregion
@@ -211,9 +212,11 @@ namespace evlabex.Tests
             Assert.Contains("Phone: | (404) 555-0177", screen);
 
             Assert.Contains("Call (404) 555-0177?", app.Tap("Phone:"));
-            // Yes hands tel:(404) 555-0177 to the device's dialer.
+            // Yes hands tel:(404) 555-0177 to the phone's dialer.
             screen = app.Answer("Yes");
             Assert.DoesNotContain("**", screen);
+            Assert.Contains("(the phone opens tel:(404) 555-0177)", app.Output);
+            Assert.DoesNotContain("!!", app.Output);
         }
 
         [Fact]
@@ -222,10 +225,11 @@ namespace evlabex.Tests
             await using var app = await AppSession.LoggedInAsync();
             app.TapTab("Settings");
 
-            // The device's browser is not part of this host: the app's own alert for a browser that did not open.
-            Assert.Contains("Something went wrong when trying to open a browser", app.Tap("Terms and Conditions"));
-            app.Answer("OK");
-            Assert.Contains("Something went wrong when trying to open a browser", app.Tap("Privacy Policy"));
+            // Each page goes to the phone's browser, with no alert.
+            Assert.DoesNotContain("**", app.Tap("Terms and Conditions"));
+            Assert.Contains("(the phone opens https://www.carrier.example/Terms.html)", app.Output);
+            Assert.DoesNotContain("**", app.Tap("Privacy Policy"));
+            Assert.Contains("(the phone opens https://www.foodservice.example/Privacy-Policy.html)", app.Output);
         }
 
         #endregion

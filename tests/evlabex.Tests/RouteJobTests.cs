@@ -183,10 +183,13 @@ namespace evlabex.Tests
 
             Assert.Contains("Open Directions to Stops 1, 2 and 4?", app.Answer("Stops 1, 2 and 4"));
             Assert.Contains("Directions Disclaimer", app.Answer("Yes"));
-            // Accepting hands the Google Maps link to the device's maps app.
+            // Accepting hands the maps link to the phone's maps app: to stop 4 by way of stops 1 and 2.
             screen = app.Answer("Accept");
             Assert.Contains("== SDPRoutesDetailPage", screen);
             Assert.DoesNotContain("**", screen);
+            Assert.Contains("(the phone opens https://www.google.com/maps/dir/?api=1&destination=35.2205,-80.8431&travelmode=driving"
+                + "&waypoints=35.2112,-80.885|35.163,-80.851)", app.Output);
+            Assert.DoesNotContain("!!", app.Output);
         }
 
         #endregion
@@ -225,10 +228,12 @@ namespace evlabex.Tests
 
             var screen = app.Tap("(704) 555-0142");
             Assert.Contains("Call (704) 555-0142?", screen);
-            // Yes hands tel:7045550142 to the device's dialer.
+            // Yes hands tel:7045550142 to the phone's dialer.
             screen = app.Answer("Yes");
             Assert.Contains("== SDPStopDetailsPage", screen);
             Assert.DoesNotContain("**", screen);
+            Assert.Contains("(the phone opens tel:7045550142)", app.Output);
+            Assert.DoesNotContain("!!", app.Output);
         }
 
         #endregion
@@ -265,6 +270,8 @@ namespace evlabex.Tests
             Assert.Contains("Open Directions from Current Location to Stop 1?", app.Answer("Current Location to Stop 1"));
             Assert.Contains("Directions Disclaimer", app.Answer("Yes"));
             Assert.Contains("== SDPStopMapPage", app.Answer("Accept"));
+            // From wherever the phone is (no origin) to stop 1.
+            Assert.Contains("(the phone opens https://www.google.com/maps/dir/?api=1&destination=35.2112,-80.885&travelmode=driving)", app.Output);
         }
 
         #endregion
