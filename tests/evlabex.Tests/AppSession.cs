@@ -20,6 +20,10 @@ namespace evlabex.Tests
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "evlabex-test-" + Guid.NewGuid().ToString("N"));
         public Host Host { get; private set; }
         public string Screen { get; private set; }
+        readonly StringWriter _output = new StringWriter();
+
+        /// <summary>What the host has written besides the screen: "(the phone opens …)", exceptions on the UI thread.</summary>
+        public string Output => _output.ToString();
 
         /// <summary>Starts the gateway, then the app (from a tapped push message when gcm is given).</summary>
         public static async Task<AppSession> StartAsync(string gcm = null)
@@ -43,7 +47,7 @@ namespace evlabex.Tests
         public string StartApp(string gcm = null)
         {
             Host?.Dispose();
-            Host = new Host(GatewayUrl, DataFolder, TextWriter.Null) { Gcm = gcm };
+            Host = new Host(GatewayUrl, DataFolder, _output) { Gcm = gcm };
             Host.Start();
             return Screen = Host.Screen();
         }
