@@ -409,9 +409,9 @@ namespace DroidHost
         }
 
         /// <summary>
-        /// Idle: nothing queued or running on the UI thread, no animation ticking, no short timer pending and no async
-        /// handler still running (unless it waits for a dialog answer), for 150 ms. An async handler that shows no
-        /// activity for 3 s is taken as waiting for something that does not come.
+        /// Idle: nothing queued or running on the UI thread or waiting for a pool thread, no animation ticking, no short
+        /// timer pending and no async handler of this app still running (unless it waits for a dialog answer), for 150 ms.
+        /// An async handler that shows no activity for 3 s is taken as waiting for something that does not come.
         /// </summary>
         bool WaitIdle(TimeSpan timeout)
         {
@@ -420,7 +420,7 @@ namespace DroidHost
             var stalled = Stopwatch.StartNew();
             while (clock.Elapsed < timeout)
             {
-                var working = s_loop.HasWork || s_services.Ticker.Running || s_services.HasShortTimers;
+                var working = s_loop.HasWork || s_services.Ticker.Running || s_services.HasShortTimers || ThreadPool.PendingWorkItemCount > 0;
                 var waiting = s_loop.AsyncVoidMethods > 0 && !_screen.HasDialog;
                 if (working)
                     stalled.Restart();

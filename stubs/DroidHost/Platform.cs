@@ -23,7 +23,7 @@ namespace DroidHost
         readonly BlockingCollection<(SendOrPostCallback Callback, object State)> _queue = new BlockingCollection<(SendOrPostCallback, object)>();
         readonly Thread _thread;
         int _running;
-        int _asyncVoidMethods;
+        AppContext _app;
 
         public UiLoop()
         {
@@ -43,12 +43,17 @@ namespace DroidHost
         public bool HasWork => _queue.Count > 0 || Volatile.Read(ref _running) > 0;
 
         /// <summary>async void methods started on this thread and not yet finished.</summary>
-        public int AsyncVoidMethods => Math.Max(0, Volatile.Read(ref _asyncVoidMethods));
+        public int AsyncVoidMethods => _app?.AsyncVoidMethods ?? 0;
 
-        /// <summary>A new app starts counting afresh (handlers of an earlier one may never finish).</summary>
+        /// <summary>
+        /// A new app counts in a context of its own: handlers of an earlier one may never finish, or finish later
+        /// and must not take from its count.
+        /// </summary>
         public void ResetAsyncVoidMethods()
         {
-            Volatile.Write(ref _asyncVoidMethods, 0);
+            var app = new AppContext(this);
+            Invoke(() => SetSynchronizationContext(app));
+            _app = app;
         }
 
         public override void Post(SendOrPostCallback d, object state)
@@ -69,16 +74,6 @@ namespace DroidHost
         public override SynchronizationContext CreateCopy()
         {
             return this;
-        }
-
-        public override void OperationStarted()
-        {
-            Interlocked.Increment(ref _asyncVoidMethods);
-        }
-
-        public override void OperationCompleted()
-        {
-            Interlocked.Decrement(ref _asyncVoidMethods);
         }
 
         /// <summary>Runs func on the UI thread and waits for it; its exception is thrown here.</summary>
@@ -132,6 +127,45 @@ namespace DroidHost
                     Interlocked.Decrement(ref _running);
                 }
             }
+        }
+    }
+
+    /// <summary>The UI thread's context while one app runs: it posts to the loop and counts the app's async void methods.</summary>
+    sealed class AppContext : SynchronizationContext
+    {
+        readonly UiLoop _loop;
+        int _asyncVoidMethods;
+
+        public AppContext(UiLoop loop)
+        {
+            _loop = loop;
+        }
+
+        public int AsyncVoidMethods => Volatile.Read(ref _asyncVoidMethods);
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _loop.Post(d, state);
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            _loop.Send(d, state);
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
+        }
+
+        public override void OperationStarted()
+        {
+            Interlocked.Increment(ref _asyncVoidMethods);
+        }
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref _asyncVoidMethods);
         }
     }
 

@@ -96,7 +96,7 @@ namespace evlabex.Tests
         public int Number(string text)
         {
             var line = Screen.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"))
-                ?? throw new InvalidOperationException("No element \"" + text + "\" on the screen:\n" + Screen);
+                ?? throw new InvalidOperationException("No element \"" + text + "\" on the screen:\n" + Screen + "\nHost output:\n" + Output);
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
         }
 
