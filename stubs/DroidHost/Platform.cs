@@ -42,7 +42,7 @@ namespace DroidHost
         /// <summary>Work queued or running.</summary>
         public bool HasWork => _queue.Count > 0 || Volatile.Read(ref _running) > 0;
 
-        /// <summary>async void methods started on this thread and not yet finished.</summary>
+        /// <summary>async void methods of the running app started on this thread and not yet finished.</summary>
         public int AsyncVoidMethods => _app?.AsyncVoidMethods ?? 0;
 
         /// <summary>
