@@ -85,7 +85,7 @@ namespace evlabex
 
             // Failure statuses are checked before "unauthorized". The order does not matter, since
             // the values are distinct.
-            if (result.Equals("error") || result.Equals("404") || result.Equals("500"))
+            if (result.Equals("error") || result.Equals("404") || result.Equals("500") || result.Equals("403"))
             {
                 Failure();
                 return;
@@ -141,8 +141,8 @@ Action<AppException, Action> handleException)
                 return;
             }
 
-            // A 404 arrives as "" and is not matched here. It falls through to deserialization.
-            if (result.Equals("error"))
+            // A 404 arrives as "" and fails like any other error status.
+            if (result.Equals("error") || result.Equals(""))
             {
                 failure();
             }
@@ -338,8 +338,8 @@ Action<AppException, Action> handleException)
                 return;
             }
 
-            // Empty means the image was not found (404).
-            if(result.Equals(""))
+            // Empty means the image was not found (404); "error" is any other failure status.
+            if(result.Equals("") || result.Equals("error"))
             {
                 failure();
                 return;
@@ -374,7 +374,7 @@ Action<AppException, Action> handleException)
             }
 
 
-            if (result.Equals("error") || result.Equals("404") || result.Equals("500"))
+            if (result.Equals("error") || result.Equals("404") || result.Equals("500") || result.Equals("403"))
             {
                 failure();
                 return;
@@ -496,7 +496,7 @@ Action<AppException, Action> handleException)
 
                 success(localFilename,byteArray);
 
-            }, FailureLogin);
+            }, FailureLogin, false);
             
         }
 
@@ -558,20 +558,24 @@ Action<AppException, Action> handleException)
         /// </summary>
         /// <param name="SuccessRefreshToken"></param>
         /// <param name="FailureRefreshToken"></param>
-        private static async void RefreshToken(Action SuccessRefreshToken, Action FailureRefreshToken)
+        /// <param name="afterUnauthorized">True when a call was just answered 401 with the header's token</param>
+        private static async void RefreshToken(Action SuccessRefreshToken, Action FailureRefreshToken, bool afterUnauthorized = true)
         {
-            //Check for connection first before making a call
+            //Check for connection first before making a call; thrown from this async void, the
+            //exception would reach no caller, so the failure callback reports it.
             if (!CrossConnectivity.Current.IsConnected)
             {
-                throw new NoNetworkConnectionException();
+                FailureRefreshToken();
+                return;
             }
 
             try
             {
-                // A new token is requested only when the stored one is missing or past its local
-                // expiry. Otherwise the header takes the stored token (another service may have
-                // refreshed it) and SuccessRefreshToken runs at once.
-                if (!CheckTokenNotExpiredAndIsNotNull())
+                // A new token is requested when the stored one is missing or past its local
+                // expiry, or when it is the one the header held when the call was answered 401.
+                // Otherwise the header takes the stored token (another service may have refreshed
+                // it) and SuccessRefreshToken runs at once.
+                if (!CheckTokenNotExpiredAndIsNotNull() || (afterUnauthorized && Client.DefaultRequestHeaders.Authorization?.Parameter == App.CredentialManager.CurrentToken))
                 {
                     var uri = new Uri(App.APIGatewayAuthentication["token_url"]);
                     var content = new FormUrlEncodedContent(new[]

@@ -278,8 +278,8 @@ namespace evlabex.Droid
             PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            // Only the first requested permission is checked, because AskAndroidFilePermissions
-            // requests one permission per call.
+            // Only the first requested permission is checked: AskAndroidFilePermissions asks for
+            // read (with write) or write alone, in one request.
             if (permissions.Length > 0)
             {
                 if ((permissions[0] == Android.Manifest.Permission.WriteExternalStorage) || (permissions[0] == Android.Manifest.Permission.ReadExternalStorage))
@@ -355,18 +355,23 @@ namespace evlabex.Droid
                     File = new ReadOnlyFile(root)
                 });
             }
-            catch { throw; }
+            catch (Exception ex)
+            {
+                // Rethrown from this async void, the error would close the app.
+                Android.Util.Log.Debug("FILE OPENING", ex.Message);
+            }
         }
 
         private void AskAndroidFilePermissions()
         {
+            // One request asks for what is missing: a second request made while the first is still
+            // open would be dropped. Request code 0 is used for both; the result handler relies on
+            // permissions[0] instead of the code.
             if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Permission.Granted)
             {
-                // Request code 0 is used for both requests; the result handler relies on
-                // permissions[0] instead of the code.
-                ActivityCompat.RequestPermissions(this, new string[] { Android.Manifest.Permission.ReadExternalStorage }, 0);
+                ActivityCompat.RequestPermissions(this, new string[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, 0);
             }
-            if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted)
+            else if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted)
             {
                 ActivityCompat.RequestPermissions(this, new string[] { Android.Manifest.Permission.WriteExternalStorage }, 0);
             }
@@ -384,8 +389,11 @@ namespace evlabex.Droid
             var locationSet = package.Item1;
             var googleMapsFailure = package.Item2;
 
-            // The coordinates are fixed, so locationSet does not change where the map opens.
-            var data = Android.Net.Uri.Parse("geo:37.7749,-122.4194");
+            // Directions through the given locations (latitude, longitude) in order: the last is the
+            // destination and the others are waypoints, as in the route details' maps link.
+            var points = locationSet.ConvertAll(l => l.Item1 + "," + l.Item2);
+            var data = Android.Net.Uri.Parse("https://www.google.com/maps/dir/?api=1&travelmode=driving&destination=" + points[points.Count - 1]
+                + "&waypoints=" + string.Join("%7C", points.GetRange(0, points.Count - 1)));
             Android.Content.Intent mapIntent = new Android.Content.Intent(Intent.ActionView, data);
             // Limited to the Google Maps package; when it is not installed, StartActivity throws
             // and the failure action is called.

@@ -8,6 +8,7 @@ using evlabex._API.Exceptions;
 using evlabex._Helpers;
 using evlabex._Logic;
 using evlabex._Models;
+using GatewayServer;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -61,19 +62,16 @@ namespace evlabex.Tests
         }
 
         /// <summary>
-        /// SDPAPI refreshes after a 401 only when the stored token is null or expired (a 401 on a token still
-        /// valid locally reruns the call unchanged: the loop of api-contract §3.3, not tested). The wait is bounded.
+        /// SDPAPI refreshes after a 401 when the stored token is null or expired, and when the gateway no longer
+        /// takes the token it still holds (a restarted gateway forgets its tokens). Each wait is bounded.
         /// </summary>
         [Fact]
-        public async Task SDPAPI_401WithExpiredToken_RefreshesAndRetries()
+        public async Task SDPAPI_401_WithAnExpiredOrAForgottenToken_RefreshesAndRetries()
         {
             await using var app = await AppSession.StartAsync();
 
-            // SDPAPI's header holds no token of this gateway (set from this made-up one, or from an earlier
-            // gateway of this process), so the first call gets a 401.
-            var files = app.Host.Invoke(async () =>
+            List<SDPFile> Files() => app.Host.Invoke(async () =>
             {
-                App.CredentialManager.SetToken(new SDPToken { AccessToken = NeverIssuedToken, ExpiresIn = -60 });
                 var done = new TaskCompletionSource<List<SDPFile>>();
                 await SDPAPI.GetFileStructure("", list => done.TrySetResult(list), () => done.TrySetResult(null),
                     (exception, failure) => done.TrySetException(exception));
@@ -82,10 +80,25 @@ namespace evlabex.Tests
                 return await done.Task;
             });
 
-            Assert.NotNull(files);
-            Assert.NotEmpty(files);
-            Assert.NotEqual(NeverIssuedToken, App.CredentialManager.CurrentToken);
+            // SDPAPI's header holds no token of this gateway (set from this made-up one, or from an earlier
+            // gateway of this process), so the first call gets a 401.
+            app.Host.Invoke(async () => { App.CredentialManager.SetToken(new SDPToken { AccessToken = NeverIssuedToken, ExpiresIn = -60 }); return 0; });
+            Assert.NotEmpty(Files());
+            var token = App.CredentialManager.CurrentToken;
+            Assert.NotEqual(NeverIssuedToken, token);
             Assert.True(App.CredentialManager.CurrentTokenExpiration > DateTime.Now);
+
+            // The gateway restarts: the token, still valid here, gets a 401, and a new one is taken.
+            await using var restarted = GatewayApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            await restarted.StartAsync();
+            app.Host.Invoke(async () =>
+            {
+                App.APIGatewayAuthentication["gateway_url"] = restarted.Urls.First() + "/channel/driver-management-v1/";
+                App.APIGatewayAuthentication["token_url"] = restarted.Urls.First() + "/token";
+                return 0;
+            });
+            Assert.NotEmpty(Files());
+            Assert.NotEqual(token, App.CredentialManager.CurrentToken);
         }
 
         #endregion

@@ -124,6 +124,14 @@ namespace evlabex.Tests
             Assert.DoesNotContain("**", screen);
             Assert.Contains("Yard Map", screen);
             Assert.Contains("(the phone opens https://www.carrier.example/dispatch/086)", app.Output);
+
+            // Offline, the download cannot start: its alerts, and the app goes on.
+            app.Run("offline");
+            Assert.Contains("**", app.Tap("Holiday Schedule"));
+            Assert.Contains("Error Loading File", app.Answer("OK"));
+            Assert.Contains("Holiday Schedule", app.Answer("OK"));
+            app.Run("online");
+            Assert.DoesNotContain("!!", app.Output);
         }
 
         #endregion
@@ -140,6 +148,9 @@ namespace evlabex.Tests
             Assert.Contains("picker \"Default Center\": Riverside", screen);
             Assert.DoesNotContain("Automatically get alerts for routes assigned to me", screen);
 
+            // The roadside picker showing Hillcrest does not make it the default: picking it asks, and Cancel
+            // puts back the default.
+            Pick(app, "Center", "Hillcrest");
             Assert.Contains("Hillcrest will now be your default Center.", Pick(app, "Default Center", "Hillcrest"));
             Assert.Contains("picker \"Default Center\": Riverside", app.Answer("Cancel"));
 

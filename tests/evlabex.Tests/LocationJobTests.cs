@@ -210,6 +210,41 @@ namespace evlabex.Tests
             Assert.Contains("editor \"No Notes Found\": Park in the rear lot, entrance on Mill St.", screen);
         }
 
+        [Fact]
+        public async Task DriverNote_SaveWhileOffline_Alerts_AndTheNextSaveOnlineIsKept()
+        {
+            await using var app = await AppSession.LoggedInAsync();
+            app.Tap("Details");
+            app.Tap("Family Diner #412");
+
+            // Offline, the save and the notes' reload fail with alerts; online again, the next save goes through.
+            string SaveOfflineThenOnline(int section, string note)
+            {
+                app.Run("tap " + Nth(app, "[icon f303]", section));
+                app.Run("offline");
+                var screen = app.Tap("Save");
+                Assert.Contains("**", screen);
+                while (screen.StartsWith("**"))
+                    screen = app.Answer("OK");
+                app.Run("online");
+                app.Run("tap " + Nth(app, "[icon f303]", section));
+                app.Run("type " + Nth(app, "editor", section) + " " + note);
+                return app.Tap("Save");
+            }
+
+            SaveOfflineThenOnline(0, "Gate code 77.");
+            app.Tap("[icon f060]");
+            Assert.Contains("editor \"No Notes Found\": Gate code 77.", app.Tap("Family Diner #412"));
+
+            app.Tap("[icon f060]");
+            app.Tap("[icon f060]");
+            OpenLocation(app, "#412");
+            SaveOfflineThenOnline(3, "Ring twice.");
+            app.Tap("[icon f060]");
+            Assert.Contains("editor \"No Notes Found\": Ring twice.", app.Tap("] Details"));
+            Assert.DoesNotContain("!!", app.Output);
+        }
+
         #endregion
 
         #region J20 add photos (SDPAddImagesModalPage), J19 view and delete them
@@ -252,6 +287,17 @@ namespace evlabex.Tests
             screen = app.Run("tap " + Nth(app, "image (StreamImageSource)", 1));
             Assert.Contains("== SDPBigImageModalPage", screen);
             Assert.Contains("Viewing 1 of 1 Photos", screen);
+
+            // Offline, the photo cannot load: its alerts, and the page is not left busy.
+            app.Tap("[icon f060]");
+            app.Run("offline");
+            screen = app.Run("tap " + Nth(app, "image (StreamImageSource)", 1));
+            Assert.Contains("**", screen);
+            while (screen.StartsWith("**"))
+                screen = app.Answer("OK");
+            app.Run("online");
+            Assert.Contains("== SDPBigImageModalPage", screen);
+            Assert.DoesNotContain("(busy)", screen);
         }
 
         #endregion

@@ -61,6 +61,7 @@ namespace evlabex.Tests
 
         [Theory]
         [InlineData("driver.one@example.com", true)]
+        [InlineData("driver+routes@fleet.example.info", true)]
         [InlineData("driver@example", false)]
         [InlineData(null, false)]
         public void Email_MustHaveNameAtDomainDotSuffix(string email, bool valid)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -113,6 +114,10 @@ namespace evlabex.Tests
             Assert.Contains(5101, subscribed);
             // Drawn again from the routes' own state, the bell stays on.
             Assert.Contains("[icon f0f3]", app.Tap("[icon f002]"));
+            // A new search gets the subscriptions again: the bell stays on.
+            screen = app.Run("refresh " + app.Number("pull-to-refresh"));
+            Assert.Contains("[icon f0f3]", screen);
+            Assert.DoesNotContain("[icon f1f6]", screen);
 
             Assert.Contains("Route Notification Turned Off", app.Tap("[icon f0f3]"));
             Assert.Contains("[icon f1f6]", app.Answer("OK"));
@@ -183,8 +188,18 @@ namespace evlabex.Tests
 
             Assert.Contains("Open Directions to Stops 1, 2 and 4?", app.Answer("Stops 1, 2 and 4"));
             Assert.Contains("Directions Disclaimer", app.Answer("Yes"));
-            // Accepting hands the maps link to the phone's maps app: to stop 4 by way of stops 1 and 2.
-            screen = app.Answer("Accept");
+            // Accepting hands the maps link to the phone's maps app: to stop 4 by way of stops 1 and 2, with the
+            // points written as the link needs them on a phone set to German (decimal comma) too.
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                screen = app.Answer("Accept");
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
             Assert.Contains("== SDPRoutesDetailPage", screen);
             Assert.DoesNotContain("**", screen);
             Assert.Contains("(the phone opens https://www.google.com/maps/dir/?api=1&destination=35.2205,-80.8431&travelmode=driving"

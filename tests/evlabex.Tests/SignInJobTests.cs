@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -73,6 +74,13 @@ namespace evlabex.Tests
             // The returning non-driver skips the form and is signed in with the phone's account.
             Assert.Contains("== SDPTabbedView", app.StartApp());
             Assert.Equal("Dana Reed", App.CredentialManager.CurrentUser.FullName);
+
+            // With the account gone from the phone, that automatic sign-in fails: its alert, then the form.
+            File.Delete(Path.Combine(app.DataFolder, "account.txt"));
+            app.StartApp();
+            Assert.True(app.Host.WaitFor("Unable to Sign In", MsalTimeout));
+            Assert.Contains("Driver/Helper Number", app.Answer("OK"));
+            Assert.Contains("== SDPTabbedView", app.StaffSignIn());
 
             // After logging out, the next start shows the form.
             app.TapTab("Settings");

@@ -104,7 +104,7 @@ namespace evlabex._Helpers
                 return false;
             }
 
-            Regex regx = new Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$");
+            Regex regx = new Regex("^([\\w\\.\\-\\+]+)@([\\w\\-]+)((\\.(\\w){2,})+)$");
             if (!regx.Match(email).Success)
             {
                 return false;

@@ -11,7 +11,8 @@ namespace evlabex.Droid.CustomRenderers
     {
         public void closeApplication()
         {
-            var activity = (Activity)Android.App.Application.Context;
+            // The application context is not an Activity; the app's activity is the parent window.
+            var activity = (Activity)App.ParentWindow;
             // Finishes this activity and every activity below it in the same task that shares its
             // affinity.
             activity.FinishAffinity();

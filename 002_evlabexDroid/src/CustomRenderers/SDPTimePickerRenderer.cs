@@ -21,6 +21,9 @@ namespace evlabex.Droid.CustomRenderers
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.TimePicker> e)
         {
             base.OnElementChanged(e);
+            // Detached, or replaced with no element: there is nothing to show.
+            if (e.NewElement == null)
+                return;
 
             // An EditText replaces the native picker, and a tap or focus opens the dialog.
             SetNativeControl(new EditText(Forms.Context));
@@ -57,8 +60,9 @@ namespace evlabex.Droid.CustomRenderers
 
         public void OnTimeSet(Android.Widget.TimePicker view, int hourOfDay, int minute)
         {
-            // Pads both parts to two digits, e.g. 7 and 5 give "07:05".
+            // Pads both parts to two digits, e.g. 7 and 5 give "07:05"; the element takes the time.
             Control.Text = hourOfDay.ToString("00") + ":" + minute.ToString("00");
+            Element.Time = new TimeSpan(hourOfDay, minute, 0);
         }
     }
 }

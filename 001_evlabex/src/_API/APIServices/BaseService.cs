@@ -88,6 +88,8 @@ namespace evlabex._API.APIServices
             // App.CredentialManager, so it does not share tokens with other services.
             _credentialManager = new CredentialManager();
             _tokenClient = new HttpClient();
+            _retryClient = new HttpClient();
+            _retryClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             _connectivity = connectivity;
 
             if (App.APIGatewayAuthentication == null)
@@ -124,11 +126,12 @@ namespace evlabex._API.APIServices
         /// </summary>
         public virtual void Dispose()
         {
-            // Only _client is disposed here.
             if (_client != null)
             {
                 _client.Dispose();
             }
+            _tokenClient?.Dispose();
+            _retryClient?.Dispose();
         }
         #endregion
 
@@ -198,8 +201,8 @@ namespace evlabex._API.APIServices
             try
             {
                 // A false here means the pre-emptive refresh failed. The request below is still
-                // sent with whatever header _client already has, and the flag then forces a second
-                // refresh attempt and a retry afterwards.
+                // sent with whatever header _client already has, and unless it succeeds the flag
+                // then forces a second refresh attempt and a retry afterwards.
                 bool needRefreshToken = !(await CheckTokenNotExpiredAndIsNotNull());
 
                 if (!_connectivity.Current.IsConnected) { throw new NoNetworkConnectionException(); }
@@ -207,6 +210,7 @@ namespace evlabex._API.APIServices
                 {
                     if (response.IsSuccessStatusCode)
                     {
+                        needRefreshToken = false;
                         var resultOut = await response.Content.ReadAsStringAsync();
                         result.Model = JsonConvert.DeserializeObject<T>(resultOut,
                                                   new JsonSerializerSettings()
@@ -308,6 +312,7 @@ namespace evlabex._API.APIServices
                 {
                     if (response.IsSuccessStatusCode)
                     {
+                        needRefreshToken = false;
                         var resultOut = await response.Content.ReadAsStringAsync();
                         // For a bool result the body is not parsed: any 2xx counts as true. This
                         // allows endpoints that return an empty or non-JSON body. A failure never
@@ -408,6 +413,7 @@ namespace evlabex._API.APIServices
                 {
                     if (response.IsSuccessStatusCode)
                     {
+                        needRefreshToken = false;
                         var resultOut = await response.Content.ReadAsStringAsync();
                         if (typeof(TOut) == typeof(bool))
                         {
@@ -503,6 +509,7 @@ namespace evlabex._API.APIServices
                 {
                     if (response.IsSuccessStatusCode)
                     {
+                        needRefreshToken = false;
                         var resultOut = await response.Content.ReadAsStringAsync();
                         if (typeof(TOut) == typeof(bool))
                         {
@@ -596,6 +603,7 @@ namespace evlabex._API.APIServices
                 {
                     if (response.IsSuccessStatusCode)
                     {
+                        needRefreshToken = false;
                         var resultOut = await response.Content.ReadAsStringAsync();
                         if (typeof(TOut) == typeof(bool))
                         {

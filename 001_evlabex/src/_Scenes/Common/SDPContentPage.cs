@@ -27,9 +27,9 @@ namespace evlabex._Scenes.Common
 
         public SDPContentPage()
         {
-            // The layout is padded by the safe-area insets, and the bars and main grid are also
-            // sized from the same insets read each layout pass.
-            MainLayout = new RelativeLayout { Padding = App.PageManager.SafeAreaInsets };
+            // The layout is not padded: the bars fill the safe-area insets and the main grid is
+            // placed between them, all from the insets read each layout pass.
+            MainLayout = new RelativeLayout();
 
             Content = MainLayout;
 

@@ -98,7 +98,7 @@ namespace evlabex._Scenes.Common
             // The panel is raised within the parent and the strip is raised within the panel, so
             // both sit above other content and can take taps.
             _parentLayout.RaiseChild(this);
-            RaiseChild(_dismissBar);
+            _mainRelativeLayout.RaiseChild(_dismissBar);
             await this.TranslateTo(0, 0, 500, Easing.CubicIn);
             await _dismissBar.FadeTo(0.1, 50, Easing.CubicIn);
         }
@@ -122,7 +122,7 @@ namespace evlabex._Scenes.Common
             {
                 IsShown = true;
 
-                RaiseChild(_dismissBar);
+                _mainRelativeLayout.RaiseChild(_dismissBar);
                 await this.TranslateTo(0, 0, 1, Easing.CubicIn);
                 await _dismissBar.FadeTo(0.1, 1, Easing.CubicIn);
             }

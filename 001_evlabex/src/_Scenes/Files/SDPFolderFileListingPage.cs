@@ -36,13 +36,6 @@ namespace evlabex._Scenes.Files
 			Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Files Page");
 
 			this.sourceFile = sourceFile;
-			// The string payload is ignored. This re-runs the display using the ResourceURL,
-			// FileData and SelectedFile left by the last download, so those fields must still hold
-			// that download when the message arrives.
-			MessagingCenter.Subscribe<string>(this, "TryOpenFileAfterPermissions", async (temp) =>
-			{
-				await DisplayLoadedFileOrURL();
-			});
 
 			CreateUI();
 			RetrieveListItems();
@@ -563,6 +556,20 @@ namespace evlabex._Scenes.Files
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			// Only the page on top listens: a page under it, or one popped, may have no file
+			// chosen. The string payload is ignored. This re-runs the display using the
+			// ResourceURL, FileData and SelectedFile left by the last download, so those fields
+			// must still hold that download when the message arrives.
+			MessagingCenter.Subscribe<string>(this, "TryOpenFileAfterPermissions", async (temp) =>
+			{
+				await DisplayLoadedFileOrURL();
+			});
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			MessagingCenter.Unsubscribe<string>(this, "TryOpenFileAfterPermissions");
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -64,10 +65,13 @@ namespace evlabex._Scenes.Files
 
             // Sent when the user answers the file permission prompt. It re-runs the display step
             // on the stored _SelectedFile, _ResourceURL and _FileData, so those fields must stay
-            // untouched until the file has opened.
+            // untouched until the file has opened. A folder page opened over the tabs answers its
+            // own prompt, so this view answers only while the tabs are on top.
             MessagingCenter.Subscribe<String>(this, "TryOpenFileAfterPermissions",
                 async (string temp) =>
                 {
+                    if (ParentTabbedView.Navigation.NavigationStack.LastOrDefault() != ParentTabbedView)
+                        return;
                     await DisplayLoadedFileOrURL();
                 });
 

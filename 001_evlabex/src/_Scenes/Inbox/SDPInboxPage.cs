@@ -162,12 +162,12 @@ namespace evlabex._Scenes.Inbox
                 refreshView.IsRefreshing = true;
             });
 
-            // This handler runs on every property change of the refresh layout and loads whenever
-            // IsRefreshing is true. Both callbacks set IsRefreshing back to false, so the spinner
+            // This handler runs on every property change of the refresh layout and loads when
+            // IsRefreshing turns true. Both callbacks set IsRefreshing back to false, so the spinner
             // stops whether the load succeeds or fails.
             refreshView.PropertyChanged += delegate (object sender, PropertyChangedEventArgs e)
             {
-                if ((sender as PullToRefreshLayout).IsRefreshing)
+                if (e.PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && (sender as PullToRefreshLayout).IsRefreshing)
                 {
                     Action refreshSuccessAction = delegate
                     {

@@ -439,9 +439,11 @@ namespace evlabex._Scenes.Locations {
 
         void GetBigDriverImage ()
         {
-            // Local helper so the error callback passed to the API can await the alert.
+            // Local helper so the error callback passed to the API can await the alert. The exception
+            // path ends here too, so the HUD of the request is hidden on every failure.
             async Task onError ()
             {
+                HideHUD ();
                 await MakeAlert ("Error Loading Image", "There was an error while loading the photo. Please try again");
             }
 
@@ -456,10 +458,12 @@ namespace evlabex._Scenes.Locations {
             // SingleOrDefault throw.
             View view = _imageStack.Children.Count > 0 ? _imageStack.Children.Where (i => i.AutomationId == _selectedImage).SingleOrDefault () : null;
             if (view == null) {
-                // Cache miss: the photo is fetched. A null result returns without adding an image
-                // or calling HideHUD.
+                // Cache miss: the photo is fetched. Its GUID is kept for the image, since the
+                // selection may have moved on when it arrives. A null result adds no image.
+                var imageGuid = _selectedImage;
                 SDPAPI.GetDriverImage ((obj) => {
                     if (obj == null) {
+                        HideHUD ();
                         return;
                     }
                     // The byte array is captured so the stream factory below can create a fresh
@@ -478,16 +482,17 @@ namespace evlabex._Scenes.Locations {
                         ErrorPlaceholder = "error.png",
                         FadeAnimationEnabled = false,
                         BitmapOptimizations = false,
-                        AutomationId = _selectedImage
+                        AutomationId = imageGuid,
+                        IsVisible = imageGuid == _selectedImage
                     };
                     bigImage.Source = ImageSource.FromStream (() => new System.IO.MemoryStream (imageData));
 
 
-                    // New images are added visible. The earlier hide loop has already run, so only
-                    // this image shows.
+                    // A new image is visible only while it is still the selected photo. The earlier
+                    // hide loop has already run, so only this image shows.
                     _imageStack.Children.Add (bigImage);
                     HideHUD ();
-                }, async () => await onError (), async (arg1, arg2) => await HandleException(arg1, arg2), _selectedImage);
+                }, async () => await onError (), async (arg1, arg2) => await HandleException(arg1, arg2), imageGuid);
                 // The HUD is shown after the request is started; the success callback hides it
                 // again.
                 ShowHUD (false);
@@ -503,10 +508,9 @@ namespace evlabex._Scenes.Locations {
 
         private async void DeleteImage (string selectedImage)
         {
-            // The event is tracked before confirmation, so it is also counted when the user
-            // cancels.
-            Analytics.TrackEvent("Photo Deleted");
             if (await DisplayAlert ("File Will Be Deleted", "Are you sure you want to delete photo?", "Delete", "Cancel")) {
+                // Tracked once confirmed, so a cancelled delete is not counted.
+                Analytics.TrackEvent("Photo Deleted");
                 // The failure and success handlers are async lambdas assigned to Action, so they
                 // run fire-and-forget and exceptions inside them are not seen by the awaiting
                 // caller.

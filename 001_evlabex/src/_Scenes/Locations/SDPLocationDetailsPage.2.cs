@@ -93,9 +93,6 @@ namespace evlabex._Scenes.Locations
             };
 
             _topGrid.Children.Add(_titleLabel, 1, 0);
-
-
-            _mainGrid.Children.Add(_topGrid, 0, 0);
         }
     }
 }

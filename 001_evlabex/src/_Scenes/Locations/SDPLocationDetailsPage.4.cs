@@ -110,9 +110,9 @@ namespace evlabex._Scenes.Locations
 		/// <param name="args"></param>
 		async void RefreshView_PropertyChanged(object sender, PropertyChangedEventArgs args)
 		{
-			// This handler fires on every property change. It only acts while IsRefreshing is
+			// This handler fires on every property change. It only acts when IsRefreshing turns
 			// true, and it never sets IsRefreshing back to false itself.
-			if (((PullToRefreshLayout)sender).IsRefreshing)
+			if (args.PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && ((PullToRefreshLayout)sender).IsRefreshing)
 			{
 				ShowHUD(false);
 
@@ -395,10 +395,9 @@ namespace evlabex._Scenes.Locations
 				case DriverArtifactTypes.LotEntryParking:
 					{
 						// FirstOrDefault returns null when the artifact list has no entry of this
-						// type, or when the last fetch failed and left the list null, so the next
-						// line throws.
+						// type; the update then goes out with id 0, as for any other type.
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.LotEntryParking);
-						saveArtifactModel.DriverArtifactId = artifact.DriverArtifactId;
+						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
 						// The note is percent-escaped before it is sent. For example, "Gate B"
 						// becomes "Gate%20B", so the stored note comes back in escaped form.
 						string content = Uri.EscapeUriString(aEditor.Text);
@@ -413,7 +412,7 @@ namespace evlabex._Scenes.Locations
 				case DriverArtifactTypes.DriverDeliverySuggestion:
 					{
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.DriverDeliverySuggestion);
-						saveArtifactModel.DriverArtifactId = artifact.DriverArtifactId;
+						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
 						string content = Uri.EscapeUriString(bEditor.Text);
 						saveArtifactModel.Note = content;
 						bEditor.IsReadOnly = true;
@@ -426,7 +425,7 @@ namespace evlabex._Scenes.Locations
 				case DriverArtifactTypes.Safety:
 					{
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Safety);
-						saveArtifactModel.DriverArtifactId = artifact.DriverArtifactId;
+						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
 						string content = Uri.EscapeUriString(cEditor.Text);
 						saveArtifactModel.Note = content;
 						cEditor.IsReadOnly = true;
@@ -439,7 +438,7 @@ namespace evlabex._Scenes.Locations
 				case DriverArtifactTypes.Other:
 					{
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Other);
-						saveArtifactModel.DriverArtifactId = artifact.DriverArtifactId;
+						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
 						string content = Uri.EscapeUriString(dEditor.Text);
 						saveArtifactModel.Note = content;
 						dEditor.IsReadOnly = true;
@@ -461,8 +460,8 @@ namespace evlabex._Scenes.Locations
 				await MakeAlert(updateArtifactNoteResult.ErrorTitle, updateArtifactNoteResult.ErrorText, null);
 			}
 
-			//update UI
-			_artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo));
+			//update UI (the list already held is kept when the fetch fails)
+			_artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo)) ?? _artifactList;
 			// Setting this flag before AddThumbnailsToPage makes it rebuild images instead of
 			// reusing the cached ones.
 			App.PageManager.ReloadImages = true;

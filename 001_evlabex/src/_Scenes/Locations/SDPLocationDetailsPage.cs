@@ -494,8 +494,8 @@ namespace evlabex._Scenes.Locations
                     break;
             }
 
-            // Reload Note Changes
-            _artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo));
+            // Reload Note Changes (the list already held is kept when the fetch fails)
+            _artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo)) ?? _artifactList;
 
 
             // Reload Images

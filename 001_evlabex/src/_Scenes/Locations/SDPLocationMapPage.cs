@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using evlabex._Scenes.Common;
 using evlabex._CustomViewElements;
 using Xamarin.Forms;
@@ -111,8 +112,9 @@ namespace evlabex._Scenes.Locations
                         didGetPositionSuccessfully = false;
                     }
 
-                    //If the app didn't get the position, retry getting the position until it works.
-                    if (didGetPositionSuccessfully == false)
+                    //If the app didn't get the position, retry getting the position until it works,
+                    //for as long as the page is open.
+                    if (didGetPositionSuccessfully == false && Navigation.NavigationStack.Contains(this))
                     {
                         //Ask for permissions
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
@@ -425,8 +427,10 @@ namespace evlabex._Scenes.Locations
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-            // _expandableRowHeight is still 0 when the pane is built, so the info row starts
-            // collapsed. ShowHideInfoPane sets the real target height.
+            // Each build of the pane starts collapsed, with _expandableRowHeight at 0, and its first
+            // toggle inserts this build's info grid. ShowHideInfoPane sets the real target height.
+            _firstTimeLoaded = true;
+            _expandableRowHeight = 0;
             _expandableRow = new RowDefinition { Height = new GridLength(_expandableRowHeight, GridUnitType.Absolute) };
             mainGrid.RowDefinitions.Add(_expandableRow);
 

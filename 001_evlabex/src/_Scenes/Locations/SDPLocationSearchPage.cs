@@ -1624,10 +1624,15 @@ namespace evlabex._Scenes.Locations
 		private async void RefreshView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
 			// This runs on every property change of the refresh layout. A search is started
-			// whenever IsRefreshing reads true at that moment.
-			var isRefreshing = (sender as PullToRefreshLayout).IsRefreshing;
+			// when IsRefreshing turns true. Until the filters are built (their concepts still
+			// loading) a pull has nothing to search and only ends.
+			var isRefreshing = e.PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && (sender as PullToRefreshLayout).IsRefreshing;
 
-			if (isRefreshing)
+			if (isRefreshing && _conceptPicker == null)
+			{
+				_refreshView.IsRefreshing = false;
+			}
+			else if (isRefreshing)
 			{
 				await Search();
 			}

@@ -339,7 +339,8 @@ namespace evlabex._Scenes.Login
                 return;
 
             // Arguments go in the order driver number, last name, email, which differs from the
-            // on-screen order.
+            // on-screen order. The HUD covers the page until the request ends.
+            ShowHUD(false);
             var result = await App.CredentialManager.RecoverDriverPIN(_driverNumberEntry.Text, _lastNameEntry.Text, _emailEntry.Text);
             // There are three outcomes. Success leaves the page. A carried exception goes to the
             // shared error handler and keeps the page so the user can retry. A plain failure shows

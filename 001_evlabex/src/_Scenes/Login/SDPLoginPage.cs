@@ -548,13 +548,16 @@ namespace evlabex._Scenes.Login
 			_isNonDriverAndHasLoggedInBefore = ( _isNonDriver && _hasLoggedInBefore );
 
 			// A returning staff user skips the form and goes straight to the account sign-in. If
-			// that sign-in fails, only an alert is shown and CreateUI is never called on this
-			// path.
+			// that sign-in fails, its alert is followed by the form, so the user can sign in again.
 			if( _isNonDriverAndHasLoggedInBefore )
 			{
 				ShowHUD( false );
 				await AzureLogin();
 				HideHUD();
+				if( App.CredentialManager.CurrentUser == null )
+				{
+					CreateUI();
+				}
 			}
 			else
 			{

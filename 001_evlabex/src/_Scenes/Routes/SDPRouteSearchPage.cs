@@ -1916,7 +1916,7 @@ namespace evlabex._Scenes.Routes
 
                 // Subscriptions are fetched only while the cached list is empty. A user with no
                 // subscriptions therefore causes a fetch on every search, and a non-empty list is
-                // reused until the page is rebuilt.
+                // reused until the page is rebuilt or a bell changes a subscription.
                 if (_subscribedRoutes == null || !_subscribedRoutes.Any())
                 {
                     var subscribedRoutesResult = await App.RouteManager.GetRoutesSubscriberByUserId();
@@ -2037,8 +2037,10 @@ namespace evlabex._Scenes.Routes
                 var indexToChange = _routeList.FindIndex(a => a.RouteId == route.RouteId);
 
                 // The flag is flipped once, on the list entry found by route id (the same object
-                // as the route captured at tap time).
+                // as the route captured at tap time). The cached subscriptions no longer hold, so
+                // the next search fetches them again.
                 _routeList[indexToChange].IsSubscribed = !_routeList[indexToChange].IsSubscribed;
+                _subscribedRoutes = null;
 
                 // The glyph and colour flip from their current values instead of being read from
                 // the route, so the icon always changes on success.
@@ -2183,7 +2185,8 @@ namespace evlabex._Scenes.Routes
         {
             var localRefreshView = (PullToRefreshLayout)sender;
 
-            if (localRefreshView.IsRefreshing)
+            // Only IsRefreshing turning true starts a search, not the layout's other changes.
+            if (((System.ComponentModel.PropertyChangedEventArgs)e).PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && localRefreshView.IsRefreshing)
             {
                 await Search();
             }

@@ -843,6 +843,8 @@ namespace evlabex._Scenes.Routes
                 return;
             }
             var selectedTuple = (Tuple<string, int[]>)_directionsPicker.SelectedItem;
+            // Cleared, so the picker opened again and dismissed without a choice asks nothing.
+            _directionsPicker.SelectedIndex = -1;
             var locations = new List<Tuple<double, double>>();
             // Each entry in Item2 is an index into NonRemovedRouteStops, as built by
             // CreateDirectionsOptionsList, not a StopNumber.
@@ -865,14 +867,14 @@ namespace evlabex._Scenes.Routes
         }
 
         /// <summary>
-        /// Runs on every property change of the refresh layout, but acts only while IsRefreshing is
+        /// Runs on every property change of the refresh layout, but acts only when IsRefreshing turns
         /// true. On success the route is reloaded and the whole UI rebuilt. On failure an alert
         /// shows the error title and text, and an error report is also shown when an exception is
         /// attached.
         /// </summary>
         private async void RefreshView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            if (((PullToRefreshLayout)sender).IsRefreshing)
+            if (args.PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && ((PullToRefreshLayout)sender).IsRefreshing)
             {
                 // TalmemexCenterNo is parsed with int.Parse, so a non-numeric value throws here
                 // instead of producing a failed result.
@@ -938,15 +940,15 @@ namespace evlabex._Scenes.Routes
                 case 0:
                     return;
                 case 1:
-                    request = $"https://www.google.com/maps/dir/?api=1&destination={Locations[0].Item1},{Locations[0].Item2}&travelmode=driving";
+                    request = FormattableString.Invariant($"https://www.google.com/maps/dir/?api=1&destination={Locations[0].Item1},{Locations[0].Item2}&travelmode=driving");
                     break;
                 case 2:
-                    request = $"https://www.google.com/maps/dir/?api=1&destination={Locations[1].Item1},{Locations[1].Item2}&travelmode=driving&waypoints={Locations[0].Item1},{Locations[0].Item2}";
+                    request = FormattableString.Invariant($"https://www.google.com/maps/dir/?api=1&destination={Locations[1].Item1},{Locations[1].Item2}&travelmode=driving&waypoints={Locations[0].Item1},{Locations[0].Item2}");
                     break;
                 case 3:
                     // %7C is the URL-encoded "|" that separates waypoints. Here both earlier stops
                     // are visited in order before the third.
-                    request = $"https://www.google.com/maps/dir/?api=1&destination={Locations[2].Item1},{Locations[2].Item2}&travelmode=driving&waypoints={Locations[0].Item1},{Locations[0].Item2}%7C{Locations[1].Item1},{Locations[1].Item2}";
+                    request = FormattableString.Invariant($"https://www.google.com/maps/dir/?api=1&destination={Locations[2].Item1},{Locations[2].Item2}&travelmode=driving&waypoints={Locations[0].Item1},{Locations[0].Item2}%7C{Locations[1].Item1},{Locations[1].Item2}");
                     break;
             }
             // The request is opened only if the device reports it can handle it. Otherwise the tap

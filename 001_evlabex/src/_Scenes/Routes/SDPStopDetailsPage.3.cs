@@ -261,9 +261,9 @@ namespace evlabex._Scenes.Routes
 
         async void RefreshView_PropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            // This handler runs for every property change, so it acts only while IsRefreshing is
+            // This handler runs for every property change, so it acts only when IsRefreshing turns
             // true.
-            if (((PullToRefreshLayout)sender).IsRefreshing)
+            if (args.PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && ((PullToRefreshLayout)sender).IsRefreshing)
             {
                 ShowHUD(false);
 
@@ -504,7 +504,7 @@ namespace evlabex._Scenes.Routes
                 case DriverArtifactTypes.LotEntryParking:
 
                     SDPArtifact aArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.LotEntryParking);
-                    saveArtifactModel.DriverArtifactId = aArtifact.DriverArtifactId;
+                    saveArtifactModel.DriverArtifactId = aArtifact?.DriverArtifactId ?? 0;
 
                     // The note text is URI-escaped before it is sent. Other code that reads Note
                     // gets the escaped form, not the raw text.
@@ -522,7 +522,7 @@ namespace evlabex._Scenes.Routes
                 case DriverArtifactTypes.DriverDeliverySuggestion:
 
                     SDPArtifact bArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.DriverDeliverySuggestion);
-                    saveArtifactModel.DriverArtifactId = bArtifact.DriverArtifactId;
+                    saveArtifactModel.DriverArtifactId = bArtifact?.DriverArtifactId ?? 0;
 
                     var beText = Uri.EscapeUriString(bEditor.Text);
                     saveArtifactModel.Note = beText;
@@ -536,7 +536,7 @@ namespace evlabex._Scenes.Routes
                 case DriverArtifactTypes.Safety:
 
                     SDPArtifact cArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Safety);
-                    saveArtifactModel.DriverArtifactId = cArtifact.DriverArtifactId;
+                    saveArtifactModel.DriverArtifactId = cArtifact?.DriverArtifactId ?? 0;
 
                     var ceText = Uri.EscapeUriString(cEditor.Text);
                     saveArtifactModel.Note = ceText;
@@ -549,7 +549,7 @@ namespace evlabex._Scenes.Routes
 
                 case DriverArtifactTypes.Other:
                     SDPArtifact dArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Other);
-                    saveArtifactModel.DriverArtifactId = dArtifact.DriverArtifactId;
+                    saveArtifactModel.DriverArtifactId = dArtifact?.DriverArtifactId ?? 0;
 
                     var deText = Uri.EscapeUriString(dEditor.Text);
                     saveArtifactModel.Note = deText;
@@ -573,8 +573,8 @@ namespace evlabex._Scenes.Routes
             }
 
             // The artifact list is refetched so that later saves use current ids and values. On
-            // failure the helper returns null.
-            _artifactList = await GetDriverArtifactsForCurrentLocation(_centerNumber, _billTo, _shipTo);
+            // failure the helper returns null, and the list already held is kept.
+            _artifactList = await GetDriverArtifactsForCurrentLocation(_centerNumber, _billTo, _shipTo) ?? _artifactList;
 
             // This flag is set before AddThumbnailsToPage so that the images are fetched again.
             App.PageManager.ReloadImages = true;

@@ -451,10 +451,11 @@ namespace evlabex._Scenes.Routes
                 }
 
 
-                // The artifact list is fetched again after cancelling. ReloadImages is forced to
-                // true first, and the redraw covers only the section in
-                // _reloadDriverArtifactTypeId, not necessarily sectionType.
-                _artifactList = await GetDriverArtifactsForCurrentLocation(_centerNumber, _billTo, _shipTo);
+                // The artifact list is fetched again after cancelling (the list already held is
+                // kept when that fails). ReloadImages is forced to true first, and the redraw
+                // covers only the section in _reloadDriverArtifactTypeId, not necessarily
+                // sectionType.
+                _artifactList = await GetDriverArtifactsForCurrentLocation(_centerNumber, _billTo, _shipTo) ?? _artifactList;
 
                 App.PageManager.ReloadImages = true;
 

@@ -62,7 +62,7 @@ namespace evlabex._Scenes.Routes {
         private SDPTabbedView _parentTabbedView;
 
         /// <summary>
-        /// True until the first toggle. That toggle inserts the info grid into the bottom pane
+        /// True until the first toggle of the pane last built. That toggle inserts its info grid
         /// before anything can animate.
         /// </summary>
         private bool _firstTimeLoaded = true;
@@ -84,10 +84,9 @@ namespace evlabex._Scenes.Routes {
             // list order.
             List<SDPStop> orderedStops = parentRoute.RouteStops.OrderBy(s => s.StopNumber).ToList();
             int currentStopIndex = orderedStops.FindIndex(s => s.StopNumber == stop.StopNumber);
-            // Requires a stop on both sides of this one in the ordered list. Index -1 or one past
-            // the end throws here.
-            _prevStop = orderedStops[currentStopIndex - 1];
-            _nextStop = orderedStops[currentStopIndex + 1];
+            // The first stop has no previous stop and the last no next one; those stay null.
+            _prevStop = currentStopIndex > 0 ? orderedStops[currentStopIndex - 1] : null;
+            _nextStop = currentStopIndex < orderedStops.Count - 1 ? orderedStops[currentStopIndex + 1] : null;
 
             _parentTabbedView = tabbedView;
             _parentRoute = parentRoute;
@@ -113,7 +112,8 @@ namespace evlabex._Scenes.Routes {
 
         /// <summary>
         /// Gets location permission, reads one position fix and rebuilds the UI around it. A failed
-        /// fix or an Unknown status retries by calling this method again, with no retry limit.
+        /// fix (while the page is open) or an Unknown status retries by calling this method again,
+        /// with no retry limit.
         /// </summary>
         private async Task HandlePermissionsAndGetLocation() {
             try {
@@ -147,8 +147,8 @@ namespace evlabex._Scenes.Routes {
                         defaultGoTo = 1;
                     }
                     // The retry is kept outside the catch so the recursive await does not run
-                    // inside the exception handler.
-                    if (defaultGoTo == 1) {
+                    // inside the exception handler. It stops once the page is closed.
+                    if (defaultGoTo == 1 && Navigation.NavigationStack.Contains(this)) {
                         status = await PermissionsUtils.CheckPermissions(Permission.Location);
                         await HandlePermissionsAndGetLocation();
                     }
@@ -388,8 +388,10 @@ namespace evlabex._Scenes.Routes {
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            // Created with the current _expandableRowHeight, which is 0 before the first toggle,
-            // so row 4 starts collapsed.
+            // Each build of the pane starts collapsed, with _expandableRowHeight at 0, and its first
+            // toggle inserts this build's info grid into row 4.
+            _firstTimeLoaded = true;
+            _expandableRowHeight = 0;
             _expandableRow = new RowDefinition { Height = new GridLength(_expandableRowHeight) };
             grid.RowDefinitions.Add(_expandableRow);
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
@@ -724,6 +726,8 @@ namespace evlabex._Scenes.Routes {
                 return;
             }
             Tuple<string, int> selectedItem = (Tuple<string, int>)picker.SelectedItem;
+            // Cleared, so the picker opened again and dismissed without a choice asks nothing.
+            picker.SelectedIndex = -1;
 
             double sourceLong = 0;
             double sourceLat = 0;
@@ -778,9 +782,9 @@ namespace evlabex._Scenes.Routes {
             if (!sourceLat.Equals(0) && !sourceLong.Equals(0)) {
                 // The documented Google Maps directions URL format, with coordinates as
                 // latitude,longitude.
-                request = $"https://www.google.com/maps/dir/?api=1&origin={sourceLat},{sourceLong}&destination={destLat},{destLong}&travelmode=driving";
+                request = FormattableString.Invariant($"https://www.google.com/maps/dir/?api=1&origin={sourceLat},{sourceLong}&destination={destLat},{destLong}&travelmode=driving");
             } else {
-                request = $"https://www.google.com/maps/dir/?api=1&destination={destLat},{destLong}&travelmode=driving";
+                request = FormattableString.Invariant($"https://www.google.com/maps/dir/?api=1&destination={destLat},{destLong}&travelmode=driving");
             }
             if (await Launcher.CanOpenAsync(request))
             {
@@ -829,16 +833,16 @@ namespace evlabex._Scenes.Routes {
 
         private void CreateDirectionsOptionsList() {
             _directionsList.Clear();
-            // A stop with a zero latitude or longitude is treated as having no location, so no
-            // route option is offered from or to it.
-            if (!_prevStop.Longitude.Equals(0)) {
+            // A missing stop, or one with a zero latitude or longitude (treated as having no
+            // location), gets no route option from or to it.
+            if (_prevStop != null && !_prevStop.Longitude.Equals(0)) {
                 if (!_prevStop.Latitude.Equals(0)) {
                     _directionsList.Add(new Tuple<string, int>("Stop " + _prevStop.StopNumber + " to Stop " + _stop.StopNumber, 0));
                 }
             }
             // This option is always present, so the picker is never empty.
             _directionsList.Add(new Tuple<string, int>("Current Location to Stop " + _stop.StopNumber, 1));
-            if (!_nextStop.Longitude.Equals(0)) {
+            if (_nextStop != null && !_nextStop.Longitude.Equals(0)) {
                 if (!_nextStop.Latitude.Equals(0)) {
                     _directionsList.Add(new Tuple<string, int>("Stop " + _stop.StopNumber + " to Stop " + _nextStop.StopNumber, 2));
                 }

@@ -1209,10 +1209,13 @@ namespace evlabex._Scenes.Settings
             // The center is identified by its display name. If two centers share a name,
             // FirstOrDefault takes the first one.
             var selectedCenterName = defaultCenterPicker.Items[_defaultCenterPicker.SelectedIndex];
-            // Both pickers share _centerList as ItemsSource, so equal indexes mean the same
-            // center. Reverting on Cancel re-enters this handler with equal indexes, which is why
-            // no second prompt appears.
-            if (_centerPicker.SelectedIndex != _defaultCenterPicker.SelectedIndex)
+            // The pick is compared with the default center the picker started from, the saved one
+            // if listed (the roadside picker may show another one). Reverting on Cancel re-enters
+            // this handler with that center, which is why no second prompt appears.
+            var savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
+            if (savedCenterIndex == -1)
+                savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
+            if (savedCenterIndex != _defaultCenterPicker.SelectedIndex)
             {
                 var confirm = await ParentTabbedView.DisplayAlert($"{selectedCenterName} will now be your default Center.", "", "Confirm", "Cancel");
                 if (confirm)
@@ -1224,7 +1227,7 @@ namespace evlabex._Scenes.Settings
                 }
                 else
                 {
-                    _defaultCenterPicker.SelectedIndex = _centerPicker.SelectedIndex;
+                    _defaultCenterPicker.SelectedIndex = savedCenterIndex;
                 }
             }
         }

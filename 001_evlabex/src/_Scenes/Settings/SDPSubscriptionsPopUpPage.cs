@@ -642,11 +642,16 @@ namespace evlabex._Scenes.Settings
         
         /// <summary>
         /// The center is found by matching the picker's display text against CenterName, so the
-        /// match depends on center names being distinct. SelectedIndex must be 0 or more here, or
-        /// Items throws.
+        /// match depends on center names being distinct. With no center picked, nothing is sent.
         /// </summary>
         private async void AddRouteButton_Clicked(object sender, EventArgs e)
         {
+	        if (centerPicker.SelectedIndex == -1)
+	        {
+		        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Center Selection Required", "A Center must be selected to subscribe to a route", "OK");
+		        return;
+	        }
+	        
 	        var selectedCenter = centerList.FirstOrDefault(c => c.CenterName == centerPicker.Items[centerPicker.SelectedIndex]);
 	        
 	        var selectedTalmemexCenterNo = selectedCenter.TalmemexCenterNo;
