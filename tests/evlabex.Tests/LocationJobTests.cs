@@ -49,6 +49,18 @@ namespace evlabex.Tests
             return ((IElementController)root).LogicalChildren.Select(child => Find(child, match)).FirstOrDefault(e => e != null);
         }
 
+        /// <summary>Runs command offline, answers its alerts (there is one at least), then goes online again.</summary>
+        static string Offline(AppSession app, string command)
+        {
+            app.Run("offline");
+            var screen = app.Run(command);
+            Assert.Contains("**", screen);
+            while (screen.StartsWith("**"))
+                screen = app.Answer("OK");
+            app.Run("online");
+            return screen;
+        }
+
         static T OnTopPage<T>(AppSession app, Func<T, bool> match) where T : Element =>
             app.Host.Invoke(() => Task.FromResult(Find(Application.Current.MainPage.Navigation.NavigationStack.Last(), match)));
 
@@ -221,12 +233,7 @@ namespace evlabex.Tests
             string SaveOfflineThenOnline(int section, string note)
             {
                 app.Run("tap " + Nth(app, "[icon f303]", section));
-                app.Run("offline");
-                var screen = app.Tap("Save");
-                Assert.Contains("**", screen);
-                while (screen.StartsWith("**"))
-                    screen = app.Answer("OK");
-                app.Run("online");
+                Offline(app, "tap " + app.Number("Save"));
                 app.Run("tap " + Nth(app, "[icon f303]", section));
                 app.Run("type " + Nth(app, "editor", section) + " " + note);
                 return app.Tap("Save");
@@ -290,12 +297,7 @@ namespace evlabex.Tests
 
             // Offline, the photo cannot load: its alerts, and the page is not left busy.
             app.Tap("[icon f060]");
-            app.Run("offline");
-            screen = app.Run("tap " + Nth(app, "image (StreamImageSource)", 1));
-            Assert.Contains("**", screen);
-            while (screen.StartsWith("**"))
-                screen = app.Answer("OK");
-            app.Run("online");
+            screen = Offline(app, "tap " + Nth(app, "image (StreamImageSource)", 1));
             Assert.Contains("== SDPBigImageModalPage", screen);
             Assert.DoesNotContain("(busy)", screen);
         }
