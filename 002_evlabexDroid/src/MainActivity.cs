@@ -26,6 +26,7 @@ using AndroidX.Core.App;
 using Environment = Android.OS.Environment;
 
 using Newtonsoft.Json;
+using evlabex.Droid.CustomRenderers;
 
 [assembly: ExportRenderer(typeof(Button), typeof(evlabex.Droid.ResetFontSizeButtonRenderer))]
 [assembly: ExportRenderer(typeof(Entry), typeof(evlabex.Droid.ResetFontSizeEntryRenderer))]

@@ -1,12 +1,12 @@
 using System.ComponentModel;
 using AndroidX.SwipeRefreshLayout.Widget;
-using evlabex.Droid;
+using evlabex.Droid.CustomRenderers;
 using evlabex._CustomViewElements;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 [assembly: ExportRenderer(typeof(PullToRefreshLayout), typeof(PullToRefreshLayoutRenderer))]
-namespace evlabex.Droid
+namespace evlabex.Droid.CustomRenderers
 {
     /// <summary>
     /// Draws a PullToRefreshLayout as a SwipeRefreshLayout that holds the native view of the Forms
