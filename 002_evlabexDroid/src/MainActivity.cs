@@ -221,9 +221,7 @@ namespace evlabex.Droid
                     // "3"}}. A missing key, bad JSON or a null tag throws, and the empty catch
                     // ignores it, so the app starts without a push response.
                     var gcm = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(Intent.Extras.GetString("gcm"));
-                    var tag = new Dictionary<string, string>();
-
-                    gcm.TryGetValue("tag", out tag);
+                    gcm.TryGetValue("tag", out var tag);
                     tag.TryGetValue("RouteId", out string routeId);
                     tag.TryGetValue("StopNumber", out string stopNumber);
 
@@ -304,8 +302,7 @@ namespace evlabex.Droid
         private int ConvertPixelsToDp(float pixelValue)
         {
             // px to dp, truncated: 1080 px at density 2.625 gives 411 dp.
-            var dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
