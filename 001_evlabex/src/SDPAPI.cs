@@ -29,7 +29,7 @@ namespace evlabex
         /// Separate client for the token endpoint. It never gets the Bearer header, so the client
         /// credentials request is not sent with the old, expired token.
         /// </summary>
-        private static HttpClient Token;
+        private static HttpClient TokenClient;
 
         /// <summary>
         /// Runs once when the static Instance is created, which reads App.CredentialManager at type
@@ -47,7 +47,7 @@ namespace evlabex
             Client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
             //Token
-            Token = new HttpClient() { Timeout = TimeSpan.FromSeconds(30) };
+            TokenClient = new HttpClient() { Timeout = TimeSpan.FromSeconds(30) };
 		}
 
         #region HTTP REQUESTS 
@@ -296,7 +296,7 @@ Action<AppException, Action> handleException)
                 MissingMemberHandling = MissingMemberHandling.Ignore
             };
             
-            SDPAzurePushRegistrationModel inboxItems = JsonConvert.DeserializeObject<SDPAzurePushRegistrationModel>(result, settings);
+            _ = JsonConvert.DeserializeObject<SDPAzurePushRegistrationModel>(result, settings);
 
             success();
         }
@@ -585,7 +585,7 @@ Action<AppException, Action> handleException)
                         new KeyValuePair<string, string>("grant_type", "client_credentials")
                     });
 
-                    HttpResponseMessage response = await Token.PostAsync(uri, content);
+                    HttpResponseMessage response = await TokenClient.PostAsync(uri, content);
                     if (response.IsSuccessStatusCode)
                     {
 #pragma warning disable IDE0059 // Unnecessary assignment of a value
@@ -603,10 +603,10 @@ Action<AppException, Action> handleException)
                             NullValueHandling = NullValueHandling.Ignore,
                             MissingMemberHandling = MissingMemberHandling.Ignore
                         };
-                        SDPToken user =
+                        SDPToken token =
                         JsonConvert.DeserializeObject<SDPToken>(contents, settings);
 
-                        App.CredentialManager.SetToken(user);
+                        App.CredentialManager.SetToken(token);
 
                         // The header is built from CurrentToken after SetToken, so it reflects
                         // whatever the credential manager stores rather than the raw response.
@@ -639,14 +639,14 @@ Action<AppException, Action> handleException)
         /// <returns></returns>
         private static bool CheckTokenNotExpiredAndIsNotNull()
         {
-            bool response = true;
+            bool result = true;
             // Uses local time. The check counts as valid only when the token is non-null and Now
             // is not past the stored expiration.
             if(DateTime.Now > App.CredentialManager.CurrentTokenExpiration || App.CredentialManager.CurrentToken == null)
             {
-                response = false;
+                result = false;
             }
-            return response;
+            return result;
         }
         
         /// <summary>

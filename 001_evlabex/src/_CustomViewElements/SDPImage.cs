@@ -20,10 +20,10 @@ namespace evlabex._CustomViewElements
         /// </summary>
         public async Task FlashImage(Action completion=null)
         {
-            var one = this.FadeTo(0, 150);
-            var two = Task.Delay(150);
+            var fadeOut = this.FadeTo(0, 150);
+            var delay = Task.Delay(150);
 
-            await Task.WhenAll(one, two);
+            await Task.WhenAll(fadeOut, delay);
 
             if (completion != null)
                 completion();

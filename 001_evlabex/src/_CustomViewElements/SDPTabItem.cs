@@ -27,7 +27,7 @@ namespace evlabex._CustomViewElements
             HorizontalOptions = LayoutOptions.FillAndExpand;
             VerticalOptions = LayoutOptions.FillAndExpand;
 
-            var holder_stack = new SDPGrid
+            var holderGrid = new SDPGrid
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -40,10 +40,10 @@ namespace evlabex._CustomViewElements
 
             // Row 0 is a 1-unit divider line. Row 1 holds the icon and takes the remaining height.
             // Row 2 holds the title, sized to its text.
-            holder_stack.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Absolute) });
-            holder_stack.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-            holder_stack.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-            holder_stack.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            holderGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Absolute) });
+            holderGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+            holderGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            holderGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
             IconLabel = new SDPLabel(index, ObjectIdentifierTypes.None)
             {
@@ -82,13 +82,13 @@ namespace evlabex._CustomViewElements
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
 
-            holder_stack.Children.Add(bottomBorder, 0, 0);
-            holder_stack.Children.Add(IconLabel, 0, 1);
-            holder_stack.Children.Add(TitleLabel, 0, 2);
+            holderGrid.Children.Add(bottomBorder, 0, 0);
+            holderGrid.Children.Add(IconLabel, 0, 1);
+            holderGrid.Children.Add(TitleLabel, 0, 2);
 
             // The grid follows this layout's own Width and Height, so it always fills the tab
             // item.
-            Children.Add(holder_stack, null, null, Constraint.RelativeToParent(p => { return Width; }), Constraint.RelativeToParent(p => { return Height; }));
+            Children.Add(holderGrid, null, null, Constraint.RelativeToParent(p => { return Width; }), Constraint.RelativeToParent(p => { return Height; }));
 
             CreateBadgeLabel();
         }
@@ -121,7 +121,7 @@ namespace evlabex._CustomViewElements
                 {
                     HeightRequest = 18,
                     WidthRequest = 18,
-                    CornerRadius = (float)9,
+                    CornerRadius = 9,
                     BackgroundColor = SDPColorMaker.GetNotificationRedColor(),
                     Margin = new Thickness(0),
                     Padding = new Thickness(0),
