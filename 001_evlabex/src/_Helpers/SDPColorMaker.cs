@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using evlabex._Logic;
 namespace evlabex._Helpers
 {
     /// <summary>
@@ -172,17 +173,17 @@ namespace evlabex._Helpers
         {
             switch (type)
             {
-                case 0:
+                case (int)SDPRouteModificationTypes.None:
                     return Color.FromHex("ffffff");
-                case 1:
+                case (int)SDPRouteModificationTypes.Removed:
                     return Color.FromRgb(255, 240, 240);
-                case 2:
+                case (int)SDPRouteModificationTypes.Added:
                     return Color.FromRgb(240, 240, 255);
-                case 3:
+                case (int)SDPRouteModificationTypes.Modified:
                     return Color.FromRgb(255, 255, 240);
-                case 4:
+                case (int)SDPRouteModificationTypes.MovedOut:
                     return Color.FromRgb(255, 240, 240);
-                case 5:
+                case (int)SDPRouteModificationTypes.MovedIn:
                     return Color.FromRgb(240, 240, 255);
                 default:
                     return Color.FromHex("ffffff");
@@ -197,17 +198,17 @@ namespace evlabex._Helpers
         {
             switch (type)
             {
-                case 0:
+                case (int)SDPRouteModificationTypes.None:
                     return Color.FromHex("ffffff");
-                case 1:
+                case (int)SDPRouteModificationTypes.Removed:
                     return Color.FromHex("b30000");
-                case 2:
+                case (int)SDPRouteModificationTypes.Added:
                     return Color.FromHex("002db3");
-                case 3:
+                case (int)SDPRouteModificationTypes.Modified:
                     return Color.FromHex("b3b300");
-                case 4:
+                case (int)SDPRouteModificationTypes.MovedOut:
                     return Color.FromHex("b30000");
-                case 5:
+                case (int)SDPRouteModificationTypes.MovedIn:
                     return Color.FromHex("002db3");
                 default:
                     return Color.FromHex("ffffff");

@@ -33,13 +33,13 @@ namespace evlabex._Models
         {
             switch (artifactTypeID)
             {
-                case 1:
+                case (int)DriverArtifactTypes.LotEntryParking:
                     return "Lot Entry/Parking";
-                case 2:
+                case (int)DriverArtifactTypes.DriverDeliverySuggestion:
                     return "Driver Delivery Suggestions";
-                case 3:
+                case (int)DriverArtifactTypes.Safety:
                     return "Safety";
-                case 4:
+                case (int)DriverArtifactTypes.Other:
                     return "Other";
                 default:
                     return "";

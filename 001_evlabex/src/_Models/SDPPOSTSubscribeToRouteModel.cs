@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using evlabex._Logic;
 
 namespace evlabex._Models
 {
@@ -26,7 +27,7 @@ namespace evlabex._Models
                 { "RouteId", RouteId },
                 { "Route", Route },
                 { "Stop", 0 },
-                { "ApplicationTypeId", 101 },
+                { "ApplicationTypeId", (int)ApplicationTypes.EvlaBex },
             };
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using evlabex._Helpers;
+using evlabex._Logic;
 using System.Linq;
 
 namespace evlabex._Models
@@ -127,7 +128,7 @@ namespace evlabex._Models
         public List<SDPStop> NonRemovedRouteStops
         {
             // Drops stops whose modification type is 1 or 4, the types treated as removed.
-            get => RouteStops.Where(s => s.RoutePlanModificationTypeId != 1 && s.RoutePlanModificationTypeId != 4).ToList();
+            get => RouteStops.Where(s => s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.Removed && s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.MovedOut).ToList();
         }
 
         /// <summary>
@@ -216,7 +217,7 @@ namespace evlabex._Models
         /// The first stop with any nonzero modification type, or null if there is none.
         /// </summary>
         public SDPStop FirstModifiedStop() {
-            return RouteStops.FirstOrDefault(s => s.RoutePlanModificationTypeId != 0);
+            return RouteStops.FirstOrDefault(s => s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.None);
         } 
 
         /// <summary>
