@@ -28,7 +28,7 @@ namespace evlabex._Models
 		/// </summary>
 		public Dictionary<string, object> JSONForModel()
 		{
-			var dic = new Dictionary<string, object>()
+			return new Dictionary<string, object>()
 			{
 				{"FileData", FileData },
 				{"TalmemexCenterNo", TalmemexCenterNo },
@@ -42,8 +42,6 @@ namespace evlabex._Models
 				{"UserName", UserName },
 				{"CreatedBy", CreatedBy }
 			};
-
-			return dic;
 		}
 	}
 }
