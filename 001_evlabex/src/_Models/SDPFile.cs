@@ -98,7 +98,7 @@ namespace evlabex._Models
         }
 
         /// <summary>
-        /// A null Extension throws here instead of counting as a folder.
+        /// A null or blank Extension counts as a folder.
         /// </summary>
         public bool IsFolder() {
             return (Extension.IsStringWhitespaceOrEmpty() || Extension.Equals(""));

@@ -158,7 +158,7 @@ namespace evlabex._Scenes.Common
                 return;
             }
 
-            // Zero-length translate, left in the hide sequence as it stands.
+            // Resets any offset instantly.
             HUDLayout.TranslateTo(0, 0, 0, null);
 
             hudShown = false;
