@@ -319,7 +319,7 @@ namespace evlabex._Scenes.Inbox
                     // margin is 1%. For example, a width of 400 gives 10 and 4.
                     SDPLabel ButtonLabel = new SDPLabel(i, ObjectIdentifierTypes.None, "")
                     {
-                        Margin = new Thickness((double)App.PageManager.ScreenWidth * .05 / 2.0, (double)App.PageManager.ScreenWidth * .01),
+                        Margin = new Thickness(App.PageManager.ScreenWidth * .05 / 2.0, App.PageManager.ScreenWidth * .01),
                         Text = "Acknowledge",
                         CharacterSpacing = 1.5,
                         TextColor = SDPColorMaker.GetWhiteColor(),
