@@ -545,9 +545,9 @@ namespace evlabex._Scenes.Inbox
             ShowHUD(true);
             // The acknowledge call identifies the message by PushNotificationMessageUserEntityId,
             // not by its position in the list. The index only picks the item.
-            SDPAPI.AcknowledgeInboxItem(_inboxItems[Index].PushNotificationMessageUserEntityId, success, failure, async delegate (AppException arg1, Action arg2) 
+            SDPAPI.AcknowledgeInboxItem(_inboxItems[Index].PushNotificationMessageUserEntityId, success, failure, async delegate (AppException ex, Action act) 
             {
-                await HandleException(arg1, arg2);
+                await HandleException(ex, act);
             });
         }
         #endregion
@@ -582,11 +582,11 @@ namespace evlabex._Scenes.Inbox
                 await MakeAlert("Error Loading your Inbox", "There was an error while loading the inbox. Please try again");
             };
 
-            Action<List<SDPInboxItem>> dataAction = delegate (List<SDPInboxItem> obj)
+            Action<List<SDPInboxItem>> dataAction = delegate (List<SDPInboxItem> inboxItems)
             {
                 // The fetched list replaces _inboxItems wholesale. The rebuilt body then indexes
                 // into this new list.
-                _inboxItems = obj;
+                _inboxItems = inboxItems;
                 totalSuccessAction();
             };
 
@@ -599,9 +599,9 @@ namespace evlabex._Scenes.Inbox
             // a fetch at noon on day 10 asks for items from noon on day 3 to noon on day 11.
             DateTime start = DateTime.Now.AddDays(-7);
             DateTime end = DateTime.Now.AddDays(1);
-            SDPAPI.GetInboxItemsForUser(user, start, end, dataAction, totalFailureAction, async delegate (AppException arg1, Action arg2) 
+            SDPAPI.GetInboxItemsForUser(user, start, end, dataAction, totalFailureAction, async delegate (AppException ex, Action act) 
             {
-                await HandleException(arg1, arg2);
+                await HandleException(ex, act);
             }).ConfigureAwait(false);
         }
         #endregion
