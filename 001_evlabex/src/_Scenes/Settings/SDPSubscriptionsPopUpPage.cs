@@ -71,7 +71,7 @@ namespace evlabex._Scenes.Settings
 	        
 	        CreateUI();
 
-	        await CreateSDP_userRouteSubscriptionsCollection();
+	        await CreateSDPUserRouteSubscriptionsCollection();
         }
 
         void CreateUI()
@@ -113,14 +113,14 @@ namespace evlabex._Scenes.Settings
 	        
 	        innerFrameStackLayout.Children.Add(headerLabel);
 			            
-	        var topBed = new BoxView
+	        var topDivider = new BoxView
 	        {
 		        HeightRequest = 1,
 		        BackgroundColor = Xamarin.Forms.Color.Black,
 		        Margin = new Thickness(0, 10, 10, 10),
 	        };
 	        
-	        innerFrameStackLayout.Children.Add(topBed);
+	        innerFrameStackLayout.Children.Add(topDivider);
 
 	        var addCenterOuterGrid = new SDPGrid
 	        {
@@ -261,14 +261,14 @@ namespace evlabex._Scenes.Settings
 	        
 	        innerFrameStackLayout.Children.Add(addCenterOuterGrid);
 	        
-	        var middleBed = new BoxView
+	        var middleDivider = new BoxView
 	        {
 		        HeightRequest = 1,
 		        BackgroundColor = Xamarin.Forms.Color.Black,
 		        Margin = new Thickness(0, 10, 10, 10),
 	        };
 	        
-	        innerFrameStackLayout.Children.Add(middleBed);
+	        innerFrameStackLayout.Children.Add(middleDivider);
 	        
 	        hudStack = new Xamarin.Forms.StackLayout();
 	        activityInd = new Xamarin.Forms.ActivityIndicator
@@ -335,7 +335,7 @@ namespace evlabex._Scenes.Settings
 			        Orientation = Xamarin.Forms.StackOrientation.Horizontal,
 		        };
 
-		        var bedDetails = new Xamarin.Forms.Label
+		        var routeNumberLabel = new Xamarin.Forms.Label
 		        {
 			        WidthRequest = 100,
 			        HorizontalOptions = LayoutOptions.End,
@@ -347,9 +347,9 @@ namespace evlabex._Scenes.Settings
 			        HeightRequest = 30,
 			        Margin = new Thickness(30,0,10,0)
 		        };
-		        bedDetails.SetBinding(Xamarin.Forms.Label.TextProperty, "Route");
+		        routeNumberLabel.SetBinding(Xamarin.Forms.Label.TextProperty, "Route");
 		        
-		        details.Children.Add(bedDetails);
+		        details.Children.Add(routeNumberLabel);
 		        
 		        removeRouteButton = new Button
 		        {
@@ -433,14 +433,14 @@ namespace evlabex._Scenes.Settings
 	        
 	        innerFrameStackLayout.Children.Add(cvStackLayout);
 	        
-	        var bottomBed = new BoxView
+	        var bottomDivider = new BoxView
 	        {
 		        HeightRequest = 1,
 		        BackgroundColor = Xamarin.Forms.Color.Black,
 		        Margin = new Thickness(0, 10, 10, 10),
 	        };
 	        
-	        innerFrameStackLayout.Children.Add(bottomBed);
+	        innerFrameStackLayout.Children.Add(bottomDivider);
 	        
 	        var doneButtonSDPGrid = new SDPGrid
 	        {
@@ -567,9 +567,9 @@ namespace evlabex._Scenes.Settings
 	        // Convert.ToInt32 turns a null ClassId into 0 and throws on text that is not a number.
 	        var subscriptionIdFromButton = Convert.ToInt32(button.ClassId);
 	        
-	        var alert = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Are you sure you want to remove this route from your route subscriptions list?", "", "Remove It", "Cancel");
+	        var confirm = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Are you sure you want to remove this route from your route subscriptions list?", "", "Remove It", "Cancel");
 
-	        if (alert == true)
+	        if (confirm == true)
 	        {
 		        LogicResult result = await App.UserManager.RemoveUserRouteSubscription(subscriptionIdFromButton);
 		        
@@ -579,7 +579,7 @@ namespace evlabex._Scenes.Settings
 		        {
 			        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Success!", "Route has been removed from your route subscriptions list.", "OK");
 			        
-			        await CreateSDP_userRouteSubscriptionsCollection();
+			        await CreateSDPUserRouteSubscriptionsCollection();
 			        
 			        ShowActivityIndicator(false);
 
@@ -673,7 +673,7 @@ namespace evlabex._Scenes.Settings
 		        // reloaded so the user sees whether it was added.
 		        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Route Subscription Successfully Sent!", "If Route exists it will be added to your route subscriptions list.", "OK");
 		        
-		        await CreateSDP_userRouteSubscriptionsCollection();
+		        await CreateSDPUserRouteSubscriptionsCollection();
 		        
 		        routeEntry.Text = "";
 	        }
@@ -722,7 +722,7 @@ namespace evlabex._Scenes.Settings
         /// routeCollectionView. The spinner is on for the whole call and is turned off on every
         /// path: success, exception and plain failure.
         /// </summary>
-        private async Task CreateSDP_userRouteSubscriptionsCollection()
+        private async Task CreateSDPUserRouteSubscriptionsCollection()
         {
 	        ShowActivityIndicator(true);
 	        
@@ -741,7 +741,7 @@ namespace evlabex._Scenes.Settings
 				// 0 means no center has been seen yet. The first subscription sets the center
 				// being collected, and nothing else ever sets it back to 0.
 				int currentCenterNo = 0;
-				int previousCenterNo = 0;
+				int subscriptionCenterNo = 0;
 				
 				// A new group is cut only when the center number changes from one item to the
 				// next. Items from the same center that are not next to each other end up in
@@ -753,15 +753,15 @@ namespace evlabex._Scenes.Settings
 						currentCenterNo = sdpUserSubscription.TalmemexCenterNo;
 					}
 					
-					previousCenterNo = sdpUserSubscription.TalmemexCenterNo;
+					subscriptionCenterNo = sdpUserSubscription.TalmemexCenterNo;
 					
-					if (previousCenterNo != currentCenterNo)
+					if (subscriptionCenterNo != currentCenterNo)
 					{
 						_subscriptionGroups.Add(new SDPSubscriptionGroup(GetCenterNameByTalmemexCenterNo(currentCenterNo), _userRouteSubscriptions));
 						
 						_userRouteSubscriptions = new List<SDPUserRouteSubscription>();
 						
-						currentCenterNo = previousCenterNo;
+						currentCenterNo = subscriptionCenterNo;
 					}
 					
 					_userRouteSubscriptions.Add(sdpUserSubscription);
