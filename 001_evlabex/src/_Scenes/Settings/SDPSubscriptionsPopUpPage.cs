@@ -626,17 +626,16 @@ namespace evlabex._Scenes.Settings
 		        addRouteButton.IsEnabled = true;
 	        }
 	        
-	        Xamarin.Forms.TextChangedEventArgs textChangedEventArgs = e;
 		        
-	        if(textChangedEventArgs.NewTextValue == null)
+	        if(e.NewTextValue == null)
 		        return;
 
 	        // Only letters and digits, at most 4, are kept. Any other input puts back the previous
 	        // text; for example, typing "-" after "10" restores "10".
-	        if (Regex.IsMatch(textChangedEventArgs.NewTextValue, @"^[a-zA-Z0-9]{0,4}$"))
-		        routeEntry.Text = textChangedEventArgs.NewTextValue;
+	        if (Regex.IsMatch(e.NewTextValue, @"^[a-zA-Z0-9]{0,4}$"))
+		        routeEntry.Text = e.NewTextValue;
 	        else
-		        routeEntry.Text = textChangedEventArgs.OldTextValue;
+		        routeEntry.Text = e.OldTextValue;
 
         }
         
