@@ -662,7 +662,7 @@ namespace evlabex._Scenes.Settings
 	        // Route codes are sent upper-cased, so "101t" is sent as "101T".
 	        postUserRouteSubscriptionModel.Route = routeEntry.Text.ToUpper();
 	        // A fixed application type id goes with every subscription request.
-	        postUserRouteSubscriptionModel.ApplicationTypeId = 101;
+	        postUserRouteSubscriptionModel.ApplicationTypeId = (int)ApplicationTypes.EvlaBex;
 	        
 	        LogicResult result = await App.UserManager.UpdateUserRouteSubscription(postUserRouteSubscriptionModel);
 	        
