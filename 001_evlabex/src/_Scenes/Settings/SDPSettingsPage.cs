@@ -262,7 +262,7 @@ namespace evlabex._Scenes.Settings
         }
 
         /// <summary>
-        /// Builds the scrolling body as five white cards stacked in bodyScrollView: user
+        /// Builds the scrolling body as five white cards stacked in bodyContentGrid: user
         /// information, notifications, routes, roadside assistance, and the terms/privacy links.
         /// </summary>
         private SDPGrid CreatePreferencesBody()
@@ -278,7 +278,7 @@ namespace evlabex._Scenes.Settings
             bodyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             bodyGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-            var bodyScrollView = new SDPGrid(0)
+            var bodyContentGrid = new SDPGrid(0)
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 RowSpacing = App.PageManager.ScreenWidth * 0.03,
@@ -287,7 +287,7 @@ namespace evlabex._Scenes.Settings
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
             };
-            bodyScrollView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            bodyContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
             var defaultCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.DefaultCenter);
             var savedCenterIndex = _centerList.FindIndex(c => c.TalmemexCenterNo == App.CredentialManager.CurrentUser.SavedCenter);
@@ -482,7 +482,7 @@ namespace evlabex._Scenes.Settings
                 sectionOneGrid.AddRowAndView(tooltipSelectionGrid, 1, GridUnitType.Auto);
 
 
-                bodyScrollView.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
+                bodyContentGrid.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
             }
 
             #endregion
@@ -566,7 +566,7 @@ namespace evlabex._Scenes.Settings
                     CreateAndAddPreferenceRow(preference, i, notifictionTouchGrid);
                 }
 
-                bodyScrollView.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
+                bodyContentGrid.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
             }
 
             #endregion
@@ -649,7 +649,7 @@ namespace evlabex._Scenes.Settings
                 myRoutesGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
 
-                var myRoutesSubscriptionsLabel = new SDPLabel(0, ObjectIdentifierTypes.None)
+                var showCompletedRoutesLabel = new SDPLabel(0, ObjectIdentifierTypes.None)
                 {
                     Text = "Show Completed Routes",
                     FontSize = SDPLabel.Normal(),
@@ -661,7 +661,7 @@ namespace evlabex._Scenes.Settings
                     HorizontalOptions = LayoutOptions.Start,
                 };
 
-                var myRoutesSubscriptionsSwitch = new SDPSwitch(0)
+                var showCompletedRoutesSwitch = new SDPSwitch(0)
                 {
                     IsToggled = PreferencesHelper.Get(PreferenceKeys.ShowCompletedRoutes.ToString(), false),
                     Margin = new Thickness(0),
@@ -670,16 +670,16 @@ namespace evlabex._Scenes.Settings
                     VerticalOptions = LayoutOptions.Center,
                 };
 
-                myRoutesGrid.Children.Add(myRoutesSubscriptionsLabel, 0, 0);
-                myRoutesGrid.Children.Add(myRoutesSubscriptionsSwitch, 1, 0);
+                myRoutesGrid.Children.Add(showCompletedRoutesLabel, 0, 0);
+                myRoutesGrid.Children.Add(showCompletedRoutesSwitch, 1, 0);
 
                 routesTouchGrid.AddRowAndView(myRoutesGrid, 1, GridUnitType.Auto);
                 
                 // Subscribed after the initial value is set, so building the page writes nothing
                 // back.
-                myRoutesSubscriptionsSwitch.Toggled += (sender, e) => MyRoutesPreference_Toggled(sender, e);
+                showCompletedRoutesSwitch.Toggled += (sender, e) => MyRoutesPreference_Toggled(sender, e);
 
-                bodyScrollView.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
+                bodyContentGrid.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
 
             }
 
@@ -812,7 +812,7 @@ namespace evlabex._Scenes.Settings
                     phoneNumberLabelText = "N/A";
                 }
 
-                var nameLabels = new SDPLabel(0, ObjectIdentifierTypes.None)
+                var phoneCaptionLabel = new SDPLabel(0, ObjectIdentifierTypes.None)
                 {
                     Text = $"Phone:     ",
                     FontSize = SDPLabel.Normal(),
@@ -855,12 +855,12 @@ namespace evlabex._Scenes.Settings
                     BackgroundColor = SDPColorMaker.GetWhiteColor(),
                 };
                 phoneNumberStackLayout.GestureRecognizers.Add(callTouch);
-                phoneNumberStackLayout.Children.Add(nameLabels);
+                phoneNumberStackLayout.Children.Add(phoneCaptionLabel);
                 phoneNumberStackLayout.Children.Add(_phoneNumberLabel);
 
                 centerRoadSideAssitanceTouchGrid.AddRowAndView(phoneNumberStackLayout, 1, GridUnitType.Auto);
 
-                bodyScrollView.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
+                bodyContentGrid.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
             }
             #endregion
 
@@ -922,7 +922,7 @@ namespace evlabex._Scenes.Settings
                     CornerRadius = 0,
                     Padding = new Thickness(App.PageManager.ScreenWidth * 0.03, App.PageManager.ScreenWidth * 0.03)
                 };
-                bodyScrollView.AddRowAndView(termsCardFrame, 1, GridUnitType.Auto);
+                bodyContentGrid.AddRowAndView(termsCardFrame, 1, GridUnitType.Auto);
 
                 var privacyPolicyGrid = new SDPGrid(0)
                 {
@@ -980,7 +980,7 @@ namespace evlabex._Scenes.Settings
                     CornerRadius = 0,
                     Padding = new Thickness(App.PageManager.ScreenWidth * 0.03, App.PageManager.ScreenWidth * 0.03)
                 };
-                bodyScrollView.AddRowAndView(privacyCardFrame, 1, GridUnitType.Auto);
+                bodyContentGrid.AddRowAndView(privacyCardFrame, 1, GridUnitType.Auto);
             }
 
             #endregion
@@ -990,7 +990,7 @@ namespace evlabex._Scenes.Settings
             bodyScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Never;
             bodyScroll.BackgroundColor = SDPColorMaker.GetTransparentColor();
             
-            bodyScroll.Content = bodyScrollView;
+            bodyScroll.Content = bodyContentGrid;
 
             bodyGrid.Children.Add(bodyScroll, 0, 0);
 
@@ -1018,7 +1018,7 @@ namespace evlabex._Scenes.Settings
             preferenceRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
             preferenceRow.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-            var centerNameLabel = new SDPLabel(0, ObjectIdentifierTypes.None)
+            var preferenceNameLabel = new SDPLabel(0, ObjectIdentifierTypes.None)
             {
                 Text = preference.GetNameForPreference(),
                 FontSize = SDPLabel.Normal(),
@@ -1038,7 +1038,7 @@ namespace evlabex._Scenes.Settings
                 VerticalOptions = LayoutOptions.Center,
             };
 
-            preferenceRow.Children.Add(centerNameLabel, 0, 0);
+            preferenceRow.Children.Add(preferenceNameLabel, 0, 0);
             preferenceRow.Children.Add(preferenceSwitch, 1, 0);
 
             preferenceGrid.AddRowAndView(preferenceRow, 1, GridUnitType.Auto);
@@ -1123,9 +1123,9 @@ namespace evlabex._Scenes.Settings
 
         private async void OpenRouteSubscriptionsModal()
         {
-            var _subscriptionsModalPage = new SDPSubscriptionsPopUpPage();
-            await PopupNavigation.Instance.PushAsync(_subscriptionsModalPage, true);
-            _subscriptionsModalPage.CloseModalEventHandler += async (sender, obj) =>
+            var subscriptionsModalPage = new SDPSubscriptionsPopUpPage();
+            await PopupNavigation.Instance.PushAsync(subscriptionsModalPage, true);
+            subscriptionsModalPage.CloseModalEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
             };
