@@ -451,7 +451,7 @@ namespace evlabex._Scenes.Settings
                 // toggle for enabling/disabling tooltips
                 var tooltipSelectionSwitcher = new SDPSwitch(0)
                 {
-                    // If true, training mode is off, if false; training mode is on. - IsToggled: tooltips are enabled - !IsToggled: Tooltips are disable
+                    // If true, training mode is off, if false; training mode is on. - IsToggled: tooltips are hidden - !IsToggled: tooltips are shown
                     IsToggled = App.CredentialManager.CurrentUser.InTrainingMode == true ? false : true,
                     Margin = new Thickness(0),
                     OnColor = SDPColorMaker.GetThemeDarkBlue(),
