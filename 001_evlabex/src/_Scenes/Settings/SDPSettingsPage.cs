@@ -452,7 +452,7 @@ namespace evlabex._Scenes.Settings
                 var tooltipSelectionSwitcher = new SDPSwitch(0)
                 {
                     // If true, training mode is off, if false; training mode is on. - IsToggled: tooltips are hidden - !IsToggled: tooltips are shown
-                    IsToggled = App.CredentialManager.CurrentUser.InTrainingMode == true ? false : true,
+                    IsToggled = !App.CredentialManager.CurrentUser.InTrainingMode,
                     Margin = new Thickness(0),
                     OnColor = SDPColorMaker.GetThemeDarkBlue(),
                     HorizontalOptions = LayoutOptions.FillAndExpand,
