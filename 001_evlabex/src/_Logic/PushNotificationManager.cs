@@ -82,9 +82,9 @@ namespace evlabex._Logic
         }
 
         /// <summary>
-        /// Saves one push preference (the name is the callers'; it posts the user's preference).
+        /// Saves one push preference.
         /// </summary>
-        public async Task<LogicResult> UpdateCustomerArtifact(SDPPOSTSavePreferenceModel model)
+        public async Task<LogicResult> SaveUserPreference(SDPPOSTSavePreferenceModel model)
         {
             using (var service = new PushNotificationService())
             {

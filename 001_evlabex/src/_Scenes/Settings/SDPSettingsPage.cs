@@ -1143,7 +1143,7 @@ namespace evlabex._Scenes.Settings
 
             // Sends the switch's current state for that preference. On failure the switch is left
             // in its new position.
-            var result = await App.PushNotificationManager.UpdateCustomerArtifact(new SDPPOSTSavePreferenceModel
+            var result = await App.PushNotificationManager.SaveUserPreference(new SDPPOSTSavePreferenceModel
             {
                 PushNotificationUserPreferenceFlag = _switches[trueIndex].IsToggled,
                 PushNotificationUserPreferenceId = _preferences[trueIndex].PushNotificationUserPreferenceId,
