@@ -402,8 +402,8 @@ namespace evlabex._Scenes.Files
 
             if (file.IsFolder())
             {
-                SDPFolderFileListingPage tpc = new SDPFolderFileListingPage(file);
-                Navigation.PushAsync(tpc);
+                SDPFolderFileListingPage nextPage = new SDPFolderFileListingPage(file);
+                Navigation.PushAsync(nextPage);
             }
             else
             {
@@ -433,11 +433,11 @@ namespace evlabex._Scenes.Files
 
             // A null result keeps the previous list, but the body is still rebuilt and the HUD
             // hidden.
-            Action<List<SDPFile>> successFileAction = (List<SDPFile> obj) =>
+            Action<List<SDPFile>> successFileAction = (List<SDPFile> files) =>
             {
-                if (obj != null)
+                if (files != null)
                 {
-                    _fileList = obj;
+                    _fileList = files;
                 }
                 totalSuccessAction();
             };
@@ -447,12 +447,12 @@ namespace evlabex._Scenes.Files
             // root path "". Everyone else loads it from their center's path.
             if (!App.CredentialManager.CurrentUser.IsDriver || App.CredentialManager.CurrentUser.DefaultCenter == "")
             {
-                SDPAPI.GetFileStructure("", successFileAction, totalFailureAction, async (AppException arg1, Action arg2) => { await base.HandleException(arg1, arg2); }).ConfigureAwait(false);
+                SDPAPI.GetFileStructure("", successFileAction, totalFailureAction, async (AppException ex, Action act) => { await base.HandleException(ex, act); }).ConfigureAwait(false);
             }
             else
             {
                 String URLPathForCenter = SDPFile.GetFilePathForCenter(App.CredentialManager.CurrentUser.DefaultCenter);
-                SDPAPI.GetFileStructure(URLPathForCenter, successFileAction, totalFailureAction, async (AppException arg1, Action arg2) => { await base.HandleException(arg1, arg2); }).ConfigureAwait(false);
+                SDPAPI.GetFileStructure(URLPathForCenter, successFileAction, totalFailureAction, async (AppException ex, Action act) => { await base.HandleException(ex, act); }).ConfigureAwait(false);
             }
         }
 
@@ -508,7 +508,7 @@ namespace evlabex._Scenes.Files
                 var t = Task.Run(
                     () =>
                     {
-                        SDPAPI.DownloadFile(_SelectedFile, successData, failureData, async (AppException arg1, Action arg2) => { await HandleException(arg1, arg2); });
+                        SDPAPI.DownloadFile(_SelectedFile, successData, failureData, async (AppException ex, Action act) => { await HandleException(ex, act); });
                     }
                     , downloadCancelToken.Token
                     );
@@ -542,7 +542,7 @@ namespace evlabex._Scenes.Files
 
                 var t = Task.Run(async () =>
                 {
-                    await SDPAPI.GetURLFileAddress(_SelectedFile, successData, failureData, async (AppException arg1, Action arg2) => { await HandleException(arg1, arg2); });
+                    await SDPAPI.GetURLFileAddress(_SelectedFile, successData, failureData, async (AppException ex, Action act) => { await HandleException(ex, act); });
                 }
                 ,
                 downloadCancelToken.Token
