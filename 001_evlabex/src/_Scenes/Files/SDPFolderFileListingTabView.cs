@@ -505,7 +505,7 @@ namespace evlabex._Scenes.Files
 
                 };
 
-                var t = Task.Run(
+                Task.Run(
                     () =>
                     {
                         SDPAPI.DownloadFile(_SelectedFile, successData, failureData, async (AppException ex, Action act) => { await HandleException(ex, act); });
@@ -540,7 +540,7 @@ namespace evlabex._Scenes.Files
                     });
                 };
 
-                var t = Task.Run(async () =>
+                Task.Run(async () =>
                 {
                     await SDPAPI.GetURLFileAddress(_SelectedFile, successData, failureData, async (AppException ex, Action act) => { await HandleException(ex, act); });
                 }
