@@ -356,13 +356,13 @@ namespace evlabex._Scenes.Files
 				HideHUD();
 				await MakeAlert("Error Loading Files", "There was an error while loading your files. Please try again");
 			};
-			Action<List<SDPFile>> totalSuccessDataAction = (List<SDPFile> obj) =>
+			Action<List<SDPFile>> totalSuccessDataAction = (List<SDPFile> files) =>
 			{
 				// A null result keeps the previous list, but the body is still rebuilt and the HUD
 				// hidden.
-				if (obj != null)
+				if (files != null)
 				{
-					fileList = obj;
+					fileList = files;
 				}
 				totalSuccessAction();
 			};
@@ -392,14 +392,14 @@ namespace evlabex._Scenes.Files
 
 			if (SelectedFile.GetFileType() != FileType.Web)
 			{
-				Action<string, byte[]> successData = (obj, bytes) =>
+				Action<string, byte[]> successData = (destinationURL, bytes) =>
 				{
 					Device.BeginInvokeOnMainThread(async () =>
 					{
 						HideHUD();
 						if (downloadCancelToken.IsCancellationRequested == false)
 						{
-							string path = new System.Uri(obj).AbsolutePath;
+							string path = new System.Uri(destinationURL).AbsolutePath;
 							ResourceURL = "file://" + path;
 							FileData = bytes;
 							await DisplayLoadedFileOrURL();
@@ -494,7 +494,7 @@ namespace evlabex._Scenes.Files
 						//Do Nothing
 					}
 				};
-				Action openAppSettingsAction = () =>
+				Action askForPermissionsIfNecessary = () =>
 				{
 					AskForAndroidFilePermissions();
 				};
@@ -503,7 +503,7 @@ namespace evlabex._Scenes.Files
 				// when the TryOpenFileAfterPermissions message arrives.
 				if (!AndroidFilePermissions)
 				{
-					await MakeAlert("Permissions Needed", "TALMEMEX Driver App needs permission to access your files in order to view them.", openAppSettingsAction);
+					await MakeAlert("Permissions Needed", "TALMEMEX Driver App needs permission to access your files in order to view them.", askForPermissionsIfNecessary);
 				}
 				else
 				{
