@@ -233,7 +233,7 @@ namespace evlabex._Scenes.Splash
                     CornerRadius = 4,
                };
 
-               SDPGrid _bodyGrid2 = new SDPGrid(0)
+               SDPGrid termsContentGrid = new SDPGrid(0)
                {
                     Margin = new Thickness(0),
                     Padding = new Thickness(0),
@@ -241,7 +241,7 @@ namespace evlabex._Scenes.Splash
                     RowSpacing = (App.PageManager.ScreenWidth * .02),
                };
 
-               _bodyGrid2.ColumnDefinitions.Add(new ColumnDefinition()
+               termsContentGrid.ColumnDefinitions.Add(new ColumnDefinition()
                {
                     Width = new GridLength(1, GridUnitType.Star)
                });
@@ -249,32 +249,32 @@ namespace evlabex._Scenes.Splash
                // Row layout: 0 title, 1 divider, 2 empty spacer, 3 scrolling text, 4 divider, 5
                // accept button. Each divider row is 1 unit tall. Every row is still separated by
                // the RowSpacing, so the empty row 2 adds space below the first divider.
-               _bodyGrid2.RowDefinitions.Add(new RowDefinition()
+               termsContentGrid.RowDefinitions.Add(new RowDefinition()
                {
                     Height = new GridLength(1, GridUnitType.Auto)
                });
 
-               _bodyGrid2.RowDefinitions.Add(new RowDefinition()
+               termsContentGrid.RowDefinitions.Add(new RowDefinition()
                {
                     Height = new GridLength(1, GridUnitType.Absolute)
                });
 
-               _bodyGrid2.RowDefinitions.Add(new RowDefinition()
+               termsContentGrid.RowDefinitions.Add(new RowDefinition()
                {
                     Height = new GridLength(1, GridUnitType.Auto)
                });
 
-               _bodyGrid2.RowDefinitions.Add(new RowDefinition()
+               termsContentGrid.RowDefinitions.Add(new RowDefinition()
                {
                     Height = new GridLength(1, GridUnitType.Auto)
                });
 
-               _bodyGrid2.RowDefinitions.Add(new RowDefinition()
+               termsContentGrid.RowDefinitions.Add(new RowDefinition()
                {
                     Height = new GridLength(1, GridUnitType.Absolute)
                });
 
-               _bodyGrid2.RowDefinitions.Add(new RowDefinition()
+               termsContentGrid.RowDefinitions.Add(new RowDefinition()
                {
                     Height = new GridLength(1, GridUnitType.Auto)
                });
@@ -289,7 +289,7 @@ namespace evlabex._Scenes.Splash
                     HorizontalTextAlignment = TextAlignment.Center,
                };
 
-               _bodyGrid2.Children.Add(termsLabel, 0, 0);
+               termsContentGrid.Children.Add(termsLabel, 0, 0);
 
                BoxView firstLine = new BoxView()
                {
@@ -297,7 +297,7 @@ namespace evlabex._Scenes.Splash
                     Margin = new Thickness(0, 0, 0, 0),
                };
 
-               _bodyGrid2.Children.Add(firstLine, 0, 1);
+               termsContentGrid.Children.Add(firstLine, 0, 1);
 
 
 
@@ -323,7 +323,7 @@ namespace evlabex._Scenes.Splash
                     Content = privacyLabel
                };
 
-               _bodyGrid2.Children.Add(newScroll, 0, 3);
+               termsContentGrid.Children.Add(newScroll, 0, 3);
 
                BoxView secondLine = new BoxView()
                {
@@ -331,7 +331,7 @@ namespace evlabex._Scenes.Splash
                     Margin = new Thickness(0, 0, 0, 0),
                };
 
-               _bodyGrid2.Children.Add(secondLine, 0, 4);
+               termsContentGrid.Children.Add(secondLine, 0, 4);
 
             SDPLabel accept = new SDPLabel(0, ObjectIdentifierTypes.None, string.Empty)
             {
@@ -373,9 +373,9 @@ namespace evlabex._Scenes.Splash
 
                acceptButton.GestureRecognizers.Add(okTapRecognizer);
 
-               _bodyGrid2.Children.Add(acceptButton, 0, 5);
+               termsContentGrid.Children.Add(acceptButton, 0, 5);
 
-               termsFrame.Content = _bodyGrid2;
+               termsFrame.Content = termsContentGrid;
 
                _bodyGrid.Children.Add(termsFrame, 0, 0);
 
