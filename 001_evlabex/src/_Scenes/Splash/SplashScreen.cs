@@ -113,7 +113,7 @@ namespace evlabex._Scenes.Splash
                     // Rotating to 0 when the rotation is already 0 changes nothing on screen. It
                     // only adds a 300 ms pause on iOS (800 ms on other platforms) before
                     // navigating.
-                    await _mainGrid.RotateTo(00, 300);
+                    await _mainGrid.RotateTo(0, 300);
 
 
                     // Sent only on iOS, once the animation has finished and before the next page
@@ -127,7 +127,7 @@ namespace evlabex._Scenes.Splash
                     await _logoImage.FadeTo(1, 800);
                     await _logoImage.ScaleTo(.9, 2000, Easing.CubicOut);
                     await _logoImage.FadeTo(0, 1000);
-                    await _mainGrid.RotateTo(00, 800);
+                    await _mainGrid.RotateTo(0, 800);
                }
 
                // The flag is written only by the agreement's accept tap, and the default is false.
