@@ -153,7 +153,7 @@ namespace evlabex._Scenes.Training
                     bodyStack.Children.Add(textField2);
                }
 
-               Button holdButton = new Button()
+               Button closeButton = new Button()
                {
                     Text = "Close",
                     CornerRadius = 5,
@@ -173,19 +173,19 @@ namespace evlabex._Scenes.Training
                // The button has both a tap recognizer and a Clicked handler. If both fire for one
                // press, the busy flag makes the second call return early, so the handler is raised
                // only once.
-               TapGestureRecognizer holdTapRecognizer = new TapGestureRecognizer();
-               holdTapRecognizer.Tapped += (sender, e) =>
+               TapGestureRecognizer closeTapRecognizer = new TapGestureRecognizer();
+               closeTapRecognizer.Tapped += (sender, e) =>
                {
                     OnClose(sender, e);
                };
-               holdButton.GestureRecognizers.Add(holdTapRecognizer);
+               closeButton.GestureRecognizers.Add(closeTapRecognizer);
 
-               holdButton.Clicked += (sender, e) =>
+               closeButton.Clicked += (sender, e) =>
                {
                     OnClose(sender, e);
                };
 
-               bodyStack.Children.Add(holdButton);
+               bodyStack.Children.Add(closeButton);
 
                Content = mainStack;
           }
