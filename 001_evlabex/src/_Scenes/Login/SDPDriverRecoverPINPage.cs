@@ -41,7 +41,7 @@ namespace evlabex._Scenes.Login
 
         private void CreateUI()
         {
-            // The HUD is shown without animation (false) and hidden again once the synchronous
+            // The HUD covers the whole page (ExposeNavBar false) and hidden again once the synchronous
             // layout build finishes.
             ShowHUD(false);
             CreateBackground();
