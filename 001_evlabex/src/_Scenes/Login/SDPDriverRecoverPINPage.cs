@@ -41,8 +41,8 @@ namespace evlabex._Scenes.Login
 
         private void CreateUI()
         {
-            // The HUD covers the whole page (ExposeNavBar false) and hidden again once the synchronous
-            // layout build finishes.
+            // The HUD covers the whole page (ExposeNavBar false) and is hidden again once the
+            // synchronous layout build finishes.
             ShowHUD(false);
             CreateBackground();
             CreateViews();

@@ -626,7 +626,6 @@ namespace evlabex._Scenes.Settings
 		        addRouteButton.IsEnabled = true;
 	        }
 	        
-		        
 	        if(e.NewTextValue == null)
 		        return;
 
