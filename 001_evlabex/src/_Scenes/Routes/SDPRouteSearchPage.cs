@@ -733,17 +733,17 @@ namespace evlabex._Scenes.Routes
             };
             _slidingViewSearchParameterGrid.AddRowAndView(horizontalLocalBox, 1, GridUnitType.Absolute);
 
-            double searchMarginTopBottom = 0;
+            double searchMarginBottom = 0;
             // The Search button gets a larger bottom margin on Android, a third of the screen
             // height against a fifth on other platforms, so it can be scrolled clear of the bottom
             // edge.
             if (Device.RuntimePlatform == "Android")
             {
-                searchMarginTopBottom = App.PageManager.ScreenHeight / 3;
+                searchMarginBottom = App.PageManager.ScreenHeight / 3;
             }
             else
             {
-                searchMarginTopBottom = App.PageManager.ScreenHeight / 5;
+                searchMarginBottom = App.PageManager.ScreenHeight / 5;
             }
 
             var searchLabel = new SDPLabel(0)
@@ -764,7 +764,7 @@ namespace evlabex._Scenes.Routes
                 HasShadow = false,
                 CornerRadius = 4,
                 Padding = new Thickness(App.PageManager.ScreenWidth * 0.03),
-                Margin = new Thickness(App.PageManager.ScreenWidth * 0.03, App.PageManager.ScreenWidth * 0.03, App.PageManager.ScreenWidth * 0.03, searchMarginTopBottom)
+                Margin = new Thickness(App.PageManager.ScreenWidth * 0.03, App.PageManager.ScreenWidth * 0.03, App.PageManager.ScreenWidth * 0.03, searchMarginBottom)
             };
 
             var searchButtonTap = new TapGestureRecognizer();
@@ -772,7 +772,7 @@ namespace evlabex._Scenes.Routes
             searchFrame.GestureRecognizers.Add(searchButtonTap);
 
             // The row height includes that margin, so the 60-unit button area stays at full size.
-            _slidingViewSearchParameterGrid.AddRowAndView(searchFrame, (60 + searchMarginTopBottom), GridUnitType.Absolute);
+            _slidingViewSearchParameterGrid.AddRowAndView(searchFrame, (60 + searchMarginBottom), GridUnitType.Absolute);
 
             // Edit grid heights to save for re-animation if tap to remove toggles
             _slidingViewGridRowHeights.Clear();
@@ -921,7 +921,7 @@ namespace evlabex._Scenes.Routes
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
 
-            var searchIcon = new SDPLabel(0)
+            var searchXIcon = new SDPLabel(0)
             {
                 Text = "\uF410",
                 HeightRequest = 28,
@@ -934,7 +934,7 @@ namespace evlabex._Scenes.Routes
                 Margin = new Thickness(0),
                 FontSize = SDPLabel.ExtraLarge()
             };
-            searchIcon.SetFontAwesomeFont(SDPLabel.FontAwesome.Solid);
+            searchXIcon.SetFontAwesomeFont(SDPLabel.FontAwesome.Solid);
 
             _searchXFrame = new SDPFrame(0)
             {
@@ -942,12 +942,12 @@ namespace evlabex._Scenes.Routes
                 HorizontalOptions = LayoutOptions.Start,
                 Padding = new Thickness(10, 0),
                 Margin = new Thickness(0, 0, 0, 0),
-                Content = searchIcon,
+                Content = searchXIcon,
                 IsVisible = false
             };
             var searchXTap = new TapGestureRecognizer();
             searchXTap.Tapped += (sender, e) => SearchXButton_Tapped(sender, e);
-            searchIcon.GestureRecognizers.Add(searchXTap);
+            searchXIcon.GestureRecognizers.Add(searchXTap);
 
             _searchIcon = new SDPLabel(0)
             {
@@ -1939,19 +1939,19 @@ namespace evlabex._Scenes.Routes
                     }
                 }
 
-                var parameterJoin = string.Empty;
+                var sortBy = string.Empty;
 
                 // Index 1 of the sort picker means sort by route number. The filter call receives
                 // "ROUTENUMBER" for it and an empty string otherwise.
                 if (_sortPicker.SelectedIndex == 1)
                 {
-                    parameterJoin = "ROUTENUMBER";
+                    sortBy = "ROUTENUMBER";
                 }
 
                 // The two toggles are passed as flags: show only subscribed routes, and hide
                 // routes without customers. The cached subscriptions let the filter match routes
                 // against alerts.
-                var localResult = await App.RouteManager.FilterRoutes(localRoutes, _subscribedRoutesToggle.IsToggled, _noCustomerRoutesToggle.IsToggled, parameterJoin, _subscribedRoutes);
+                var localResult = await App.RouteManager.FilterRoutes(localRoutes, _subscribedRoutesToggle.IsToggled, _noCustomerRoutesToggle.IsToggled, sortBy, _subscribedRoutes);
 
                 if (localResult.Successful)
                 {

@@ -165,7 +165,7 @@ namespace evlabex._Scenes.Routes
             {
                 MapButton_Tapped();
             };
-            var mapResetButton = new SDPLabel(0, ObjectIdentifierTypes.None)
+            var mapButton = new SDPLabel(0, ObjectIdentifierTypes.None)
             {
                 Text = "\uF5A0",
                 HeightRequest = 25,
@@ -179,8 +179,8 @@ namespace evlabex._Scenes.Routes
                 FontSize = SDPLabel.ExtraLarge(),
                 IsVisible = _directionsList.Count != 0
             };
-            mapResetButton.SetFontAwesomeFont(SDPLabel.FontAwesome.Solid);
-            mapResetButton.GestureRecognizers.Add(tapGesture);
+            mapButton.SetFontAwesomeFont(SDPLabel.FontAwesome.Solid);
+            mapButton.GestureRecognizers.Add(tapGesture);
 
             //invisible picker used to present the options
             _directionsPicker = new SDPPicker
@@ -210,7 +210,7 @@ namespace evlabex._Scenes.Routes
             //Add Components to TopBar
             topBar.Children.Add(backButton, 0, 0);
             topBar.Children.Add(title, 1, 0);
-            topBar.Children.Add(mapResetButton, 2, 0);
+            topBar.Children.Add(mapButton, 2, 0);
             // The hidden picker shares the directions button's cell so it is anchored near that
             // button.
             topBar.Children.Add(_directionsPicker, 2, 0);
@@ -617,7 +617,7 @@ namespace evlabex._Scenes.Routes
                 };
 
                 //Label
-                var numberOfCasesWeightLabelLabel = new SDPLabel(i, ObjectIdentifierTypes.None)
+                var numberOfCasesWeightLabel = new SDPLabel(i, ObjectIdentifierTypes.None)
                 {
                     TextColor = SDPColorMaker.GetBlackColor(),
                     Text = currentStop.Cases + " CS | " + currentStop.Weight + " LBs",
@@ -630,7 +630,7 @@ namespace evlabex._Scenes.Routes
                 };
 
                 //Stack vertically to put tags and address in
-                var horizontalStack = new StackLayout
+                var stopInfoStack = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     HorizontalOptions = LayoutOptions.Start,
@@ -643,7 +643,7 @@ namespace evlabex._Scenes.Routes
                 var stopInfo = new SDPFrame(0, ObjectIdentifierTypes.None)
                 {
                     BackgroundColor = SDPColorMaker.GetWhiteColor(),
-                    Content = horizontalStack
+                    Content = stopInfoStack
                 };
 
                 if (currentStop.IsModified())
@@ -659,7 +659,7 @@ namespace evlabex._Scenes.Routes
                         HorizontalOptions = LayoutOptions.Start,
                         FontAttributes = FontAttributes.Bold
                     };
-                    horizontalStack.Children.Add(tag);
+                    stopInfoStack.Children.Add(tag);
                 }
                 // A stop flagged NoOrder with no order number gets a no-order tag. The tag is
                 // black when the stop still carries cases or weight, and otherwise uses the type-1
@@ -677,41 +677,41 @@ namespace evlabex._Scenes.Routes
                         HorizontalOptions = LayoutOptions.Start,
                         FontAttributes = FontAttributes.Bold
                     };
-                    horizontalStack.Children.Add(tag);
+                    stopInfoStack.Children.Add(tag);
                 }
                 if (currentStop.StopNumber != 0 && currentStop.StopNumber != 999)
                 {
-                    horizontalStack.Children.Add(customerNameLabel);
-                    horizontalStack.Children.Add(scheduledTimeLabel);
+                    stopInfoStack.Children.Add(customerNameLabel);
+                    stopInfoStack.Children.Add(scheduledTimeLabel);
                     // An arrival time that formats as "01/01 00:00" is treated as not recorded,
                     // and the arrival label is left out.
                     if (currentStop.TelogisArrivalDeliveryDateTime.ToString("MM/dd HH:mm") != "01/01 00:00")
                     {
-                        horizontalStack.Children.Add(arrivalTimeLabel);
+                        stopInfoStack.Children.Add(arrivalTimeLabel);
                     }
                 }
                 else
                 {
-                    horizontalStack.Children.Add(scheduledTimeLabel);
+                    stopInfoStack.Children.Add(scheduledTimeLabel);
                     // The same "01/01 00:00" check is applied to departure times on the dispatch
                     // and return rows.
                     if (currentStop.TelogisDepartureDeliveryDateTime.ToString("MM/dd HH:mm") != "01/01 00:00")
                     {
-                        horizontalStack.Children.Add(departureTimeLabel);
+                        stopInfoStack.Children.Add(departureTimeLabel);
                     }
                 }
                 if (currentStop.StopNumber != 0 && currentStop.StopNumber != 999)
                 {
-                    horizontalStack.Children.Add(customerAddressLabel);
-                    horizontalStack.Children.Add(cityStateLabel);
-                    horizontalStack.Children.Add(customerNumberLabel);
+                    stopInfoStack.Children.Add(customerAddressLabel);
+                    stopInfoStack.Children.Add(cityStateLabel);
+                    stopInfoStack.Children.Add(customerNumberLabel);
                 }
                 // Cases and weight are listed only for regular stops that are not modification
                 // type 4 or 1.
                 if (currentStop.StopNumber != 0 && currentStop.StopNumber != 999 && 
                     currentStop.RoutePlanModificationTypeId != 4 && currentStop.RoutePlanModificationTypeId != 1)
                 {
-                    horizontalStack.Children.Add(numberOfCasesWeightLabelLabel);
+                    stopInfoStack.Children.Add(numberOfCasesWeightLabel);
                 }
                 // The same recognizer is shared by the number badge and the info frame, so tapping
                 // either opens the stop.
@@ -848,12 +848,12 @@ namespace evlabex._Scenes.Routes
             var locations = new List<Tuple<double, double>>();
             // Each entry in Item2 is an index into NonRemovedRouteStops, as built by
             // CreateDirectionsOptionsList, not a StopNumber.
-            foreach (int stopNumber in selectedTuple.Item2)
+            foreach (int stopIndex in selectedTuple.Item2)
             {
                 // The coordinates are read in order, so the first selected stop becomes the first
                 // waypoint and the last becomes the destination.
-                locations.Add(new Tuple<double, double>(_route.NonRemovedRouteStops[stopNumber].Latitude, 
-                    _route.NonRemovedRouteStops[stopNumber].Longitude));
+                locations.Add(new Tuple<double, double>(_route.NonRemovedRouteStops[stopIndex].Latitude, 
+                    _route.NonRemovedRouteStops[stopIndex].Longitude));
             }
             // The user must confirm twice, first the destination and then the disclaimer, before
             // the external maps app opens. Declining either dialog does nothing.

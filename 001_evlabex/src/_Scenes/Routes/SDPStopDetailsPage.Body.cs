@@ -132,8 +132,8 @@ namespace evlabex._Scenes.Routes
 
 
 
-			BoxView lineView = new BoxView(){VerticalOptions = LayoutOptions.FillAndExpand,HorizontalOptions= LayoutOptions.FillAndExpand,BackgroundColor = SDPColorMaker.GetBlackColor(),Margin = new Thickness(0) };
-			_contentGrid.AddRowAndView(lineView, 1, GridUnitType.Absolute);
+			BoxView phoneLineView = new BoxView(){VerticalOptions = LayoutOptions.FillAndExpand,HorizontalOptions= LayoutOptions.FillAndExpand,BackgroundColor = SDPColorMaker.GetBlackColor(),Margin = new Thickness(0) };
+			_contentGrid.AddRowAndView(phoneLineView, 1, GridUnitType.Absolute);
 
 			
 			// The phone is shown through the formatter, so tapping uses the raw Stop.Phone in the
@@ -142,8 +142,8 @@ namespace evlabex._Scenes.Routes
 			_contentGrid.AddRowAndView(phoneLabel, 1, GridUnitType.Auto);
 			var tapGestureRecognizer = new TapGestureRecognizer(); tapGestureRecognizer.Tapped += (sender, e) => { PhoneLabel_Tapped(sender, e); }; phoneLabel.GestureRecognizers.Add(tapGestureRecognizer);
 
-			BoxView lineView2 = new BoxView(){VerticalOptions = LayoutOptions.FillAndExpand,HorizontalOptions= LayoutOptions.FillAndExpand,BackgroundColor = SDPColorMaker.GetBlackColor(),Margin = new Thickness(0) };
-			_contentGrid.AddRowAndView(lineView2, 1, GridUnitType.Absolute);
+			BoxView weightLineView = new BoxView(){VerticalOptions = LayoutOptions.FillAndExpand,HorizontalOptions= LayoutOptions.FillAndExpand,BackgroundColor = SDPColorMaker.GetBlackColor(),Margin = new Thickness(0) };
+			_contentGrid.AddRowAndView(weightLineView, 1, GridUnitType.Absolute);
 
 			SDPGrid weightGrid = new SDPGrid(0) { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, BackgroundColor = SDPColorMaker.GetTransparentColor(), Margin = new Thickness(0), Padding = (new Thickness(App.PageManager.ScreenWidth * (0.03), App.PageManager.ScreenWidth * (0.02))), RowSpacing = (App.PageManager.ScreenWidth * (0.02)) };
 			weightGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });

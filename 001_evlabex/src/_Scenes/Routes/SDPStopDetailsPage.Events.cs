@@ -564,12 +564,12 @@ namespace evlabex._Scenes.Routes
                     break;
             }
 
-            LogicResult updateArtifactTask = await App.CustomerManager.UpdateCustomerArtifact(saveArtifactModel.DriverArtifactId.ToString(), saveArtifactModel);
+            LogicResult updateArtifactResult = await App.CustomerManager.UpdateCustomerArtifact(saveArtifactModel.DriverArtifactId.ToString(), saveArtifactModel);
             // Only HTTP 200 counts as success here. On any other status the alert is shown, but
             // the artifacts and thumbnails below are still reloaded.
-            if (updateArtifactTask.StatusCode != HttpStatusCode.OK)
+            if (updateArtifactResult.StatusCode != HttpStatusCode.OK)
             {
-                await MakeAlert(updateArtifactTask.ErrorTitle, updateArtifactTask.ErrorText);
+                await MakeAlert(updateArtifactResult.ErrorTitle, updateArtifactResult.ErrorText);
             }
 
             // The artifact list is refetched so that later saves use current ids and values. On

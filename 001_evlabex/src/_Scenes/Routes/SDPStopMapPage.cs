@@ -303,11 +303,11 @@ namespace evlabex._Scenes.Routes {
 
             Map map;
             if (doesHaveLocationPermission) {
-                Position p = new Position();
+                Position centerPosition = new Position();
                 // Permission is granted but no position was read, so this case falls back to the
                 // same stop-centred view used without permission.
                 if (_position == null) {
-                    p = new Position(_stop.Latitude, _stop.Longitude);
+                    centerPosition = new Position(_stop.Latitude, _stop.Longitude);
                     // Sets _position to the stop, so later distance code sees zero separation
                     // instead of null.
                     _position = new Plugin.Geolocator.Abstractions.Position(_stop.Latitude, _stop.Longitude);
@@ -327,9 +327,9 @@ namespace evlabex._Scenes.Routes {
                     // but it is not the true great-circle midpoint.
                     double midPointLat = (_stop.Latitude + _position.Latitude) / 2;
                     double midPointLong = (_stop.Longitude + _position.Longitude) / 2;
-                    p = new Position(midPointLat, midPointLong);
+                    centerPosition = new Position(midPointLat, midPointLong);
                 }
-                map = new Map(MapSpan.FromCenterAndRadius(p, Distance.FromMiles(_furthestDistance + 0.5))) {
+                map = new Map(MapSpan.FromCenterAndRadius(centerPosition, Distance.FromMiles(_furthestDistance + 0.5))) {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     IsShowingUser = true
@@ -517,8 +517,8 @@ namespace evlabex._Scenes.Routes {
 
             #endregion
 
-            BoxView handle2 = new BoxView { BackgroundColor = SDPColorMaker.GetBlackColor() };
-            grid.Children.Add(handle2, 0, 5);
+            BoxView bottomPaneDivider = new BoxView { BackgroundColor = SDPColorMaker.GetBlackColor() };
+            grid.Children.Add(bottomPaneDivider, 0, 5);
 
             #region dial and directions
 
@@ -702,7 +702,7 @@ namespace evlabex._Scenes.Routes {
             // Both show and hide use the name "the animation" on this page, so a new commit
             // replaces one still running. It ticks every 16 ms for 500 ms, and the content fades
             // in only after the row has reached full height.
-            show.Commit(this, "the animation", 16, 500, Easing.Linear, (doub, boo) => {
+            show.Commit(this, "the animation", 16, 500, Easing.Linear, (doub, cancelled) => {
                 _expandableInfoGrid.FadeTo(1, 250);
             });
         }
