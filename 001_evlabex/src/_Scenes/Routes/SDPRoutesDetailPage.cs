@@ -915,8 +915,8 @@ namespace evlabex._Scenes.Routes
                 SDPStopDetailsPage stopDetailsPage = new SDPStopDetailsPage(new SDPLocation()
                 {
                     TalmemexCenterNo = selectedStop.TalmemexCenterNumber,
-                    BillTo = (int)selectedStop.BillTo,
-                    ShipTo = (int)selectedStop.ShipTo,
+                    BillTo = selectedStop.BillTo,
+                    ShipTo = selectedStop.ShipTo,
                     Stop = selectedStop
                 }, _route, _parentTabbedView);
                 await Navigation.PushAsync(stopDetailsPage);

@@ -103,10 +103,8 @@ namespace evlabex._Scenes.Routes
 
             _parentTabbedView = tabbedView;
             _location = location;
-            // Casting fails if BillTo or ShipTo is null or outside the int range. The constructor
-            // then throws before any UI exists.
-            _billTo = (int) _location.Stop.BillTo;
-            _shipTo = (int) _location.Stop.ShipTo;
+            _billTo = _location.Stop.BillTo;
+            _shipTo = _location.Stop.ShipTo;
             // int.Parse throws on a non-numeric or empty center number. Initialize parses the same
             // string again, so both places share that precondition.
             _centerNumber = int.Parse(_location.Stop.TalmemexCenterNumber);
