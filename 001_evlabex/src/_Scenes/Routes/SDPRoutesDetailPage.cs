@@ -270,7 +270,7 @@ namespace evlabex._Scenes.Routes
             var routeStatus = new SDPLabel(0, ObjectIdentifierTypes.None)
             {
                 Margin = new Thickness(0),
-                TextColor = SDPColorMaker.getDarkColorForRouteModificationType(4),
+                TextColor = SDPColorMaker.getDarkColorForRouteModificationType((int)SDPRouteModificationTypes.MovedOut),
                 Text = _route.GetNameForRouteStage(),
                 FontSize = SDPLabel.Small(),
                 HorizontalTextAlignment = TextAlignment.End,
@@ -306,7 +306,7 @@ namespace evlabex._Scenes.Routes
             var trailerNumber = new SDPLabel(0, ObjectIdentifierTypes.None)
             {
                 Margin = new Thickness(0),
-                TextColor = SDPColorMaker.getDarkColorForRouteModificationType(4),
+                TextColor = SDPColorMaker.getDarkColorForRouteModificationType((int)SDPRouteModificationTypes.MovedOut),
                 Text = _route.TrailerNumber,
                 FontSize = SDPLabel.Small(),
                 HorizontalTextAlignment = TextAlignment.End,
@@ -491,7 +491,7 @@ namespace evlabex._Scenes.Routes
                 var stopNumberLabel = new SDPLabel(i, ObjectIdentifierTypes.None)
                 {
                     Text = currentStop.StopNumber.ToString(),
-                    TextColor = currentStop.RoutePlanModificationTypeId == 4 || currentStop.RoutePlanModificationTypeId == 1 ? SDPColorMaker.GetDarkGreyColor() : SDPColorMaker.GetWhiteColor(),
+                    TextColor = currentStop.RoutePlanModificationTypeId == (int)SDPRouteModificationTypes.MovedOut || currentStop.RoutePlanModificationTypeId == (int)SDPRouteModificationTypes.Removed ? SDPColorMaker.GetDarkGreyColor() : SDPColorMaker.GetWhiteColor(),
                     HorizontalOptions = LayoutOptions.Center,
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalOptions = LayoutOptions.Center,
@@ -506,8 +506,8 @@ namespace evlabex._Scenes.Routes
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     Padding = new Thickness(0),
-                    BackgroundColor = currentStop.RoutePlanModificationTypeId == 4 || currentStop.RoutePlanModificationTypeId == 1 ? SDPColorMaker.GetLightGreyColor() : SDPColorMaker.GetThemeDarkBlue(),
-                    BorderColor = currentStop.RoutePlanModificationTypeId == 4 || currentStop.RoutePlanModificationTypeId == 1 ? SDPColorMaker.GetLightGreyColor() : SDPColorMaker.GetThemeDarkBlue(),
+                    BackgroundColor = currentStop.RoutePlanModificationTypeId == (int)SDPRouteModificationTypes.MovedOut || currentStop.RoutePlanModificationTypeId == (int)SDPRouteModificationTypes.Removed ? SDPColorMaker.GetLightGreyColor() : SDPColorMaker.GetThemeDarkBlue(),
+                    BorderColor = currentStop.RoutePlanModificationTypeId == (int)SDPRouteModificationTypes.MovedOut || currentStop.RoutePlanModificationTypeId == (int)SDPRouteModificationTypes.Removed ? SDPColorMaker.GetLightGreyColor() : SDPColorMaker.GetThemeDarkBlue(),
                     CornerRadius = 20,
                     HasShadow = false
                 };
@@ -668,7 +668,7 @@ namespace evlabex._Scenes.Routes
                 {
                     var tag = new SDPLabel(0, ObjectIdentifierTypes.None)
                     {
-                        TextColor = (currentStop.Cases > 0 || currentStop.Weight > 0) ? SDPColorMaker.GetBlackColor() : SDPColorMaker.getDarkColorForRouteModificationType(1),
+                        TextColor = (currentStop.Cases > 0 || currentStop.Weight > 0) ? SDPColorMaker.GetBlackColor() : SDPColorMaker.getDarkColorForRouteModificationType((int)SDPRouteModificationTypes.Removed),
                         Text = currentStop.NoOrderString().ToUpper(),
                         LineBreakMode = LineBreakMode.NoWrap,
                         FontSize = SDPLabel.Normal(),
@@ -709,7 +709,7 @@ namespace evlabex._Scenes.Routes
                 // Cases and weight are listed only for regular stops that are not modification
                 // type 4 or 1.
                 if (currentStop.StopNumber != 0 && currentStop.StopNumber != 999 && 
-                    currentStop.RoutePlanModificationTypeId != 4 && currentStop.RoutePlanModificationTypeId != 1)
+                    currentStop.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.MovedOut && currentStop.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.Removed)
                 {
                     stopInfoStack.Children.Add(numberOfCasesWeightLabel);
                 }
@@ -727,7 +727,7 @@ namespace evlabex._Scenes.Routes
                 };
                 if (currentStop.NoOrder == 1 && currentStop.OrderNumber == 0)
                 {
-                    stopWrapper.BackgroundColor = SDPColorMaker.getColorForRouteModificationType(1);
+                    stopWrapper.BackgroundColor = SDPColorMaker.getColorForRouteModificationType((int)SDPRouteModificationTypes.Removed);
                 }
                 stopWrapper.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(2, GridUnitType.Star) });
                 stopWrapper.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(6, GridUnitType.Star) });
@@ -807,7 +807,7 @@ namespace evlabex._Scenes.Routes
                 };
                 if (currentStop.NoOrder == 1 && currentStop.OrderNumber == 0)
                 {
-                    stopItemHolder.BackgroundColor = SDPColorMaker.getDarkColorForRouteModificationType(1);
+                    stopItemHolder.BackgroundColor = SDPColorMaker.getDarkColorForRouteModificationType((int)SDPRouteModificationTypes.Removed);
                 }
                 //Defines the thickness of the route item and the height for the empty stops method
                 routeList.AddRowAndView(stopItemHolder, App.PageManager.ScreenHeight * .15, GridUnitType.Auto);

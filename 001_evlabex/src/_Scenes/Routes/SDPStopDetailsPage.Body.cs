@@ -76,7 +76,7 @@ namespace evlabex._Scenes.Routes
 			// status depends on this insertion order.
 			if ((_location.Stop.AdjustedDeliveryDateTime.Equals(_location.Stop.PlannedDeliveryDateTime) == false))
 			{
-				SDPLabel adjustedLabel = new SDPLabel(0) { TextColor = SDPColorMaker.getDarkColorForRouteModificationType(3), Text = "Adjusted to: " + _location.Stop.AdjustedDeliveryDateTime.ToString("MM/dd HH:mm"), LineBreakMode = LineBreakMode.TailTruncation, FontSize = SDPLabel.Normal(), HorizontalTextAlignment = TextAlignment.Start, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.Start, Margin = new Thickness(0), FontAttributes = FontAttributes.Bold };
+				SDPLabel adjustedLabel = new SDPLabel(0) { TextColor = SDPColorMaker.getDarkColorForRouteModificationType((int)SDPRouteModificationTypes.Modified), Text = "Adjusted to: " + _location.Stop.AdjustedDeliveryDateTime.ToString("MM/dd HH:mm"), LineBreakMode = LineBreakMode.TailTruncation, FontSize = SDPLabel.Normal(), HorizontalTextAlignment = TextAlignment.Start, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.Start, Margin = new Thickness(0), FontAttributes = FontAttributes.Bold };
 				topGrid.AddRowAndView(adjustedLabel, 1, GridUnitType.Auto);
 			}
 

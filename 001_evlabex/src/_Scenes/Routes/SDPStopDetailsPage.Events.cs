@@ -384,7 +384,7 @@ namespace evlabex._Scenes.Routes
                         // RoutePlanModificationTypeId is neither 4 nor 1 is taken, so this can
                         // return null if every stop has one of those two values. A single stop is
                         // returned whatever its type, and an empty list gives null.
-                        return aResult.Model.FirstOrDefault(s => s.RoutePlanModificationTypeId != 4 && s.RoutePlanModificationTypeId != 1);
+                        return aResult.Model.FirstOrDefault(s => s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.MovedOut && s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.Removed);
                     }
                     else
                     {
