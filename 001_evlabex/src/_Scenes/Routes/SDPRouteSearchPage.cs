@@ -737,7 +737,7 @@ namespace evlabex._Scenes.Routes
             // The Search button gets a larger bottom margin on Android, a third of the screen
             // height against a fifth on other platforms, so it can be scrolled clear of the bottom
             // edge.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 searchMarginBottom = App.PageManager.ScreenHeight / 3;
             }

@@ -571,7 +571,7 @@ namespace evlabex._Scenes.Routes
 			// example, an 800-unit-high Android screen gets about 267, and a 900-unit screen on
 			// another platform gets 180.
 			double tempSpacing = 0;
-			if (Device.RuntimePlatform == "Android")
+			if (Device.RuntimePlatform == Device.Android)
 			{
 				tempSpacing = App.PageManager.ScreenHeight / 3;
 			}

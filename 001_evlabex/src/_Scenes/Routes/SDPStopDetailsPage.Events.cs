@@ -184,7 +184,7 @@ namespace evlabex._Scenes.Routes
 
             // Only Android asks for confirmation before dialling. Other platforms go straight to
             // the dialler.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 bool response = await DisplayAlert("Call " + SDPStringSugar.PhoneNumberFormatter(_location.Stop.Phone) + "?", "", "Yes", "No");
 

@@ -645,7 +645,7 @@ namespace evlabex._Scenes.Routes {
             Analytics.TrackEvent("Stop Map Page: Customer Phone Button Tapped");
             // On Android, dialing is confirmed first. Other platforms go straight to the dialer
             // when a tel: URI can be opened.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 bool answer = await DisplayAlert("Call " + SDPStringSugar.PhoneNumberFormatter(_stop.Phone) + "?", "", "Yes", "No");
                 if (answer)
