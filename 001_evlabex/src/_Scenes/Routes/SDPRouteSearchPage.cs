@@ -125,7 +125,7 @@ namespace evlabex._Scenes.Routes
         #region UI Methods
 
         #region Core UI Methods
-        // Sets up the entirety of the UI Elements       
+        // Sets up the sliding filter panel       
         private void CreateSlidingView()
         {
             _slidingView = new SDPSlidingView(this);

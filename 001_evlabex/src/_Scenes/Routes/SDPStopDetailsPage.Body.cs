@@ -82,7 +82,7 @@ namespace evlabex._Scenes.Routes
 
 			topGrid.AddRowAndView(stopMarkedAs, 1, GridUnitType.Auto);
 			topGrid.AddRowAndView(driverName, 1, GridUnitType.Auto);
-			// The helper row is only added when the helper text is exactly empty.
+			// The helper row is only added when the helper text is not empty.
 			if (helper.Text != "")
 			{
 				topGrid.AddRowAndView(helper, 1, GridUnitType.Auto);

@@ -225,8 +225,8 @@ namespace evlabex._Scenes.Routes
 
             aFrame.FlashFrame();
 
-            // ObjectIdentifier must hold the exact name of a DriverArtifactTypes member.
-            // Enum.Parse throws for any other string.
+            // ObjectIdentifier holds the section's DriverArtifactTypes value as a number ("1" to "4"),
+            // which Enum.Parse reads.
             await SaveDriverComment((DriverArtifactTypes)Enum.Parse(typeof(DriverArtifactTypes), aFrame.ObjectIdentifier));
 
             HideHUD();
