@@ -1046,10 +1046,9 @@ namespace evlabex._Scenes.Routes
                 _noCustomerRoutesToggle.IsToggled = true;
             }
 
-            var parentTabbedView = ParentTabbedView;
             // Each time tab 0 is pushed in training mode, the first guided tip opens unless it has
             // already been marked as started.
-            parentTabbedView.Push0EventHandler += (sender, obj) =>
+            ParentTabbedView.Push0EventHandler += (sender, obj) =>
             {
                 if (App.CredentialManager.CurrentUser.InTrainingMode)
                 {
@@ -1722,8 +1721,7 @@ namespace evlabex._Scenes.Routes
 
             await PopupNavigation.Instance.PushAsync(_routesSearchTrainingModalOne, true);
 
-            var concreteTrainingModal = _routesSearchTrainingModalOne;
-            concreteTrainingModal.CloseToolTipEventHandler += async (sender, obj) =>
+            _routesSearchTrainingModalOne.CloseToolTipEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 SDPTrainingVM.ToolTipComplete(0);
@@ -1739,8 +1737,7 @@ namespace evlabex._Scenes.Routes
 
             await PopupNavigation.Instance.PushAsync(_routesSearchTrainingModalTwo, true);
 
-            var concreteTrainingModal = _routesSearchTrainingModalTwo;
-            concreteTrainingModal.CloseToolTipEventHandler += async (sender, obj) =>
+            _routesSearchTrainingModalTwo.CloseToolTipEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 SDPTrainingVM.ToolTipComplete(1);
@@ -1757,8 +1754,7 @@ namespace evlabex._Scenes.Routes
 
             await PopupNavigation.Instance.PushAsync(_routesSearchTrainingModalThree, true);
 
-            var concreteTrainingModal = _routesSearchTrainingModalThree;
-            concreteTrainingModal.CloseToolTipEventHandler += async (sender, obj) =>
+            _routesSearchTrainingModalThree.CloseToolTipEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 SDPTrainingVM.ToolTipComplete(2);
@@ -1775,8 +1771,7 @@ namespace evlabex._Scenes.Routes
 
             await PopupNavigation.Instance.PushAsync(_routesSearchTrainingModalFour, true);
 
-            var concreteTrainingModal = _routesSearchTrainingModalFour;
-            concreteTrainingModal.CloseToolTipEventHandler += async (sender, obj) =>
+            _routesSearchTrainingModalFour.CloseToolTipEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 SDPTrainingVM.ToolTipComplete(3);
@@ -1793,8 +1788,7 @@ namespace evlabex._Scenes.Routes
 
             await PopupNavigation.Instance.PushAsync(_routesSearchTrainingModalFive, true);
 
-            var concreteTrainingModal = _routesSearchTrainingModalFive;
-            concreteTrainingModal.CloseToolTipEventHandler += async (sender, obj) =>
+            _routesSearchTrainingModalFive.CloseToolTipEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 SDPTrainingVM.ToolTipComplete(4);
@@ -1814,8 +1808,7 @@ namespace evlabex._Scenes.Routes
 
             await PopupNavigation.Instance.PushAsync(_routesSearchTrainingModalSix, true);
 
-            var concreteTrainingModal = _routesSearchTrainingModalSix;
-            concreteTrainingModal.CloseToolTipEventHandler += async (sender, obj) =>
+            _routesSearchTrainingModalSix.CloseToolTipEventHandler += async (sender, obj) =>
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 SDPTrainingVM.ToolTipComplete(5);

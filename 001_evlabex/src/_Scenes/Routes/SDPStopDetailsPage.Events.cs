@@ -292,8 +292,7 @@ namespace evlabex._Scenes.Routes
         /// </summary>
         async Task<List<SDPDriverComment>> GetCustomerDriverCommentsByBillToShipTo(int billTo, int shipTo)
         {
-            var aTask = App.CustomerManager.GetCustomerDriverCommentsByBillToShipTo(billTo, shipTo);
-            LogicResult<List<SDPDriverComment>> aResult = await aTask;
+            LogicResult<List<SDPDriverComment>> aResult = await App.CustomerManager.GetCustomerDriverCommentsByBillToShipTo(billTo, shipTo);
 
             if (aResult.Successful == true)
             {
@@ -319,8 +318,7 @@ namespace evlabex._Scenes.Routes
 
         async Task<SDPLocation> GetLocationByBillToShipTo(int centerNumber, int billTo, int shipTo)
         {
-            var aTask = App.CustomerManager.GetCustomerByBillToShipTo(centerNumber, billTo, shipTo);
-            LogicResult<SDPLocation> aResult = await aTask;
+            LogicResult<SDPLocation> aResult = await App.CustomerManager.GetCustomerByBillToShipTo(centerNumber, billTo, shipTo);
 
             if (aResult.Successful == true)
             {
@@ -344,8 +342,7 @@ namespace evlabex._Scenes.Routes
 
         async Task<SDPRoute> GetNextRouteToCurrentLocation(int routeId, int centerNumber)
         {	
-            var aTask = App.RouteManager.GetRouteByRouteId(routeId, centerNumber);
-            LogicResult<SDPRoute> aResult = await aTask;
+            LogicResult<SDPRoute> aResult = await App.RouteManager.GetRouteByRouteId(routeId, centerNumber);
 
             if (aResult.Successful == true)
             {
@@ -373,8 +370,7 @@ namespace evlabex._Scenes.Routes
             // built locally from the current location instead of being fetched.
             if (routePlanId > 0)
             {
-                var aResultTask = App.RouteManager.GetStopsByRoutePlanId(routePlanId, centerNumber);
-                LogicResult<List<SDPStop>> aResult = await aResultTask;
+                LogicResult<List<SDPStop>> aResult = await App.RouteManager.GetStopsByRoutePlanId(routePlanId, centerNumber);
 
                 if (aResult.Successful == true)
                 {
@@ -429,8 +425,7 @@ namespace evlabex._Scenes.Routes
 
         async Task<List<SDPArtifact>> GetDriverArtifactsForCurrentLocation(int centerNumber, int billTo, int shipTo)
         {
-            var aTask = App.CustomerManager.GetCustomerDriverArtifactsByBillToShipTo(centerNumber, billTo, shipTo);
-            LogicResult<List<SDPArtifact>> aResult = await aTask;
+            LogicResult<List<SDPArtifact>> aResult = await App.CustomerManager.GetCustomerDriverArtifactsByBillToShipTo(centerNumber, billTo, shipTo);
 
             if (aResult.Successful == true)
             {
@@ -454,8 +449,7 @@ namespace evlabex._Scenes.Routes
 
         async Task<List<ECMArtifactImages>> GetDriverArtifactThumbnails(int billTo, int shipTo, DriverArtifactTypes driverArtifactTypeId)
         {
-            var aTask = App.CustomerManager.GetCustomerArtifactThumbnailsByBillToShipToArtifactType(billTo, shipTo, driverArtifactTypeId);
-            LogicResult<List<ECMArtifactImages>> aResult = await aTask;
+            LogicResult<List<ECMArtifactImages>> aResult = await App.CustomerManager.GetCustomerArtifactThumbnailsByBillToShipToArtifactType(billTo, shipTo, driverArtifactTypeId);
 
             if (aResult.Successful == true)
             {
@@ -508,8 +502,7 @@ namespace evlabex._Scenes.Routes
 
                     // The note text is URI-escaped before it is sent. Other code that reads Note
                     // gets the escaped form, not the raw text.
-                    var aeText = Uri.EscapeUriString(aEditor.Text);
-                    saveArtifactModel.Note = aeText;
+                    saveArtifactModel.Note = Uri.EscapeUriString(aEditor.Text);
 
                     aEditor.IsReadOnly = true;
                     // The fade is awaited before IsVisible is cleared, so the buttons disappear
@@ -524,8 +517,7 @@ namespace evlabex._Scenes.Routes
                     SDPArtifact bArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.DriverDeliverySuggestion);
                     saveArtifactModel.DriverArtifactId = bArtifact?.DriverArtifactId ?? 0;
 
-                    var beText = Uri.EscapeUriString(bEditor.Text);
-                    saveArtifactModel.Note = beText;
+                    saveArtifactModel.Note = Uri.EscapeUriString(bEditor.Text);
 
                     bEditor.IsReadOnly = true;
                     await bButtonStack.FadeTo(0, 250);
@@ -538,8 +530,7 @@ namespace evlabex._Scenes.Routes
                     SDPArtifact cArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Safety);
                     saveArtifactModel.DriverArtifactId = cArtifact?.DriverArtifactId ?? 0;
 
-                    var ceText = Uri.EscapeUriString(cEditor.Text);
-                    saveArtifactModel.Note = ceText;
+                    saveArtifactModel.Note = Uri.EscapeUriString(cEditor.Text);
 
                     cEditor.IsReadOnly = true;
                     await cButtonStack.FadeTo(0, 250);
@@ -551,8 +542,7 @@ namespace evlabex._Scenes.Routes
                     SDPArtifact dArtifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Other);
                     saveArtifactModel.DriverArtifactId = dArtifact?.DriverArtifactId ?? 0;
 
-                    var deText = Uri.EscapeUriString(dEditor.Text);
-                    saveArtifactModel.Note = deText;
+                    saveArtifactModel.Note = Uri.EscapeUriString(dEditor.Text);
 
                     dEditor.IsReadOnly = true;
                     await dButtonStack.FadeTo(0, 250);

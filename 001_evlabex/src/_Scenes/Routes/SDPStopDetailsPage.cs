@@ -515,8 +515,7 @@ namespace evlabex._Scenes.Routes
                 {
                     // Images are sorted by ArtifactImageId before the loop. That makes Index i
                     // match the on-screen order, for example the third thumbnail gets Index 2.
-                    var images = ecmArtifactImagesList[0].Images.OrderBy(l => l.ArtifactImageId).ToList();
-                    ecmArtifactImagesList[0].Images = images;
+                    ecmArtifactImagesList[0].Images = ecmArtifactImagesList[0].Images.OrderBy(l => l.ArtifactImageId).ToList();
             
             
                     for (int i = 0; i < ecmArtifactImagesList[0].Images.Count; i++)
