@@ -597,7 +597,7 @@ namespace evlabex._Scenes.Routes
 
             // The next tooltip is pushed only after this one has been popped and marked complete.
             // That way only one training popup is on the stack at a time.
-            await Task.WhenAll(PushModalEleven());
+            await PushModalEleven();
         }
 
 
@@ -617,7 +617,7 @@ namespace evlabex._Scenes.Routes
 
             SDPTrainingVM.ToolTipComplete(10);
 
-            await Task.WhenAll(PushModalTwelve());
+            await PushModalTwelve();
         }
 
 
