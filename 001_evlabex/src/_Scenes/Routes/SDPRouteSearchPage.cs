@@ -1425,7 +1425,7 @@ namespace evlabex._Scenes.Routes
             };
             var modifiedIcon = new SDPLabel(index, ObjectIdentifierTypes.RouteId, currentRoute.RouteId.ToString())
             {
-                Text = "\uF06A",
+                Text = FontAwesomeIcons.Exclaim,
                 HeightRequest = 30,
                 WidthRequest = 30,
                 TextColor = SDPColorMaker.GetThemeDarkBlue(),
