@@ -1901,7 +1901,7 @@ namespace evlabex._Scenes.Routes
             if (result.Successful)
             {
                 // Copies the result so later filtering cannot change the list the result holds.
-                localRoutes = result.Model.AsEnumerable().ToList();
+                localRoutes = result.Model.ToList();
 
                 // After the first successful search, an empty result reads "No Routes Found"
                 // instead of the first-use hint.
