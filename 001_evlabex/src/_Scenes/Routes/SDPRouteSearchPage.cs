@@ -2174,12 +2174,12 @@ namespace evlabex._Scenes.Routes
             HideHUD();
         }
 
-        private async void RefreshView_PropertyChanged(object sender, EventArgs e)
+        private async void RefreshView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             var localRefreshView = (PullToRefreshLayout)sender;
 
             // Only IsRefreshing turning true starts a search, not the layout's other changes.
-            if (((System.ComponentModel.PropertyChangedEventArgs)e).PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && localRefreshView.IsRefreshing)
+            if (e.PropertyName == nameof(PullToRefreshLayout.IsRefreshing) && localRefreshView.IsRefreshing)
             {
                 await Search();
             }
@@ -2342,20 +2342,19 @@ namespace evlabex._Scenes.Routes
         /// by putting the previous text back. For example, typing "12a" returns to "12". MaxLength
         /// limits the length to 10.
         /// </summary>
-        private void BillToShipToEntry_TextChanged(object sender, EventArgs e)
+        private void BillToShipToEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
             var localEntry = (SDPEntry)sender;
-            TextChangedEventArgs ee = (TextChangedEventArgs)e;
 
             // NewTextValue can be null when the text is cleared. There is nothing to check then.
-            if (ee.NewTextValue == null)
+            if (e.NewTextValue == null)
             {
                 return;
             }
 
-            if (Regex.IsMatch(ee.NewTextValue, "[^0-9]"))
+            if (Regex.IsMatch(e.NewTextValue, "[^0-9]"))
             {
-                localEntry.Text = ee.OldTextValue;
+                localEntry.Text = e.OldTextValue;
             }
         }
 
