@@ -2021,7 +2021,7 @@ namespace evlabex._Scenes.Routes
         {
             var route = _routeList[index];
 
-            Action successAction = new Action(() =>
+            Action successAction = () =>
             {
                 HideHUD();
 
@@ -2040,12 +2040,12 @@ namespace evlabex._Scenes.Routes
                 bellButton.Text = bellButton.Text == "\uF0F3" ? "\uF1F6" : "\uF0F3";
                 bellButton.TextColor = bellButton.TextColor == SDPColorMaker.GetLightGreyColor() ? SDPColorMaker.GetThemeDarkBlue() : SDPColorMaker.GetLightGreyColor();
                 #endregion
-            });
-            Action exceptionAction = new Action(async () =>
+            };
+            Action exceptionAction = async () =>
             {
                 HideHUD();
                 await MakeAlert("Error Subscribing to Notifications", $"There was an error while changing your notification settings for route {route.RouteNumber}. Please try again");
-            });
+            };
 
             // A short explanation is shown the first time a user turns alerts on or off. The
             // matching preference is then set to false, so it is never shown again. The field
@@ -2083,10 +2083,10 @@ namespace evlabex._Scenes.Routes
 
             // Wraps the page's HandleException so the API helper can report an AppException and
             // pass a retry or continue action.
-            Action<AppException, Action> exceptionHandlerFunc = new Action<AppException, Action>(async (arg1, arg2) =>
+            Action<AppException, Action> exceptionHandlerFunc = async (ex, act) =>
             {
-                await HandleException(arg1, arg2);
-            });
+                await HandleException(ex, act);
+            };
 
             // Subscriptions are keyed by the user's notification id, not the login id, together
             // with the route number and id.
