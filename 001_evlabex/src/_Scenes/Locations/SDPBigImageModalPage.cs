@@ -38,7 +38,7 @@ namespace evlabex._Scenes.Locations {
             NavigationPage.SetHasNavigationBar (this, false);
             // The back behaviour is set during construction, before the page is pushed.
             App.PageManager.CurrentBackButtonBehavior = BackButtonBehavior.PopView;
-            _title = GetDriverArtifactTypesNameByNumber (driverArtifactTypeId);
+            _title = GetDriverArtifactTypesName (driverArtifactTypeId);
             _ecmImageScrollList = ecmImageScrollList;
         }
 
@@ -461,15 +461,15 @@ namespace evlabex._Scenes.Locations {
                 // Cache miss: the photo is fetched. Its GUID is kept for the image, since the
                 // selection may have moved on when it arrives. A null result adds no image.
                 var imageGuid = _selectedImage;
-                SDPAPI.GetDriverImage ((obj) => {
-                    if (obj == null) {
+                SDPAPI.GetDriverImage ((driverImage) => {
+                    if (driverImage == null) {
                         HideHUD ();
                         return;
                     }
                     // The byte array is captured so the stream factory below can create a fresh
                     // MemoryStream each time FFImageLoading asks for the source, including on
                     // retries.
-                    byte [] imageData = obj.FileData;
+                    byte [] imageData = driverImage.FileData;
                     bigImage = new CachedImage {
                         HorizontalOptions = LayoutOptions.Center,
                         VerticalOptions = LayoutOptions.Center,
@@ -492,7 +492,7 @@ namespace evlabex._Scenes.Locations {
                     // hide loop has already run, so only this image shows.
                     _imageStack.Children.Add (bigImage);
                     HideHUD ();
-                }, async () => await onError (), async (arg1, arg2) => await HandleException(arg1, arg2), imageGuid);
+                }, async () => await onError (), async (ex, act) => await HandleException(ex, act), imageGuid);
                 // The HUD is shown after the request is started; the success callback hides it
                 // again.
                 ShowHUD (false);
@@ -529,11 +529,11 @@ namespace evlabex._Scenes.Locations {
                 ShowHUD (false);
                 // Drivers are recorded by their user ID. Other users are recorded as "LastName,
                 // FirstName".
-                var uploadedBy = App.CredentialManager.CurrentUser.IsDriver ? App.CredentialManager.CurrentUser.ID : App.CredentialManager.CurrentUser.LastName + ", " + App.CredentialManager.CurrentUser.FirstName;
-                // The value passed as managerEmail is always the "LastName, FirstName" string
-                // built from the current user, whatever its name suggests.
-                var managerEmail = App.CredentialManager.CurrentUser.LastName + ", " + App.CredentialManager.CurrentUser.FirstName;
-                await SDPAPI.DeleteDriverImage(onSuccess, onFail, async (ex, act) => await HandleException(ex, act), selectedImage, uploadedBy, managerEmail);
+                var userName = App.CredentialManager.CurrentUser.IsDriver ? App.CredentialManager.CurrentUser.ID : App.CredentialManager.CurrentUser.LastName + ", " + App.CredentialManager.CurrentUser.FirstName;
+                // createdBy is always the "LastName, FirstName" string built from the current
+                // user, for drivers too.
+                var createdBy = App.CredentialManager.CurrentUser.LastName + ", " + App.CredentialManager.CurrentUser.FirstName;
+                await SDPAPI.DeleteDriverImage(onSuccess, onFail, async (ex, act) => await HandleException(ex, act), selectedImage, userName, createdBy);
             }
         }
 
@@ -541,7 +541,7 @@ namespace evlabex._Scenes.Locations {
         /// Maps the artifact type to the page title. Unlisted types give an empty title rather than
         /// an error.
         /// </summary>
-        private string GetDriverArtifactTypesNameByNumber (DriverArtifactTypes artifactTypeID)
+        private string GetDriverArtifactTypesName (DriverArtifactTypes artifactTypeID)
         {
             switch (artifactTypeID) {
             case DriverArtifactTypes.LotEntryParking:

@@ -165,14 +165,14 @@ namespace evlabex._Scenes.Locations
 
             outerLayout.Children.Add(zipLabel);
 
-            BoxView boxView = new BoxView
+            BoxView detailsDivider = new BoxView
             {
                 HeightRequest = 1,
                 BackgroundColor = Color.Black,
                 Margin = new Thickness(0, 10)
             };
 
-            outerLayout.Children.Add(boxView);
+            outerLayout.Children.Add(detailsDivider);
 
             Label enterCustomerDetailsInformation = new Label
             {
@@ -187,14 +187,14 @@ namespace evlabex._Scenes.Locations
 
             outerLayout.Children.Add(enterCustomerDetailsInformation);
 
-            BoxView boxView2 = new BoxView
+            BoxView noticeDivider = new BoxView
             {
                 HeightRequest = 1,
                 BackgroundColor = Color.Black,
                 Margin = new Thickness(0, 10)
             };
 
-            outerLayout.Children.Add(boxView2);
+            outerLayout.Children.Add(noticeDivider);
 
             Label addressInformation = new Label
             {
@@ -310,14 +310,14 @@ namespace evlabex._Scenes.Locations
 
             outerLayout.Children.Add(useCurrentLocationButton);
 
-            BoxView boxView3 = new BoxView
+            BoxView buttonsDivider = new BoxView
             {
                 HeightRequest = 1,
                 BackgroundColor = Color.Black,
                 Margin = new Thickness(0, 10)
             };
 
-            outerLayout.Children.Add(boxView3);
+            outerLayout.Children.Add(buttonsDivider);
 
             Grid bottomLayout = new Grid
             {

@@ -1689,14 +1689,14 @@ namespace evlabex._Scenes.Locations
 
 			// The final row is a fixed blank spacer at the end of the scroll: a third of screen
 			// height on Android and a fifth elsewhere. A 900-tall screen gives 300 or 180.
-			double clientInformationHeight = 0;
+			double bottomSpacerHeight = 0;
 			if (Device.RuntimePlatform == Device.Android)
 			{
-				clientInformationHeight = App.PageManager.ScreenHeight / 3;
+				bottomSpacerHeight = App.PageManager.ScreenHeight / 3;
 			}
 			else
 			{
-				clientInformationHeight = App.PageManager.ScreenHeight / 5;
+				bottomSpacerHeight = App.PageManager.ScreenHeight / 5;
 			}
 			bodyHolder.ColumnDefinitions.Add(new ColumnDefinition
 			{
@@ -1713,7 +1713,7 @@ namespace evlabex._Scenes.Locations
 			bodyHolder.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 			bodyHolder.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 			bodyHolder.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
-			bodyHolder.RowDefinitions.Add(new RowDefinition { Height = new GridLength(clientInformationHeight)});
+			bodyHolder.RowDefinitions.Add(new RowDefinition { Height = new GridLength(bottomSpacerHeight)});
 
 			// The indices here must match the row definitions above. Moving a section to a row
 			// that has no definition would place it outside the intended layout.

@@ -51,7 +51,7 @@ namespace evlabex._Scenes.Locations
 
             // The glyph only renders once the Font Awesome solid font is set below. The left
             // margin is 3% of screen width, so a 400-wide screen gives 12.
-            SDPLabel _backButtonLabel = new SDPLabel(0, ObjectIdentifierTypes.None, "")
+            SDPLabel backButtonLabel = new SDPLabel(0, ObjectIdentifierTypes.None, "")
             {
                 Text = "\uF060",
                 HeightRequest = 28,
@@ -65,22 +65,22 @@ namespace evlabex._Scenes.Locations
                 FontSize = SDPLabel.ExtraLarge()
             };
 
-            _backButtonLabel.SetFontAwesomeFont(SDPLabel.FontAwesome.Solid);
+            backButtonLabel.SetFontAwesomeFont(SDPLabel.FontAwesome.Solid);
 
-            var _tapGestureRecognizer = new TapGestureRecognizer();
+            var tapGestureRecognizer = new TapGestureRecognizer();
 
-            _tapGestureRecognizer.Tapped += (sender, e) =>
+            tapGestureRecognizer.Tapped += (sender, e) =>
             {
                 BackButton_Tapped(sender, e);
             };
 
-            _backButtonLabel.GestureRecognizers.Add(_tapGestureRecognizer);
+            backButtonLabel.GestureRecognizers.Add(tapGestureRecognizer);
 
             // Start alignment in the first star column pins the arrow to the left edge, outside
             // the title's centred column.
-            _topGrid.Children.Add(_backButtonLabel, 0, 0);
+            _topGrid.Children.Add(backButtonLabel, 0, 0);
  
-            SDPLabel _titleLabel = new SDPLabel(0, ObjectIdentifierTypes.None, "")
+            SDPLabel titleLabel = new SDPLabel(0, ObjectIdentifierTypes.None, "")
             {
                 Text = "Customer Details",
                 FontSize = SDPLabel.ExtraLarge(),
@@ -92,7 +92,7 @@ namespace evlabex._Scenes.Locations
                 FontAttributes = FontAttributes.Bold
             };
 
-            _topGrid.Children.Add(_titleLabel, 1, 0);
+            _topGrid.Children.Add(titleLabel, 1, 0);
         }
     }
 }

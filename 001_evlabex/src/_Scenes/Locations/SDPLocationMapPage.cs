@@ -732,7 +732,7 @@ namespace evlabex._Scenes.Locations
             Animation show = new Animation(d => _expandableRow.Height = new GridLength(Clamp(d, 0, double.MaxValue)), _expandableRow.Height.Value, _expandableRowHeight, Easing.CubicInOut);
 
             await showHideButton.RotateTo(180, 250);
-            show.Commit(this, "the animation", 16, 500, Easing.Linear, (double d, bool boo) =>
+            show.Commit(this, "the animation", 16, 500, Easing.Linear, (double d, bool cancelled) =>
             {
                 _expandableInfoGrid.FadeTo(1, 250);
             });
@@ -862,9 +862,9 @@ namespace evlabex._Scenes.Locations
             return d;
         }
 
-        private double ToRadian(double val)
+        private double ToRadian(double degrees)
         {
-            return (Math.PI / 180) * val;
+            return (Math.PI / 180) * degrees;
         }
 
         /// <summary>

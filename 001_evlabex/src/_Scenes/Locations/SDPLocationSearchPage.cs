@@ -132,7 +132,7 @@ namespace evlabex._Scenes.Locations
             mainContainer.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
             _slidingView.AddSlidingContentView(mainContainer);
 
-            BoxView dbs = new BoxView
+            BoxView blankSideBox = new BoxView
             {
                 BackgroundColor = SDPColorMaker.GetDarkGreyColor(),
                 Margin = new Thickness(0, 0, 0, 0),
@@ -177,7 +177,7 @@ namespace evlabex._Scenes.Locations
 
             };
 
-            mainContainer.Children.Add(dbs, 0, 0);
+            mainContainer.Children.Add(blankSideBox, 0, 0);
             mainContainer.Children.Add(slidingScrollView, 1, 0);
 
             filterTitleGrid = new SDPGrid(0)
@@ -655,11 +655,11 @@ namespace evlabex._Scenes.Locations
             // keyboard. Its height is a third of the screen on Android, a quarter on iOS and 0
             // elsewhere. For example, a screen height of 800 gives about 266.7 on Android and 200
             // on iOS.
-            double screenHeightMultiplier = 0;
+            double fillerHeight = 0;
             if(Device.RuntimePlatform == "Android"){
-                screenHeightMultiplier = App.PageManager.ScreenHeight/3;
+                fillerHeight = App.PageManager.ScreenHeight/3;
             } else if(Device.RuntimePlatform == "iOS"){
-                screenHeightMultiplier = App.PageManager.ScreenHeight/4;
+                fillerHeight = App.PageManager.ScreenHeight/4;
             }
             SDPLabel searchFrameBody = new SDPLabel(0, ObjectIdentifierTypes.None)
 			{
@@ -688,11 +688,11 @@ namespace evlabex._Scenes.Locations
 			searchFrameGesture.Tapped += (sender, e) => SearchButton_Tapped(sender, e);
 			searchFrame.GestureRecognizers.Add(searchFrameGesture);
 
-			BoxView almostMultipleHeightFillerBox = new BoxView
+			BoxView fillerBox = new BoxView
 			{
 				BackgroundColor = SDPColorMaker.GetWhiteColor(),
-				HeightRequest = screenHeightMultiplier,
-				MinimumHeightRequest = screenHeightMultiplier,
+				HeightRequest = fillerHeight,
+				MinimumHeightRequest = fillerHeight,
 				Margin = new Thickness(0),
 			};
 
@@ -704,7 +704,7 @@ namespace evlabex._Scenes.Locations
             _slidingViewSearchParameterGrid.Children.Add(inputGrid, 0, 6);
             _slidingViewSearchParameterGrid.Children.Add(inputDivider, 0, 7);
             _slidingViewSearchParameterGrid.Children.Add(searchFrame, 0, 8);
-            _slidingViewSearchParameterGrid.Children.Add(almostMultipleHeightFillerBox, 0, 9);
+            _slidingViewSearchParameterGrid.Children.Add(fillerBox, 0, 9);
 			// The sliding view is stretched to the full width and height of the page and is
 			// positioned at the page's origin.
 			Children.Add(_slidingView, null, null, Constraint.RelativeToParent((p) => { return p.Width; }), Constraint.RelativeToParent((p) => { return p.Height; }));
@@ -1048,7 +1048,7 @@ namespace evlabex._Scenes.Locations
         {
 			// Filtering and sorting work on a copy, so the caller's list (often _locationList
 			// itself) is left unchanged.
-			var locationList2 = locationList.ToList();
+			var displayedLocations = locationList.ToList();
 
 			// The search-within-results bar and its icon are shown only when the full location
 			// list has entries.
@@ -1059,7 +1059,7 @@ namespace evlabex._Scenes.Locations
 			{
 				// The local filter text is trimmed and upper-cased with the invariant culture
 				// before each location tests it.
-				locationList2 = locationList2
+				displayedLocations = displayedLocations
 				.Where(i => i.CustomerSearchDoesApply(_searchEntry.Text.Trim().ToUpperInvariant()))
 				.ToList();
 			}
@@ -1068,10 +1068,10 @@ namespace evlabex._Scenes.Locations
 			// chosen, they are sorted again by customer number. LINQ OrderBy is a stable sort, so
 			// customers with the same number stay in name order. For example, two entries with
 			// number 100 named "B" and "A" come out as A then B.
-			locationList2 = locationList2.OrderBy(o => o.CustomerName).ToList();
+			displayedLocations = displayedLocations.OrderBy(o => o.CustomerName).ToList();
 			if(_sortPicker.SelectedIndex == 1)
 			{
-				locationList2 = locationList2.OrderBy(o => o.CustomerNumber).ToList();
+				displayedLocations = displayedLocations.OrderBy(o => o.CustomerNumber).ToList();
 			}
 
 			// If the scroll view does not exist, there is nowhere to put the cards, so the method
@@ -1083,7 +1083,7 @@ namespace evlabex._Scenes.Locations
 
 			// The card grid is built through Task.Run. It is assigned to the scroll view after the
 			// await.
-			var customerGrid = await Task.Run(() => CreateLocationCardListGrid(locationList2));
+			var customerGrid = await Task.Run(() => CreateLocationCardListGrid(displayedLocations));
 
             try
             {
@@ -1118,7 +1118,7 @@ namespace evlabex._Scenes.Locations
 			if (locationList.Count == 0)
 			{
 				//create a empty grid card to match style
-				SDPGrid gridCopy = new SDPGrid(0)
+				SDPGrid emptyCardGrid = new SDPGrid(0)
 				{
 					VerticalOptions = Center,
 					BackgroundColor = SDPColorMaker.GetTransparentColor(),
@@ -1131,7 +1131,7 @@ namespace evlabex._Scenes.Locations
 					Padding = new Thickness(App.PageManager.ScreenWidth * 0.03),
 					Margin = new Thickness(0, 0, 0, App.PageManager.ScreenWidth * 0.03),
 					VerticalOptions = Center,
-					Content = gridCopy,
+					Content = emptyCardGrid,
 					CornerRadius = 0,
 					HasShadow = false
 				};
@@ -1150,9 +1150,9 @@ namespace evlabex._Scenes.Locations
 
 				};
 
-				gridCopy.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+				emptyCardGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 				// A single star row holds the message label, centered in the card.
-				gridCopy.AddRowAndView(nameLabel, 1, GridUnitType.Star);
+				emptyCardGrid.AddRowAndView(nameLabel, 1, GridUnitType.Star);
 
 				outerGrid.AddRowAndView(cardFrame, 1, GridUnitType.Auto);
 			}
@@ -1853,7 +1853,7 @@ namespace evlabex._Scenes.Locations
 			// Attempt to grab concepts for a center from cache first
 			var conceptsCached = App.CacheManager.Get<List<SDPConcept>>($"centernumber.{centerNumber}");
 			if (conceptsCached != null && conceptsCached.Any()) {
-				return conceptsCached.OrderBy(_concept => _concept.Concept).ToList();
+				return conceptsCached.OrderBy(concept => concept.Concept).ToList();
 			}
 
 
@@ -1867,7 +1867,7 @@ namespace evlabex._Scenes.Locations
 					// concept name on both the cache path and the service path.
 					App.CacheManager.Set($"centernumber.{centerNumber}", searchResult.Model);
 					
-					return searchResult.Model.OrderBy(_concept => _concept.Concept).ToList();
+					return searchResult.Model.OrderBy(concept => concept.Concept).ToList();
 				}
 				else
 				{
