@@ -166,7 +166,7 @@ namespace evlabex._Scenes.Locations
 			Analytics.TrackEvent("Location Details Page: Customer Phone Button Tapped");
 			// Android asks for confirmation before dialing, while other platforms open the dialer
 			// directly. In both cases nothing happens when no app can handle tel: links.
-			if (Device.RuntimePlatform == "Android")
+			if (Device.RuntimePlatform == Device.Android)
 			{
 				bool result = await DisplayAlert("Call " + SDPStringSugar.PhoneNumberFormatter(_location.Phone) + "?", "", "Yes", "No");
 

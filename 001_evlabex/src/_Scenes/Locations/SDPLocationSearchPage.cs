@@ -656,7 +656,7 @@ namespace evlabex._Scenes.Locations
             // elsewhere. For example, a screen height of 800 gives about 266.7 on Android and 200
             // on iOS.
             double fillerHeight = 0;
-            if(Device.RuntimePlatform == "Android"){
+            if(Device.RuntimePlatform == Device.Android){
                 fillerHeight = App.PageManager.ScreenHeight/3;
             } else if(Device.RuntimePlatform == "iOS"){
                 fillerHeight = App.PageManager.ScreenHeight/4;
