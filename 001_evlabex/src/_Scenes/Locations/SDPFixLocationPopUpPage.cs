@@ -34,8 +34,7 @@ namespace evlabex._Scenes.Locations
 
         public SDPFixLocationPopUpPage(SDPStop stop, Common.SDPTabbedView ParentTabbedView)
         {
-            // The cast is needed because Animation expects the plugin's IPopupAnimation interface.
-            Animation = (Rg.Plugins.Popup.Interfaces.Animations.IPopupAnimation)new SDPModalAnimation();
+            Animation = new SDPModalAnimation();
 
             // A tap outside the popup closes it directly, without going through OnClose, so
             // CloseFixLocationEventHandler is not raised in that case.
@@ -475,7 +474,7 @@ namespace evlabex._Scenes.Locations
 
                 // A live fix gets a two second timeout so the popup is never held waiting; on
                 // timeout or error the catch leaves _position null.
-                _position = await locator.GetPositionAsync(new TimeSpan?(TimeSpan.FromMilliseconds(2000.0)), new System.Threading.CancellationToken?(), false);
+                _position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(2000.0), null, false);
             }
             catch (System.Exception)
             {
@@ -498,8 +497,8 @@ namespace evlabex._Scenes.Locations
             model.Latitude = System.Convert.ToDouble(_latitudeEntry.Text);
             model.Longitude = System.Convert.ToDouble(_longitudeEntry.Text);
             model.CenterNumber = System.Convert.ToInt32(_stop.TalmemexCenterNumber);
-            model.BillTo = System.Convert.ToInt32(_stop.BillTo);
-            model.ShipTo = System.Convert.ToInt32(_stop.ShipTo);
+            model.BillTo = _stop.BillTo;
+            model.ShipTo = _stop.ShipTo;
             // Drivers are identified by ID, while other users are identified as "LastName,
             // FirstName".
             model.UserName = App.CredentialManager.CurrentUser.IsDriver ? App.CredentialManager.CurrentUser.ID : App.CredentialManager.CurrentUser.LastName + ", " + App.CredentialManager.CurrentUser.FirstName;

@@ -1002,7 +1002,7 @@ namespace evlabex._Scenes.Locations
 		{
 			// FirstOrDefault yields null when no location in _locationList has this CustomerID,
 			// and that null is passed to the details page.
-			var locationClicked = _locationList.FirstOrDefault(l => l.CustomerID == customerId) as SDPLocation;
+			var locationClicked = _locationList.FirstOrDefault(l => l.CustomerID == customerId);
 			Navigation.PushAsync(new SDPLocationDetailsPage(locationClicked, ParentTabbedView));
 		}
 		
