@@ -127,7 +127,7 @@ namespace evlabex._Scenes.Locations
 			{
 				SDPLabel next_delivery_adjusted_timestamp= new SDPLabel()
 				{
-					TextColor = SDPColorMaker.getDarkColorForRouteModificationType(3),
+					TextColor = SDPColorMaker.getDarkColorForRouteModificationType((int)SDPRouteModificationTypes.Modified),
 					Text = "Next Delivery Adjusted to: " + _nextRouteStopToCurrentLocation.AdjustedDeliveryDateTime.ToString("MM/dd HH:mm"),
 					LineBreakMode = LineBreakMode.TailTruncation,
 					FontSize = Normal(),

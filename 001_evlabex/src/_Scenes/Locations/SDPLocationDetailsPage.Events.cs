@@ -262,7 +262,7 @@ namespace evlabex._Scenes.Locations
 					// stop, that stop is returned as is.
 					if (stopResult.Model.Count > 1)
 					{
-						return stopResult.Model.FirstOrDefault(s => s.RoutePlanModificationTypeId != 4 && s.RoutePlanModificationTypeId != 1);
+						return stopResult.Model.FirstOrDefault(s => s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.MovedOut && s.RoutePlanModificationTypeId != (int)SDPRouteModificationTypes.Removed);
 					}
 					else
 					{
