@@ -496,7 +496,7 @@ namespace evlabex._Scenes.Locations
 			await PopupNavigation.Instance.PopAsync(true);
 			SDPTrainingVM.ToolTipComplete(9);
 
-			await Task.WhenAll(PushModalEleven());
+			await PushModalEleven();
 		}
 
 		async Task PushModalEleven()
@@ -516,7 +516,7 @@ namespace evlabex._Scenes.Locations
 			await PopupNavigation.Instance.PopAsync(true);
 			SDPTrainingVM.ToolTipComplete(10);
 
-			await Task.WhenAll(PushModalTwelve());
+			await PushModalTwelve();
 		}
 
 		async Task PushModalTwelve()

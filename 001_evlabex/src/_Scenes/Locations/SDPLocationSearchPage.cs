@@ -1906,11 +1906,7 @@ namespace evlabex._Scenes.Locations
 				await PopupNavigation.Instance.PopAsync();
 				await Task.Delay(300);
 				SDPTrainingVM.ToolTipComplete(6);
-				await Task.WhenAll(new Task[]
-				{
-					PushModalEight()
-				}
-				);
+				await PushModalEight();
 			};
 		}
 
