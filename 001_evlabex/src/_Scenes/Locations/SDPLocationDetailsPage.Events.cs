@@ -400,8 +400,7 @@ namespace evlabex._Scenes.Locations
 						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
 						// The note is percent-escaped before it is sent. For example, "Gate B"
 						// becomes "Gate%20B", so the stored note comes back in escaped form.
-						string content = Uri.EscapeUriString(aEditor.Text);
-						saveArtifactModel.Note = content;
+						saveArtifactModel.Note = Uri.EscapeUriString(aEditor.Text);
 						aEditor.IsReadOnly = true;
 						await aButtonStack.FadeTo(0, 250);
 						aButtonStack.IsVisible = false;
@@ -413,8 +412,7 @@ namespace evlabex._Scenes.Locations
 					{
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.DriverDeliverySuggestion);
 						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
-						string content = Uri.EscapeUriString(bEditor.Text);
-						saveArtifactModel.Note = content;
+						saveArtifactModel.Note = Uri.EscapeUriString(bEditor.Text);
 						bEditor.IsReadOnly = true;
 						await bButtonStack.FadeTo(0, 250);
 						bButtonStack.IsVisible = false;
@@ -426,8 +424,7 @@ namespace evlabex._Scenes.Locations
 					{
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Safety);
 						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
-						string content = Uri.EscapeUriString(cEditor.Text);
-						saveArtifactModel.Note = content;
+						saveArtifactModel.Note = Uri.EscapeUriString(cEditor.Text);
 						cEditor.IsReadOnly = true;
 						await cButtonStack.FadeTo(0, 250);
 						cButtonStack.IsVisible = false;
@@ -439,8 +436,7 @@ namespace evlabex._Scenes.Locations
 					{
 						SDPArtifact artifact = _artifactList.FirstOrDefault(a => a.DriverArtifactTypeId == DriverArtifactTypes.Other);
 						saveArtifactModel.DriverArtifactId = artifact?.DriverArtifactId ?? 0;
-						string content = Uri.EscapeUriString(dEditor.Text);
-						saveArtifactModel.Note = content;
+						saveArtifactModel.Note = Uri.EscapeUriString(dEditor.Text);
 						dEditor.IsReadOnly = true;
 						await dButtonStack.FadeTo(0, 250);
 						dButtonStack.IsVisible = false;

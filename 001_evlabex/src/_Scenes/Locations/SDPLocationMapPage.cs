@@ -99,10 +99,8 @@ namespace evlabex._Scenes.Locations
                         // heading.
                         locator.DesiredAccuracy = 100;
 
-                        var position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(5000), null, false);
-
                         //Assigns the value to the Position object
-                        _position = position;
+                        _position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(5000), null, false);
                         CreateUI(true);
                     }
                     catch

@@ -1702,7 +1702,7 @@ namespace evlabex._Scenes.Locations
 		{
 			// This runs on every property change of the search entry. It shows the clear (X)
 			// control only while there is text.
-			_searchXFrame.IsVisible = (_searchEntry.Text != "") ? true : false;
+			_searchXFrame.IsVisible = _searchEntry.Text != "";
 		}
 
 #endregion
