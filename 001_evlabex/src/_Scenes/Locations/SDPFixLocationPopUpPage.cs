@@ -5,6 +5,7 @@ using evlabex._Models;
 using Plugin.Geolocator.Abstractions;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Extensions;
 using Plugin.Geolocator;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
@@ -411,7 +412,7 @@ namespace evlabex._Scenes.Locations
         void OnClose(object sender, EventArgs e)
         {
             CloseFixLocationEventHandler?.Invoke(this, e);
-            Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Navigation);
+            Navigation.PopPopupAsync();
         }
 
         /// <summary>
