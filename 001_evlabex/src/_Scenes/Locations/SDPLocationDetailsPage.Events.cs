@@ -57,8 +57,8 @@ namespace evlabex._Scenes.Locations
 			SDPFrame frame = (SDPFrame)sender;
 			frame.FlashFrame();
 
-			// The frame's ObjectIdentifier must match a DriverArtifactTypes member name, or
-			// Enum.Parse throws inside this async void handler.
+			// The frame's ObjectIdentifier holds its section's DriverArtifactTypes value as a number ("1" to "4"),
+			// which Enum.Parse reads.
 			await SaveDriverComment((DriverArtifactTypes)Enum.Parse(typeof(DriverArtifactTypes), frame.ObjectIdentifier));
 
 			HideHUD();
@@ -458,8 +458,8 @@ namespace evlabex._Scenes.Locations
 
 			//update UI (the list already held is kept when the fetch fails)
 			_artifactList = await GetDriverArtifactsForCurrentLocation(int.Parse(_centerNumber), int.Parse(_billTo), int.Parse(_shipTo)) ?? _artifactList;
-			// Setting this flag before AddThumbnailsToPage makes it rebuild images instead of
-			// reusing the cached ones.
+			// AddThumbnailsToPage does not read this flag; OnAppearing does, and reloads the
+			// thumbnails while it is set. AddThumbnailsToPage clears it again when it finishes.
 			App.PageManager.ReloadImages = true;
 			await AddThumbnailsToPage();
 

@@ -343,7 +343,7 @@ namespace evlabex._Scenes.Locations
         /// <summary>
         /// Nav to the Big Image Page
         /// </summary>
-        /// <param name="bigImageId"> Made up of ecmArtifactPrimaryImageSXId _ ecmArtifactPrimaryImageGuid _ ecmArtifactImageId</param>
+        /// <param name="bigImageId">The tapped image's AutomationId, which is its PrimaryArtifactImageGuid as a string and the ArtifactGUID of its entry in ecmImageScrollList</param>
         private async Task GoToBigImagePage(string bigImageId, DriverArtifactTypes driverArtifactTypeId, List<ECMImageScroll> ecmImageScrollList)
         {
             // Clear Selected on all and set current
