@@ -658,7 +658,7 @@ namespace evlabex._Scenes.Locations
             double fillerHeight = 0;
             if(Device.RuntimePlatform == Device.Android){
                 fillerHeight = App.PageManager.ScreenHeight/3;
-            } else if(Device.RuntimePlatform == "iOS"){
+            } else if(Device.RuntimePlatform == Device.iOS){
                 fillerHeight = App.PageManager.ScreenHeight/4;
             }
             SDPLabel searchFrameBody = new SDPLabel(0, ObjectIdentifierTypes.None)

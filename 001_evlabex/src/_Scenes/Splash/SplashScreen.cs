@@ -99,7 +99,7 @@ namespace evlabex._Scenes.Splash
           /// </summary>
           async void AnimateSplash()
           {
-               if (Device.RuntimePlatform == "iOS")
+               if (Device.RuntimePlatform == Device.iOS)
                {
 
                    
